@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FAppInit : MonoBehaviour
+{
+    private void Awake()
+    {
+        FApp.Init();
+    }
+}

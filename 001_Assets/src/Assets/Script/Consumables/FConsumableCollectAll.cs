@@ -1,0 +1,33 @@
+public class FConsumableCollectAll : FConsumable
+{
+    public FConsumableCollectAll()
+    {
+    }
+
+    public override void Initialize(FConsumableProto proto, int id)
+    {
+        base.Initialize(proto, id);
+    }
+
+    public override bool CanStart()
+    {
+        return true;
+    }
+
+    public override void Update(float deltaTime)
+    {
+        base.Update(deltaTime);
+
+        if(State != States.Active)
+            return;
+
+        if(FApp.World != null)
+        {
+            FApp.SoundManager.PlaySoundSet("ConsumableWildcard");
+            FApp.World.CollectAllActive = true;
+            FApp.HUD.PageGame.StartCollectAll();
+
+            State = States.Complete;
+        }
+    }
+} // FConsumableCollectAll
