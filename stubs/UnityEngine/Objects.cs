@@ -232,8 +232,9 @@ namespace UnityEngine
 		{
 			if (mDestroyed) return;
 			foreach (Transform t in mTransform.mChildren.ToArray()) t.gameObject.DestroyNow();
-			foreach (Component c in mComponents.ToArray()) c.DestroyNow();
+			foreach (Component c in mComponents.ToArray()) if (c != mTransform) c.DestroyNow();
 			mTransform.SetParentRaw(null);
+			mTransform.mDestroyed = true;
 			mDestroyed = true;
 			EngineLoop.Unregister(this);
 		}
@@ -434,6 +435,7 @@ namespace UnityEngine
 		internal string mMethodName;
 		internal Stack<IEnumerator> mStack = new Stack<IEnumerator>();
 		internal float mResumeTime;
+		internal int mYieldFrame;
 		internal bool mEndOfFrame;
 		internal Coroutine mWaitFor;
 		internal WWW mWaitWWW;
@@ -453,13 +455,13 @@ namespace UnityEngine
 			if (endOfFramePhase) return true;
 			if (mWaitFor != null && !mWaitFor.mDone) return true;
 			if (mWaitWWW != null && !mWaitWWW.isDone) return true;
-			return Time.time < mResumeTime;
+			return Time.frameCount == mYieldFrame || Time.time < mResumeTime;
 		}
 
 		// Runs the routine up to its next yield.
 		internal void Advance()
 		{
-			mEndOfFrame = false; mWaitFor = null; mWaitWWW = null; mResumeTime = 0;
+			mEndOfFrame = false; mWaitFor = null; mWaitWWW = null; mResumeTime = 0; mYieldFrame = Time.frameCount;
 			while (!mDone && mStack.Count > 0)
 			{
 				IEnumerator e = mStack.Peek();
