@@ -64,7 +64,13 @@ namespace UnityEngine
 		public void SetColor(string propertyName, Color color) { if (propertyName == "_Color") this.color = color; }
 	}
 
-	public class Mesh : Object { }
+	public class Mesh : Object
+	{
+		public Vector3[] vertices = new Vector3[0];
+		public Vector2[] uv = new Vector2[0];
+		public Color[] colors = new Color[0];
+		public Vector4[] tangents = new Vector4[0];
+	}
 
 	public class Renderer : Component
 	{
