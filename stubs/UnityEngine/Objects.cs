@@ -16,7 +16,6 @@ namespace UnityEngine
 		string mName = "";
 
 		public virtual string name { get { return mName; } set { mName = value; } }
-		public int GetInstanceID() { return mID; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 		public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && mDestroyed); }
 		public override int GetHashCode() { return mID; }
@@ -32,10 +31,8 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
 
-		public static void Destroy(Object obj) { Destroy(obj, 0f); }
-		public static void Destroy(Object obj, float t) { if (!IsNull(obj)) EngineLoop.QueueDestroy(obj, t); }
-		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
+		public static void Destroy(Object obj) { if (!IsNull(obj)) EngineLoop.QueueDestroy(obj); }
+		public static void DestroyObject(Object obj) { Destroy(obj); }
 		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
 		public static void DontDestroyOnLoad(Object target) { }
 
@@ -77,7 +74,6 @@ namespace UnityEngine
 			GameObject copy = new GameObject(src.name, false);
 			copy.mActiveSelf = src.mActiveSelf || src.mTemplate;
 			copy.layer = src.layer;
-			copy.tag = src.tag;
 			map[src] = copy;
 			Transform st = src.transform, ct = copy.transform;
 			map[st] = ct;
@@ -105,14 +101,9 @@ namespace UnityEngine
 		Transform mTransform;
 
 		public int layer;
-		public string tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { }
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 		internal GameObject(string name, bool live)
 		{
 			this.name = name;
@@ -125,10 +116,9 @@ namespace UnityEngine
 		public Transform transform { get { return mTransform; } }
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return mActiveSelf; } }
-		public bool activeInHierarchy { get { return mLive && mActiveSelf && (mTransform.parent == null || mTransform.parent.gameObject.activeInHierarchy); } }
+		internal bool activeInHierarchy { get { return mLive && mActiveSelf && (mTransform.parent == null || mTransform.parent.gameObject.activeInHierarchy); } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 
 		public void SetActive(bool value)
 		{
@@ -211,13 +201,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public T[] GetComponentsInChildren<T>() where T : Component
-		{
-			List<T> list = new List<T>();
-			list.AddRange(GetComponents<T>());
-			foreach (Transform t in mTransform.mChildren) list.AddRange(t.gameObject.GetComponentsInChildren<T>());
-			return list.ToArray();
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -246,16 +229,16 @@ namespace UnityEngine
 		public GameObject gameObject { get { return mGameObject; } }
 		public Transform transform { get { return mGameObject == null ? null : mGameObject.transform; } }
 		public override string name { get { return mGameObject == null ? base.name : mGameObject.name; } set { if (mGameObject != null) mGameObject.name = value; else base.name = value; } }
-		public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+		public Camera camera { get { return GetComponent<Camera>(); } }
 
 		public T GetComponent<T>() where T : Component { return mGameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
 		public T[] GetComponents<T>() where T : Component { return mGameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() where T : Component { return mGameObject.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() where T : Component { return mGameObject.GetComponentsInChildren<T>(); }
 
 		internal virtual Component CloneComponent(GameObject owner)
 		{
@@ -319,20 +302,6 @@ namespace UnityEngine
 			c.Advance();
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			MethodInfo m = EngineLoop.FindMethod(GetType(), methodName);
-			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			object r = m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { value });
-			Coroutine c = StartCoroutine((IEnumerator)r);
-			c.mMethodName = methodName;
-			return c;
-		}
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in mCoroutines.ToArray()) if (c.mMethodName == methodName) c.Stop();
-		}
 		public void StopCoroutine(IEnumerator routine)
 		{
 			foreach (Coroutine c in mCoroutines.ToArray()) if (c.mRoot == routine) c.Stop();
@@ -342,8 +311,6 @@ namespace UnityEngine
 		{
 			foreach (Coroutine c in mCoroutines.ToArray()) c.Stop();
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -359,14 +326,13 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return mParent; }
-			set { SetParent(value, true); }
-		}
-		public void SetParent(Transform p) { SetParent(p, true); }
-		public void SetParent(Transform p, bool worldPositionStays)
-		{
-			Vector3 pos = position; Quaternion rot = rotation;
-			SetParentRaw(p);
-			if (worldPositionStays) { position = pos; rotation = rot; }
+			set
+			{
+				// The world position and rotation stay, as in Unity.
+				Vector3 pos = position; Quaternion rot = rotation;
+				SetParentRaw(value);
+				position = pos; rotation = rot;
+			}
 		}
 		internal void SetParentRaw(Transform p)
 		{
@@ -375,7 +341,6 @@ namespace UnityEngine
 			if (p != null) p.mChildren.Add(this);
 		}
 
-		public Transform root { get { return mParent == null ? this : mParent.root; } }
 		public int childCount { get { return mChildren.Count; } }
 		public Transform GetChild(int index) { return mChildren[index]; }
 		public Transform Find(string name)
@@ -395,8 +360,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; } }
 		public Quaternion localRotation { get { return mLocalRotation; } set { mLocalRotation = value; } }
 		public Vector3 localScale { get { return mLocalScale; } set { mLocalScale = value; } }
-		public Vector3 localEulerAngles { get { return mLocalRotation.eulerAngles; } set { mLocalRotation = Quaternion.Euler(value); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		public Vector3 position
 		{
@@ -408,17 +371,13 @@ namespace UnityEngine
 			get { return mParent == null ? mLocalRotation : mParent.rotation * mLocalRotation; }
 			set { mLocalRotation = mParent == null ? value : Inverse(mParent.rotation) * value; }
 		}
-		public Vector3 lossyScale
-		{
-			get { Vector3 s = mParent == null ? Vector3.one : mParent.lossyScale; return new Vector3(s.x * mLocalScale.x, s.y * mLocalScale.y, s.z * mLocalScale.z); }
-		}
 
-		public Vector3 TransformPoint(Vector3 p)
+		internal Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 local = mLocalPosition + mLocalRotation * new Vector3(p.x * mLocalScale.x, p.y * mLocalScale.y, p.z * mLocalScale.z);
 			return mParent == null ? local : mParent.TransformPoint(local);
 		}
-		public Vector3 InverseTransformPoint(Vector3 p)
+		internal Vector3 InverseTransformPoint(Vector3 p)
 		{
 			if (mParent != null) p = mParent.InverseTransformPoint(p);
 			Vector3 v = Inverse(mLocalRotation) * (p - mLocalPosition);
@@ -432,7 +391,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour mOwner;
 		internal IEnumerator mRoot;
-		internal string mMethodName;
 		internal Stack<IEnumerator> mStack = new Stack<IEnumerator>();
 		internal float mResumeTime;
 		internal int mYieldFrame;
@@ -465,7 +423,11 @@ namespace UnityEngine
 			while (!mDone && mStack.Count > 0)
 			{
 				IEnumerator e = mStack.Peek();
-				if (!e.MoveNext())
+				bool more;
+				// As in Unity, an exception ends the coroutine and is logged.
+				try { more = e.MoveNext(); }
+				catch (Exception ex) { Debug.LogException(ex); break; }
+				if (!more)
 				{
 					mStack.Pop();
 					continue;
@@ -507,10 +469,4 @@ namespace UnityEngine
 		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class ExecuteInEditMode : Attribute { }
 }

@@ -23,11 +23,10 @@ namespace UnityEngine
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, false) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
-			this.width = width; this.height = height; this.format = format;
+			this.width = width; this.height = height;
 			mPixels = new Color32[width * height];
 		}
 		internal Texture2D() : this(4, 4) { }
-		public TextureFormat format { get; private set; }
 		public Color32[] GetPixels32() { return (Color32[])mPixels.Clone(); }
 		public void SetPixels32(Color32[] colors) { mPixels = (Color32[])colors.Clone(); }
 		// Nothing is on screen to read: the pixels stay as they are.
@@ -54,10 +53,7 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; renderQueue = source.renderQueue; name = source.name; }
 		internal Material() { color = Color.white; }
-		public Shader shader;
 		public Color color;
 		public Texture mainTexture;
 		public int renderQueue = 2000;
@@ -75,11 +71,9 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material[] mMaterials = new Material[] { new Material() };
-		public bool enabled = true;
 		public Material material { get { return mMaterials.Length > 0 ? mMaterials[0] : null; } set { mMaterials = new Material[] { value }; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] materials { get { return (Material[])mMaterials.Clone(); } set { mMaterials = (Material[])value.Clone(); } }
-		public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
+		public Material[] sharedMaterials { get { return materials; } }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer
@@ -91,17 +85,17 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
+		// Unity's is the first enabled camera tagged "MainCamera"; nothing here sets tags, so: the first enabled camera.
 		public static Camera main
 		{
 			get
 			{
 				foreach (GameObject go in EngineLoop.sObjects)
-					if (go.tag == "MainCamera" && go.activeInHierarchy) { Camera c = go.GetComponent<Camera>(); if (c != null) return c; }
+					if (go.activeInHierarchy) { Camera c = go.GetComponent<Camera>(); if (c != null && c.enabled) return c; }
 				return null;
 			}
 		}
 		public float orthographicSize = 5f;
-		public bool orthographic;
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public Matrix4x4 projectionMatrix = Matrix4x4.identity;
 		public void ResetProjectionMatrix() { projectionMatrix = Matrix4x4.identity; }
@@ -118,15 +112,12 @@ namespace UnityEngine
 	{
 		public float length { get { return 0f; } }
 	}
-	public class AudioListener : Behaviour
-	{
-		public static float volume = 1f;
-	}
+	public class AudioListener : Behaviour { }
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public float volume = 1f, pitch = 1f;
-		public bool loop, mute;
+		public bool loop;
 		public bool isPlaying { get { return false; } }
 		public void Play() { }
 		public void Stop() { }
