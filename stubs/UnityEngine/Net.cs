@@ -23,7 +23,6 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public string error { get; private set; }
 		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public byte[] bytes { get { return mBytes; } }
 		public string text { get { return Encoding.UTF8.GetString(mBytes); } }
 		public Texture2D textureNonReadable { get { Texture2D t = new Texture2D(4, 4); t.name = url; t.LoadImage(mBytes); return t; } }

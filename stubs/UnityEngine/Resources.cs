@@ -21,7 +21,6 @@ namespace UnityEngine
 				return Encoding.UTF8.GetString(mBytes, skip, mBytes.Length - skip);
 			}
 		}
-		public override string ToString() { return text; }
 	}
 
 	public static class Resources
@@ -100,9 +99,5 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 	}
 
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
-	}
+	public class AsyncOperation : YieldInstruction { }
 }
