@@ -2,6 +2,7 @@
 // 001_Assets/Resources; a prefab is a text file "<path>.prefab" naming one component class a line; art is a
 // blank placeholder of the asked type.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -27,6 +28,7 @@ namespace UnityEngine
 	{
 		static string sRoot;
 		static readonly string[] sTextExtensions = { ".xml", ".txt", ".bytes" };
+		static Dictionary<string, GameObject> sPrefabs = new Dictionary<string, GameObject>();
 
 		// GAME_RESOURCES_DIR, else the first 001_Assets/Resources above the current folder or the program's folder.
 		internal static string Root
@@ -60,8 +62,11 @@ namespace UnityEngine
 			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
 				foreach (string ext in sTextExtensions)
 					if (File.Exists(file + ext)) return new TextAsset(name, File.ReadAllBytes(file + ext));
-			if (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && File.Exists(file + ".prefab"))
-				return LoadPrefab(name, file + ".prefab");
+			// A prefab is loaded once, as in Unity: later loads answer the same template.
+			GameObject prefab = null;
+			if (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && !sPrefabs.TryGetValue(path, out prefab) && File.Exists(file + ".prefab"))
+				sPrefabs[path] = prefab = LoadPrefab(name, file + ".prefab");
+			if (prefab != null) return prefab;
 			if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(TextAsset) || systemTypeInstance == typeof(GameObject)) return null;
 			// Art (textures, materials, sounds, fonts): a blank placeholder.
 			Object art = (Object)Activator.CreateInstance(systemTypeInstance == typeof(Texture) ? typeof(Texture2D) : systemTypeInstance, true);
@@ -94,6 +99,8 @@ namespace UnityEngine
 			}
 			return null;
 		}
+
+		internal static void Reset() { sPrefabs.Clear(); }
 
 		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
