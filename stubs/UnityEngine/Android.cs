@@ -4,6 +4,8 @@
 using System;
 using System.Runtime.InteropServices;
 
+#pragma warning disable CS8981 // jvalue is Unity's own lower-case name
+
 namespace UnityEngine
 {
 	[StructLayout(LayoutKind.Explicit)]
