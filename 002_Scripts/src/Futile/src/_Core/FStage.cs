@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using UnityEngine;
+
+// A root of the node tree; its extents are the screen, origin at the centre.
+public class FStage : FNode
+{
+	public bool ShouldSortByZ;
+
+	protected bool mQuadsChanged = true;
+
+	public FStage (string name) : base (name)
+	{
+		mStage = this;
+		SetExtentsToScreen ();
+	}
+
+	// The quads (their number or order) changed: the next redraw refreshes every node's depth.
+	public void HandleQuadsChanged ()
+	{
+		mQuadsChanged = true;
+	}
+
+	public bool QuadsChanged {
+		get { return mQuadsChanged; }
+	}
+
+	public override void HandleAddedToStage ()
+	{
+		mStage = this;
+		base.HandleAddedToStage ();
+	}
+
+	public override void HandleResize ()
+	{
+		SetExtentsToScreen ();
+		ResizeChildren ();
+	}
+
+	public override void Redraw (bool shouldForceDirty, bool shouldUpdateDepth)
+	{
+		if (ShouldSortByZ) SortChildrenByZ ();
+		bool updateDepth = shouldUpdateDepth || mQuadsChanged;
+		mQuadsChanged = false;
+		base.Redraw (shouldForceDirty, updateDepth);
+	}
+
+	protected void SortChildrenByZ ()
+	{
+		for (int i = 1; i < mChildNodes.Count; ++i) {
+			if (mChildNodes[i].sortZ < mChildNodes[i - 1].sortZ) {
+				List<FNode> sorted = mChildNodes.OrderBy (n => n.sortZ).ToList (); // stable: equal sortZ keep their order
+				mChildNodes.Clear ();
+				mChildNodes.AddRange (sorted);
+				mQuadsChanged = true;
+				return;
+			}
+		}
+	}
+}
