@@ -36,7 +36,7 @@ public class FMatrix
 		float r = -rotation * Mathf.Deg2Rad;
 		float cos = Mathf.Cos (r);
 		float sin = Mathf.Sin (r);
-		float shear = Mathf.Tan (skewX * Mathf.Deg2Rad);
+		float shear = (float)Math.Tan (skewX * Mathf.Deg2Rad);
 		a = cos * scaleX;
 		b = sin * scaleX;
 		c = (cos * shear - sin) * scaleY;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 using UnityEngine;
@@ -71,6 +72,7 @@ public class FNode : IDelayedDispose
 	protected float mSkewX;
 	protected float mSortZ;
 	protected bool mVisible = true;
+	protected bool mShouldSortByZ;
 
 	protected float mAlpha = 1;
 	protected float mConcatenatedAlpha = 1;
@@ -148,6 +150,12 @@ public class FNode : IDelayedDispose
 	public float SkewX {
 		get { return mSkewX; }
 		set { mSkewX = value; mMatrixIsDirty = true; }
+	}
+
+	// Children are drawn in sortZ order (equal sortZ keep their order).
+	public bool ShouldSortByZ {
+		get { return mShouldSortByZ; }
+		set { mShouldSortByZ = value; }
 	}
 
 	public float sortZ {
@@ -421,7 +429,7 @@ public class FNode : IDelayedDispose
 		return true;
 	}
 
-	public virtual void SetAnimSpeed (float speed, bool recursive)
+	public virtual void SetAnimSpeed (float speed, bool recursive = true)
 	{
 		if (!recursive) return;
 		for (int i = 0; i < mChildNodes.Count; ++i) mChildNodes[i].SetAnimSpeed (speed, true);
@@ -518,6 +526,8 @@ public class FNode : IDelayedDispose
 
 	public virtual void Redraw (bool shouldForceDirty, bool shouldUpdateDepth)
 	{
+		if (mShouldSortByZ) SortChildrenByZ ();
+
 		bool wasMatrixDirty = mMatrixIsDirty;
 		bool wasAlphaDirty = mAlphaIsDirty;
 
@@ -552,6 +562,19 @@ public class FNode : IDelayedDispose
 		for (int i = 0; i < mChildNodes.Count; ++i) {
 			FNode child = mChildNodes[i];
 			if (child.mVisible) child.Redraw (forceChildren, shouldUpdateDepth);
+		}
+	}
+
+	protected void SortChildrenByZ ()
+	{
+		for (int i = 1; i < mChildNodes.Count; ++i) {
+			if (mChildNodes[i].mSortZ < mChildNodes[i - 1].mSortZ) {
+				List<FNode> sorted = mChildNodes.OrderBy (n => n.mSortZ).ToList ();
+				mChildNodes.Clear ();
+				mChildNodes.AddRange (sorted);
+				HandleChildOrderChanged ();
+				return;
+			}
 		}
 	}
 
@@ -682,8 +705,13 @@ public class FNode : IDelayedDispose
 		}
 		Vector2 p0 = mContainer.LocalToLocal (relativeTo, new Vector2 (-w * 0.5f, -h * 0.5f));
 		Vector2 p1 = mContainer.LocalToLocal (relativeTo, new Vector2 (w * 0.5f, h * 0.5f));
-		rect = Rect.MinMaxRect (Mathf.Min (p0.x, p1.x), Mathf.Min (p0.y, p1.y), Mathf.Max (p0.x, p1.x), Mathf.Max (p0.y, p1.y));
+		rect = MinMaxRect (Mathf.Min (p0.x, p1.x), Mathf.Min (p0.y, p1.y), Mathf.Max (p0.x, p1.x), Mathf.Max (p0.y, p1.y));
 		return true;
+	}
+
+	protected static Rect MinMaxRect (float xMin, float yMin, float xMax, float yMax)
+	{
+		return new Rect (xMin, yMin, xMax - xMin, yMax - yMin);
 	}
 
 	protected static float SideValue (Rect rect, Sides side, bool isX)
@@ -714,7 +742,7 @@ public class FNode : IDelayedDispose
 		float xMin, xMax, yMin, yMax;
 		if (!CalculateAxis (true, out xMin, out xMax)) return false;
 		if (!CalculateAxis (false, out yMin, out yMax)) return false;
-		mExtents = Rect.MinMaxRect (xMin, yMin, xMax, yMax);
+		mExtents = MinMaxRect (xMin, yMin, xMax, yMax);
 		mHasExtents = true;
 		return true;
 	}
@@ -785,7 +813,7 @@ public class FNode : IDelayedDispose
 		for (int i = 0; i < mChildNodes.Count; ++i) {
 			FNode child = mChildNodes[i];
 			if (!child.mHasExtents) continue;
-			union = any ? Rect.MinMaxRect (Mathf.Min (union.xMin, child.mExtents.xMin), Mathf.Min (union.yMin, child.mExtents.yMin),
+			union = any ? MinMaxRect (Mathf.Min (union.xMin, child.mExtents.xMin), Mathf.Min (union.yMin, child.mExtents.yMin),
 			                               Mathf.Max (union.xMax, child.mExtents.xMax), Mathf.Max (union.yMax, child.mExtents.yMax)) : child.mExtents;
 			any = true;
 		}

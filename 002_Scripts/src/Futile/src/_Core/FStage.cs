@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using UnityEngine;
 
 // A root of the node tree; its extents are the screen, origin at the centre.
 public class FStage : FNode
 {
-	public bool ShouldSortByZ;
-
 	protected bool mQuadsChanged = true;
 
 	public FStage (string name) : base (name)
@@ -41,22 +38,8 @@ public class FStage : FNode
 
 	public override void Redraw (bool shouldForceDirty, bool shouldUpdateDepth)
 	{
-		if (ShouldSortByZ) SortChildrenByZ ();
 		bool updateDepth = shouldUpdateDepth || mQuadsChanged;
 		mQuadsChanged = false;
 		base.Redraw (shouldForceDirty, updateDepth);
-	}
-
-	protected void SortChildrenByZ ()
-	{
-		for (int i = 1; i < mChildNodes.Count; ++i) {
-			if (mChildNodes[i].sortZ < mChildNodes[i - 1].sortZ) {
-				List<FNode> sorted = mChildNodes.OrderBy (n => n.sortZ).ToList (); // stable: equal sortZ keep their order
-				mChildNodes.Clear ();
-				mChildNodes.AddRange (sorted);
-				mQuadsChanged = true;
-				return;
-			}
-		}
 	}
 }
