@@ -23,13 +23,6 @@ public class FMatrix
 		a = m.a; b = m.b; c = m.c; d = m.d; tx = m.tx; ty = m.ty;
 	}
 
-	public FMatrix Clone ()
-	{
-		FMatrix m = new FMatrix ();
-		m.CopyValues (this);
-		return m;
-	}
-
 	// Rotation in degrees, clockwise; skewX in degrees shears x along y.
 	public void SetScaleRotateSkewTranslate (float x, float y, float scaleX, float scaleY, float rotation, float skewX)
 	{
@@ -43,11 +36,6 @@ public class FMatrix
 		d = (sin * shear + cos) * scaleY;
 		tx = x;
 		ty = y;
-	}
-
-	public void SetScaleRotateTranslate (float x, float y, float scaleX, float scaleY, float rotation)
-	{
-		SetScaleRotateSkewTranslate (x, y, scaleX, scaleY, rotation, 0);
 	}
 
 	// this = first applied after second (first * second).
@@ -91,7 +79,8 @@ public class FMatrix
 
 	public FMatrix GetInverse ()
 	{
-		FMatrix m = Clone ();
+		FMatrix m = new FMatrix ();
+		m.CopyValues (this);
 		m.Invert ();
 		return m;
 	}

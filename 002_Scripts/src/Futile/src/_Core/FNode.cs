@@ -242,10 +242,6 @@ public class FNode : IDelayedDispose
 		get { return mOnStage; }
 	}
 
-	public FStage Stage {
-		get { return mStage; }
-	}
-
 	public FNode Container {
 		get { return mContainer; }
 	}
@@ -289,20 +285,6 @@ public class FNode : IDelayedDispose
 		}
 		if (node.mContainer != null) node.mContainer.RemoveChild (node);
 		mChildNodes.Add (node);
-		HandleChildAdded (node);
-	}
-
-	public void AddChildAtIndex (FNode node, int index)
-	{
-		int oldIndex = mChildNodes.IndexOf (node);
-		if (oldIndex >= 0) {
-			mChildNodes.RemoveAt (oldIndex);
-			mChildNodes.Insert (Mathf.Clamp (index, 0, mChildNodes.Count), node);
-			HandleChildOrderChanged ();
-			return;
-		}
-		if (node.mContainer != null) node.mContainer.RemoveChild (node);
-		mChildNodes.Insert (Mathf.Clamp (index, 0, mChildNodes.Count), node);
 		HandleChildAdded (node);
 	}
 
@@ -351,13 +333,6 @@ public class FNode : IDelayedDispose
 		node.mContainer = null;
 		node.mStage = null;
 		if (wasOnStage && mStage != null) mStage.HandleQuadsChanged ();
-	}
-
-	public void RemoveAllChildren ()
-	{
-		for (int i = mChildNodes.Count - 1; i >= 0; --i) {
-			if (i < mChildNodes.Count) RemoveChild (mChildNodes[i]);
-		}
 	}
 
 	public void RemoveFromContainer ()
@@ -503,17 +478,6 @@ public class FNode : IDelayedDispose
 		return m.GetNewTransformedVector (localVector);
 	}
 
-	public Vector2 StageToLocal (Vector2 stageVector)
-	{
-		FMatrix m = new FMatrix ();
-		for (FNode n = this; n != null && !(n is FStage); n = n.mContainer) {
-			n.UpdateMatrix ();
-			m.ConcatAndCopyValues (n.mMatrix, m);
-		}
-		m.Invert ();
-		return m.GetNewTransformedVector (stageVector);
-	}
-
 	// A point in source's space, in this node's space.
 	public Vector2 LocalToLocal (FNode source, Vector2 point)
 	{
@@ -641,11 +605,6 @@ public class FNode : IDelayedDispose
 		if (side == Sides.Left || side == Sides.Right || side == Sides.WIDTH) return true;
 		if (side == Sides.Top || side == Sides.Bottom || side == Sides.HEIGHT) return false;
 		return otherSide != Sides.Top && otherSide != Sides.Bottom && otherSide != Sides.HEIGHT;
-	}
-
-	public void ClearConstraints ()
-	{
-		mConstraints.Clear ();
 	}
 
 	public bool HasConstraints ()

@@ -12,17 +12,8 @@ public class FNodeAction
 	protected FNode mNode;
 	protected internal FNodeAction mParent;
 	protected internal bool mIsRunning;
-	protected bool mIsDone;
 
 	public bool IgnoreStopOnDamage { get; set; }
-
-	public bool IsRunning {
-		get { return mIsRunning; }
-	}
-
-	public bool IsDone {
-		get { return mIsDone; }
-	}
 
 	public virtual FNode Node {
 		get { return mNode; }
@@ -61,7 +52,6 @@ public class FNodeAction
 	protected void Finish ()
 	{
 		mIsRunning = false;
-		mIsDone = true;
 		Detach ();
 	}
 
@@ -76,7 +66,6 @@ public class FNodeAction
 	protected internal virtual void Begin ()
 	{
 		mIsRunning = true;
-		mIsDone = false;
 	}
 
 	// Moves the action on by deltaTime: the time left over once it is done (>= 0), or -1 while it still runs.
@@ -168,7 +157,6 @@ public class FNodeActionSpawn : FNodeActionSequence
 	protected internal override void Begin ()
 	{
 		mIsRunning = true;
-		mIsDone = false;
 		mDone.Clear ();
 		for (int i = 0; i < mActions.Count; ++i) {
 			mActions[i].Begin ();
@@ -216,7 +204,6 @@ public class FNodeActionRepeat : FNodeActionSequence
 	protected internal override void Begin ()
 	{
 		mIsRunning = true;
-		mIsDone = false;
 		mDoneCount = 0;
 		if (mCount != 0) mActions[0].Begin ();
 	}

@@ -20,10 +20,6 @@ public class FStage : FNode
 		mQuadsChanged = true;
 	}
 
-	public bool QuadsChanged {
-		get { return mQuadsChanged; }
-	}
-
 	public override void HandleAddedToStage ()
 	{
 		mStage = this;

@@ -19,10 +19,6 @@ public class Futile : MonoBehaviour
 
 	protected FutileParams mParams;
 
-	public static List<FStage> Stages {
-		get { return sStages; }
-	}
-
 	protected void Awake ()
 	{
 		Instance = this;
