@@ -62,14 +62,15 @@ public class FGameObjectNode : FNode
 		return mCurrentAnimTypeID;
 	}
 
-	// Plays the anim def's anim for that type; returns its length in seconds (0 when there is none).
-	public float PlayAnimType (int animTypeID, bool loop, bool crossfade)
+	// Plays the anim def's anim for that type; gives its length in seconds (0 when there is none).
+	public FAnimEntry PlayAnimType (int animTypeID, bool crossfade, out float length)
 	{
 		mCurrentAnimTypeID = animTypeID;
-		if (AnimDef == null || mGameObj == null) return 0;
+		length = 0;
+		if (AnimDef == null || mGameObj == null) return null;
 		FAnimEntry entry = AnimDef.SelectForType (animTypeID);
-		if (entry == null) return 0;
-		return mGameObj.PlayAnimRecursive (entry.Name, mAnimSpeed, crossfade);
+		if (entry != null) length = mGameObj.PlayAnimRecursive (entry.Name, mAnimSpeed, crossfade);
+		return entry;
 	}
 
 	public override void SetAnimSpeed (float speed, bool recursive)

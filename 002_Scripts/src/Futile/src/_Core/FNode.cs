@@ -255,6 +255,12 @@ public class FNode : IDelayedDispose
 		return mChildNodes[index];
 	}
 
+	// The child's place in the draw order (0 is drawn first); -1 if it is not a child.
+	public int GetChildIndex (FNode node)
+	{
+		return mChildNodes.IndexOf (node);
+	}
+
 	// Always up to date, even between frames.
 	public FMatrix ConcatenatedMatrix {
 		get {

@@ -48,6 +48,12 @@ public class Futile : MonoBehaviour
 		return null;
 	}
 
+	// The stage's place in the draw order (0 is drawn first); -1 if it is not added.
+	public static int GetStageIndex (FStage stage)
+	{
+		return sStages.IndexOf (stage);
+	}
+
 	public static void AddStage (FStage stage)
 	{
 		AddStageAtIndex (stage, sStages.Count);
