@@ -80,16 +80,6 @@ public class FGameObjectNode : FNode
 		base.SetAnimSpeed (speed, recursive);
 	}
 
-	// Constrained, the model is scaled from its canonical size to its extents.
-	public override void HandleResize ()
-	{
-		base.HandleResize ();
-		if (HasConstraints () && mHasExtents) {
-			if (mCanonicalSizeX > 0) ScaleX = mExtents.width / mCanonicalSizeX;
-			if (mCanonicalSizeY > 0) ScaleY = mExtents.height / mCanonicalSizeY;
-		}
-	}
-
 	public override void HandleAddedToStage ()
 	{
 		base.HandleAddedToStage ();

@@ -17,7 +17,7 @@ public class FNodeConstraint
 	public bool IsX;
 }
 
-public class FNode : IDelayedDispose
+public class FNode
 {
 	#region Enums
 

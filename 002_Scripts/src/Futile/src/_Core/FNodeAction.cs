@@ -168,6 +168,10 @@ public class FNodeActionSpawn : FNodeActionSequence
 	{
 		float leftOver = deltaTime;
 		bool allDone = true;
+		while (mDone.Count < mActions.Count) {
+			mActions[mDone.Count].Begin ();
+			mDone.Add (false);
+		}
 		for (int i = 0; i < mActions.Count; ++i) {
 			if (mDone[i]) continue;
 			float left = mActions[i].Advance (deltaTime);
