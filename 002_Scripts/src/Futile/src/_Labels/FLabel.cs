@@ -48,6 +48,7 @@ public  class FLabel : FQuadNode
 		public FLabel (string name, string fontName, string text) : this (name, fontName, text, new FTextParams ()) {}
 
 		public FLabel (string fontName, string text) : this (String.Empty, fontName, text, new FTextParams ()) { }
+		public FLabel (string fontName) : this (fontName, String.Empty) { }
 
 		public FLabel (string name, string fontName, string text, FTextParams textParams) : base (name)
 		{

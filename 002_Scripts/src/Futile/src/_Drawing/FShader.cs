@@ -1,0 +1,6 @@
+using System;
+
+public class FShader
+{
+	public static readonly FShader DefaultShader = new FShader ();
+}
