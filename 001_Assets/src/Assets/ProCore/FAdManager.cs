@@ -325,7 +325,7 @@ public class FAdPlacement
         if (string.IsNullOrEmpty(Name))
             return false;
 
-        if (!FUtil.EnumTryParse(root.GetAttribute("SelectType"), out mSelectType))
+        if (!FUtil.EnumTryParse(root.GetAttribute("SelectType"), ref mSelectType))
             return false;
 
         foreach (XmlNode childNode in root.ChildNodes) {

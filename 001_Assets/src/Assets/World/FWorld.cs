@@ -370,7 +370,7 @@ public partial class FWorld : MonoBehaviour
             List<FResourceCollectorGrouping> tlList = new List<FResourceCollectorGrouping>();
 
             int tlIndex = -1;
-            if (FResourceCollectorEntry.TorLResult.None != entry.CheckForTorL(tlList, out tlIndex))
+            if (FResourceCollectorEntry.SpecialMatches.None != entry.CheckForTorL(tlList, out tlIndex))
             {
                 // Super special T or L bonus
                 NumberMatches++;

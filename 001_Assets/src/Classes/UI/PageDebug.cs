@@ -31,7 +31,7 @@ public class FPageOptionsDebug : FUIPage
 		
 		DarkenLowerPages = true;
 		TransitionStyle = TransitionStyles.Right;
-		Layout();
+		Layout(LayoutStyle);
 	}
 	
 	public override void Layout(FNode.LayoutStyles style)

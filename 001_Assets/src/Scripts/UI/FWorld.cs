@@ -41,7 +41,6 @@ public partial class FWorld : MonoBehaviour
 
 	protected States mState;
 	protected OverStates mOverState;
-	protected int mNextPlayerID;
 	protected List<FPlayer> mPlayers;
 	protected int mNextItemID;
 	protected int mUpdateNumber;

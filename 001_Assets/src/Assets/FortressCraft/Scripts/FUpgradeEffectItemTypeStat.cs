@@ -45,7 +45,7 @@ public class FUpgradeEffectItemTypeStat : FUpgradeEffect
 		mStat = root.GetAttrib("Stat");
 	
 		string opName = root.GetAttrib("Op");
-		if(!FUtil.EnumTryParse<UpgradeEffectOps>(opName, out mOp))
+		if(!FUtil.EnumTryParse<UpgradeEffectOps>(opName, ref mOp))
 		{
 			return false;
 		}

@@ -17,7 +17,7 @@ public class FUpgradeEffectProperty<T> : FUpgradeEffect
 	public override bool LoadXml(XmlElement root)
 	{
 		string opName = root.GetAttrib("Op");
-		if(!FUtil.EnumTryParse<UpgradeEffectOps>(opName, out mOp))
+		if(!FUtil.EnumTryParse<UpgradeEffectOps>(opName, ref mOp))
 		{
 			return false;
 		}

@@ -606,7 +606,7 @@ public class FApp
 
         FIAPPack pack = FIAPManager.GetPack("IddictionPromo");
         pack.Apply(false, false);
-        FIAPPack itemPack = FIAPManager.GetPack(FIAPPack.IddictionPromoItemName);
+        FIAPPack itemPack = FIAPManager.GetPack(FIAPPack.TalnoriaPromoItemName);
         FUpgrade upgrade = string.IsNullOrEmpty(itemPack.Customization) ? null : 
                                        FUpgradeManager.GetUpgrade(itemPack.Customization);
         FVisualDefinition visDef = new FVisualDefinition();

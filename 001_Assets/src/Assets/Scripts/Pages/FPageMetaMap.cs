@@ -546,7 +546,7 @@ public class FPageMetaMap : FUIPage
         // Show ad if needed
         FAdManager.PossiblyShowAd();
 
-        FApp.TalnoriaPromoHack();
+        FApp.IddictionPromoHack();
 
         Refresh();
 
@@ -868,7 +868,7 @@ public class FPageMetaMap : FUIPage
         if (valid)
         {
             FApp.SoundManager.PlaySoundSet("UIButton");
-            FApp.HUD.ShowGetLives(FPageGetLives.DialogType.BuyLives);
+            FApp.HUD.ShowGetLives(FPageGetLives.DialogType.BuyLives, false);
         }
         
         Yodo1SnsManager.Instance.DidBecomeActive(UpdateRequests);

@@ -15,6 +15,7 @@ public class FAgeUpEntry : FUIScrollListItem {
         LockedLocked = 3,
         LockedForbidden = 4,
         LockedComingSoon = 5,
+        Unlocked = Available,
     }
 
     //============================================================================

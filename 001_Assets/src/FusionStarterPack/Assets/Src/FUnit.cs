@@ -10,7 +10,7 @@ public class FUnit: FItem //Решили сделать, чтобы объект
 	public static Vector2 cHitpointBarOffset = new Vector2(0f, -35f);
 	public static float		cHitpointBarTimeout = 3f;
 	public static float		cMinBoredTimer = 5f, cMaxBoredTimer = 15f;  //Сколько бездействовать, чтобы они расстроились
-	public enum				FPowerResults { None, FailUnknown, FailNoPower, FailNoTarget, Success }
+	public enum				FPowerResults { None, FailUnknown, FailNoPower, FailNoTarget, Success, FailTypeMissing }
 	
     #region Properties
     protected int mHitpoints = 1;							

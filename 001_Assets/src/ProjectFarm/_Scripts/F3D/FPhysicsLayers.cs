@@ -3,6 +3,7 @@ using System;
 
 public class FPhysicsLayers
 {
+    public enum Layers { Default, TransparentFX, IgnoreRaycast, Water, UI, Ground, Hero }
     protected const int cLayerMax = 32;
 
 	protected static int[]	mLayerIndices;

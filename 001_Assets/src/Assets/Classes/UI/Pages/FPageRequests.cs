@@ -228,7 +228,7 @@ public class FPageRequests : FUIPage {
         TransitionInPosition = new Vector2(0.0f, 0.0f);
         TransitionOutPosition = new Vector2(0.0f, -Futile.Screen.HalfHeight - 400.0f);
         
-        Layout();
+        Layout(LayoutStyle);
     }
     
     

@@ -45,7 +45,7 @@ public class FPageGameOutOfTurns : FUIPage
         TransitionDialogInEaseType = GoEaseType.BackOut;
         TransitionDialogInTime = 0.3f;
 
-        Layout();
+        Layout(LayoutStyle);
     } // End of Initialize()
 
     public override void Layout(LayoutStyles style)

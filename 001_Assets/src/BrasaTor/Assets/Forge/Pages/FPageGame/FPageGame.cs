@@ -1711,6 +1711,7 @@ public class FPageGame : FUIPage {
         pauseButton.AddSimpleConstraintY(80.0f, null, FNode.Sides.Top, FNode.Sides.Top, -1.0f);
 		pauseButton.Rotation = -10.0f;
     }
+    public void AddPauseButtonToPopup(FUIPopup popup) { if (mPauseButton != null) mPauseButton.MoveToTop(); }
 
 
 
