@@ -2,9 +2,10 @@ using System.Xml;
 using UnityEngine;
 
 /// <summary>
-/// A goal of a level map: <Objective Name Type Target Count Fail Icon CategoryIcon FailTip>, with an
-/// optional <Visual> child. Type says what is counted for the human player: Score, Collect (resource
-/// collected), Create, Train, Kill, Spawn, Power or Active (item counts of an abstract type). It is
+/// A goal of a level map: <Objective Name Type Resource|ItemType Count Fail Icon CategoryIcon FailTip>,
+/// with an optional <Visual> child. Type says what is counted for the human player: Score, Resource (the
+/// amount of Resource collected), or Create, Train, Kill, Spawn, Power, Active (counts of items of the
+/// abstract type ItemType). It is
 /// completed once the count reaches Count; a Fail objective is never completed, it fails when the count
 /// drops below Count (keep a unit alive). Texts: <stringIDRoot>.<Name>.Progress ({0} count, {1} goal)
 /// and .FailText.
@@ -14,7 +15,7 @@ public class FObjective
 	public enum Types
 	{
 		Score,
-		Collect,
+		Resource,
 		Create,
 		Train,
 		Kill,
@@ -58,7 +59,6 @@ public class FObjective
 	public bool ReadXml(XmlElement root, string stringIDRoot)
 	{
 		Name = root.GetAttrib("Name", string.Empty);
-		Target = root.GetAttrib("Target", string.Empty);
 		Count = root.GetAttrib("Count", 1);
 		FailObjective = root.GetAttrib("Fail", false);
 		FailedTipName = root.GetAttrib("FailTip", string.Empty);
@@ -70,6 +70,7 @@ public class FObjective
 			return false;
 		}
 		Type = type;
+		Target = root.GetAttrib((type == Types.Resource) ? "Resource" : "ItemType", string.Empty);
 
 		Icon = root.GetAttrib("Icon", string.Empty);
 		if(FUtil.Valid(Icon) && !Icon.Contains(".png")) Icon += ".png";
@@ -118,7 +119,7 @@ public class FObjective
 
 		switch(Type) {
 		case Types.Score:	return world.ControlPlayer.Score;
-		case Types.Collect:	return world.ControlPlayer.CollectedResources.GetAmount(Target);
+		case Types.Resource:	return world.ControlPlayer.CollectedResources.GetAmount(Target);
 		case Types.Create:	return world.GetAbstractItemCount(Target);
 		case Types.Train:	return world.GetAbstractItemTrainCount(Target);
 		case Types.Kill:	return world.GetAbstractItemKillCount(Target);
