@@ -8,7 +8,7 @@ public partial class FWorld : MonoBehaviour
 {
 	#region Methods
 
-	protected float SlideItemToTile(FItem item, FTile tile1, FTile tile2, float slideDelay, bool playImpactSound, bool playMobSpawnFX)
+	protected float SlideItemToTile(FItem item, FTile tile1, FTile tile2, float slideDelay, bool playImpactSound, bool playMobSpawnFX = false)
 	{
 		if (item == null || tile1 == null || item.Node == null)
 		{

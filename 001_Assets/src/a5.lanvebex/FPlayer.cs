@@ -522,7 +522,7 @@ public class FPlayer
         return;
     }
 
-	public virtual void ResetHints(bool resetDelay, bool decrementDelay)
+	public virtual void ResetHints(bool resetDelay = true, bool decrementDelay = false)
 	{
 		return;
 	}

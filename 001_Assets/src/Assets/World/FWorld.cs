@@ -460,7 +460,7 @@ public partial class FWorld : MonoBehaviour
                         }
 
                         // One piece, but is it part of a TorL situation?
-                        List<FResourceCollectorGrouping> partControlList;
+                        FResourceCollectorGrouping partControlList;
                         partControlList = entry.PartOfLargerGroup(ret.SingleItem, 1, false, true);
                         if (partControlList != null)
                             continue;
@@ -1056,7 +1056,7 @@ public partial class FWorld : MonoBehaviour
         }
     }
 
-    public void GetColumnItems(string itemType, FPoint2 point, List<FItem> results, bool up, bool down)
+    public void GetColumnItems(string itemType, FPoint2 point, List<FItem> results, bool up = true, bool down = true)
     {
         FPoint2 other = new FPoint2(point.x, -1);
 
@@ -1094,7 +1094,7 @@ public partial class FWorld : MonoBehaviour
         }
     }
 
-    public void GetRowItems(string itemType, FPoint2 point, List<FItem> results, bool left, bool right)
+    public void GetRowItems(string itemType, FPoint2 point, List<FItem> results, bool left = true, bool right = true)
     {
         FPoint2 other = new FPoint2(-1, point.y);
 

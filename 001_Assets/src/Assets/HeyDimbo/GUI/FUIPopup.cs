@@ -411,7 +411,7 @@ public class FUIPopup : FNode, IUIPopup {
 		return SetString(pointAtPosition, pointAtPosition3, title, text, buttonText, usePointer, forceTopPointer);
 	}
 
-	public bool SetString(FNode node, bool allowReposition, Vector2 offset, string title, string text, string buttonText, bool usePointer, bool forceTopPointer = false) {
+	public bool SetString(FNode node, bool allowReposition, Vector2 offset, string title, string text, string buttonText = "", bool usePointer = false, bool forceTopPointer = false) {
 		Vector2 pointAtPosition;
 		Vector2 pointAtPosition2;
 

@@ -270,7 +270,7 @@ public partial class FWorld : MonoBehaviour
     }
 
     // Look for potential matches on the board without actually matching yet
-    public FItem HasAnyMoves(List<FItem> matchedItems, out FItem match2, string requiredType)
+    public FItem HasAnyMoves(List<FItem> matchedItems, out FItem match2, string requiredType = "")
     {
         using (new FScopedPerf("FWorld.HasAnyMoves"))
         {

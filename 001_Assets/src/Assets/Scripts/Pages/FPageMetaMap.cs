@@ -1135,7 +1135,7 @@ public class FPageMetaMap : FUIPage
             return;
         }
 
-        node.ShowPopup(true, Vector2.zero);
+        node.ShowPopup(true, Vector2.zero, true);
     }
 
     // ==============================================

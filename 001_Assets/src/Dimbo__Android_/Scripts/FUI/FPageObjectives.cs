@@ -154,12 +154,12 @@ public class FPageObjectives : FUIPage {
 				icon.SetVisualAsSprite("HintBox.png");
 				icon.SetVisualSizeRelative(new Vector2(cObjectiveIconSize.y / cObjectiveIconSize.x, 1f));
 				icon.SetForegroundSprite("ObjectiveIconsClear.png");
-				icon.SetForegroundSpriteSize(cObjectiveIconForegroundSize.x, cObjectiveIconForegroundSize.y, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom);
+				icon.SetForegroundSpriteSize(cObjectiveIconForegroundSize.x, cObjectiveIconForegroundSize.y, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom, Vector2.zero);
 				icon.SetForegroundSprite2("ObjectiveIconsCheck.png");
 				icon.SetForegroundSprite2Size(cObjectiveIconForegroundSize, Sides.Left, Sides.Left, Sides.Bottom, Sides.Bottom, new Vector2(cObjectiveIconForegroundSize.x, 0f));
 				icon.SetText(string.Empty, FHUD.DefaultTitleFont, 32f);
 				icon.SetTextColor(FUtil.FromHex(Color, "F9FF00"));
-				icon.JustifyText(cObjectiveIconSize.x - cObjectiveIconForegroundSize.x, cObjectiveIconSize.y, Sides.Left, Sides.Left, cObjectiveIconForegroundSize.x, Sides.Bottom, Sides.Bottom);
+				icon.JustifyText(cObjectiveIconSize.x - cObjectiveIconForegroundSize.x, cObjectiveIconSize.y, Sides.Left, Sides.Left, cObjectiveIconForegroundSize.x, Sides.Bottom, Sides.Bottom, 0f);
 				mObjectiveIcons.Add(icon);
 			}
 		}

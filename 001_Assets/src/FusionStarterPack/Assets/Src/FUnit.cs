@@ -542,7 +542,7 @@ public class FUnit: FItem //Решили сделать, чтобы объект
 			{
 				if (unit.Player.CritChance > 0f)
 				{
-					float critRoll = FApp.World.Random.RangeFloat();
+					float critRoll = FApp.World.Random.RangeFloat(0f, 1f);
 					if (critRoll <= unit.Player.CritChance)
 					{
 						crit = true;
@@ -761,7 +761,7 @@ public class FUnit: FItem //Решили сделать, чтобы объект
 					FApp.HUD.PageGame.TextCelebration(FLoc.GetString("LoseTurnSingular"), resourceType.VisualDefinition, -1, FApp.World.GetScreenPosition(CurrentTile.Point.ToVector3(0.5f)), screenPosition, Color.red);
 				else FApp.HUD.PageGame.TextCelebration(FLoc.Format("LoseTurnPlural", mType.TurnsLostWhenDestroyed), resourceType.VisualDefinition, -mType.TurnsLostWhenDestroyed, FApp.World.GetScreenPosition(CurrentTile.Point.ToVector3(0.5f)), screenPosition, Color.red);
 			}
-			FApp.World.CheckObjectives();
+			FApp.World.CheckObjectives(false, false, false);
 			return true;
 		}
         if (player != null)

@@ -122,9 +122,9 @@ public class FStat
 
 	//---------------------------------------------------------
 	//---------------------------------------------------------
-	public static FStatItem GetOrCreateStat<T>(string name) where T : FStatItem, new()
+	public static T GetOrCreateStat<T>(string name) where T : FStatItem, new()
 	{
-		FStatItem result = GetStat(name);
+		T result = GetStat(name) as T;
 		if (result != null) return result;
 
 		result = new T();

@@ -491,7 +491,7 @@ public class FMob : FUnit
                 return false;
             }
 
-            if (!FApp.World.DoSwap(this, null, t))
+            if (!FApp.World.DoSwap(this, null, t, FApp.World.SwapTime))
             {
                 return false;
             }
@@ -533,7 +533,7 @@ public class FMob : FUnit
             mLastMoveDirection = GetBehaviorDirection(this, swapWith);
         }
 
-        if (!FApp.World.DoSwap(this, swapWith, tile))
+        if (!FApp.World.DoSwap(this, swapWith, tile, FApp.World.SwapTime))
         {
             mLastMoveDirection = FBehaviorEntry.Directions.None;
             return false;

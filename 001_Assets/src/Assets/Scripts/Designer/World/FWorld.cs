@@ -706,7 +706,7 @@ public partial class FWorld : MonoBehaviour {
 		if (it.Score > 0)
 			item.AwardedScore = true;
 		FApp.HUD.PageGame.UpdateResources = true;
-		CheckObjectives(mainThreadOnly: true, trainOnly: true);
+		CheckObjectives(false, false, false);
 		item.TurnOnHitpointBar();
 		return true;
 	}
@@ -717,7 +717,7 @@ public partial class FWorld : MonoBehaviour {
 			return false;
 		mCollectTileTargets.Clear();
 		tile.GetItems(mCollectTileTargets, true, true);
-		int c = DoMatchCollect(mCollectTileTargets);
+		int c = DoMatchCollect(mCollectTileTargets, 1, true);
 		if (c == 0)
 			return false;	// wasn't able to collect for some reason
 		return true;

@@ -162,7 +162,7 @@ public class FPageGameOutOfTurns : FUIPage
             mTurnDetails = new FLabel("DimboBody", FLoc.Format("GameOverTurnsDetails", FPlayerData.TempRefillTurnsAmount));
             mTurnDetails.PointSize = 42;
             mTurnDetails.Color = FLoc.GetFontColor("DialogBG01.DefaultBody", FUtil.FromHex(Color, "BD742A"));
-            mTurnDetails.ClipAndWrap();
+            mTurnDetails.ClipAndWrap(true);
         }
 
         mTurnDetails.AddSimpleConstraintX(450, null, Sides.Center, Sides.Center);

@@ -116,7 +116,7 @@ public partial class FWorld : MonoBehaviour
 			}
 		}
 
-        FUnit unitOnTap = tappedTile.GetUnit( this.ControlPlayerID ); // Any unit will do.
+        FUnit unitOnTap = tappedTile.GetUnit( this.ControlPlayerID, true, FItemType.Classes.Any ); // Any unit will do.
 		
 		// Manual power
 		if ( unitOnTap != null && unitOnTap.Locked == false && unitOnTap.Stunned == false && unitOnTap.Type.HasPower( FPowerEntry.Modes.Manual ) == true )

@@ -655,7 +655,7 @@ public class FItem : IAnimTagResponder
 		mSelected = v;
 	}
 
-	public virtual void Select(bool v, UnityEngine.Color color, bool primary, bool force)
+	public virtual void Select(bool v, UnityEngine.Color color, bool primary, bool force = false)
 	{
 		if (mNode == null)
 		{

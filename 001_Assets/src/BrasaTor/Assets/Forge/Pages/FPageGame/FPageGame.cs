@@ -1746,7 +1746,7 @@ public class FPageGame : FUIPage {
         base.HandleRemovedFromStage();
         Futile.Screen.SignalOrientationChange -= HandleOrientationChange;
 
-        FApp.SoundManager.FadeOutAmbientBed();
+        FApp.SoundManager.FadeOutAmbientBed(0.25f);
     }
 
 
@@ -2869,7 +2869,7 @@ public class FPageGame : FUIPage {
         }
 
         if ( FApp.World != null && FUtil.Valid(FApp.World.Music) ) FApp.SoundManager.PlayMusic(FApp.World.Music, fadeInTime: 0.25f );
-        else FApp.SoundManager.PlayAmbientBed("AmbientTheme", startDelay: 0.25f );
+        else FApp.SoundManager.PlayAmbientBed("AmbientTheme", fadeInStartDelay: 0.25f );
 
         if (mTeachPanelText.OnStage) {
             mTeachPanelText.Text = string.Empty;
@@ -3276,7 +3276,7 @@ public class FPageGame : FUIPage {
         if (FUtil.Valid(endEffectName)) {
             FImpactEffect impactEffect = FImpactEffectManager.GetImpactEffect(endEffectName);
             if (impactEffect != null) {
-                FNode n = impactEffect.SpawnNode();
+                FNode n = impactEffect.SpawnNode(null);
                 if (n != null) {
                     n.Position = endScreenPosition;
                     AddChild(n);
@@ -3405,7 +3405,7 @@ public class FPageGame : FUIPage {
         } else {
             TeachingWildcardState = FWildcardTeachingStates.WildcardPanelStartedOpen;
         }
-        FApp.PlayerData.AddConsumable("Wildcard", 1);
+        FApp.PlayerData.AddConsumable("Wildcard", 1, true, true);
         FApp.PlayerData.TeachingWildcardReceived = true;
         FApp.PlayerData.Save();
 

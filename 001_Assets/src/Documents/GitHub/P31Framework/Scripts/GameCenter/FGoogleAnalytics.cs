@@ -13,7 +13,7 @@ public class FGoogleAnalytics
         mGAObject.CallStatic("GATrackView", screenName);
     }
 
-    public static void TrackEvent( string category, string action, string label, long val )
+    public static void TrackEvent( string category, string action, string label = "", long val = 0 )
     {
         mGAObject.CallStatic("GATrackEvent", category, action, label, val);
     }
