@@ -112,9 +112,7 @@ public class FSprite : FQuadNode
 			Position = new Vector2 (mExtents.xMin + mAnchorX * mExtents.width, mExtents.yMin + mAnchorY * mExtents.height);
 		}
 
-		for (int i = 0; i < mChildNodes.Count; ++i) {
-			mChildNodes [i].HandleResize ();
-		}
+		ResizeChildren ();
 	}
 
 	#region Drawing
