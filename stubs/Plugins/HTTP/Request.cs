@@ -1,9 +1,11 @@
 // Replacement for the UnityHTTP plug-in's HTTP.Request: hands on to System.Net.Http with a short timeout.
-// The answer comes back on the game's frame loop (a behaviour on a hidden GameObject); when the request
-// fails (no server is reachable from here) the callback still comes, with a response without text.
+// The request finishes on the game's frame loop (a behaviour on a hidden GameObject): isDone turns true,
+// then the callback runs. When no answer comes (no server is reachable from here), exception holds why,
+// and the response has status 0 and no body.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -15,6 +17,10 @@ namespace HTTP
 
 		string mMethod;
 		string mUri;
+		Action<Response> mCallback;
+		Task mTask;
+		Response mAnswer;
+		Exception mError;
 
 		public Request(string method, string uri)
 		{
@@ -22,38 +28,66 @@ namespace HTTP
 			mUri = uri;
 		}
 
-		public void Send(Action<Response> callback)
+		public Response response { get; private set; }
+		public Exception exception { get; private set; }
+		public bool isDone { get; private set; }
+
+		public void Send(Action<Response> callback = null)
 		{
-			Task<string> task = Fetch();
-			RequestRunner.Add(task, callback);
+			mCallback = callback;
+			mTask = Fetch();
+			RequestRunner.Add(this);
 		}
 
-		async Task<string> Fetch()
+		async Task Fetch()
 		{
-			using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(mMethod), mUri))
-			using (HttpResponseMessage response = await sClient.SendAsync(message).ConfigureAwait(false))
+			try
 			{
-				response.EnsureSuccessStatusCode();
-				return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+				using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(mMethod), mUri))
+				using (HttpResponseMessage answer = await sClient.SendAsync(message).ConfigureAwait(false))
+				{
+					mAnswer = new Response((int)answer.StatusCode, await answer.Content.ReadAsByteArrayAsync().ConfigureAwait(false));
+				}
 			}
+			catch (Exception e)
+			{
+				mError = e;
+			}
+		}
+
+		// On the frame loop: finishes the request once its answer or failure is in.
+		internal bool Finish()
+		{
+			if (!mTask.IsCompleted) return false;
+			response = mAnswer ?? new Response(0, null);
+			exception = mError;
+			isDone = true;
+			if (mCallback != null) mCallback(response);
+			return true;
 		}
 	}
 
 	public class Response
 	{
-		// The body; null when the request failed.
-		public string Text { get; private set; }
+		internal Response(int status, byte[] bytes)
+		{
+			this.status = status;
+			Bytes = bytes;
+		}
 
-		internal Response(string text) { Text = text; }
+		// The HTTP status code; 0 when no answer came.
+		public int status { get; private set; }
+		// The body; null when no answer came.
+		public byte[] Bytes { get; private set; }
+		public string Text { get { return Bytes == null ? null : Encoding.UTF8.GetString(Bytes); } }
 	}
 
-	// Hands finished requests to their callbacks, on the frame loop.
 	internal class RequestRunner : MonoBehaviour
 	{
 		static RequestRunner sInstance;
-		static List<KeyValuePair<Task<string>, Action<Response>>> sPending = new List<KeyValuePair<Task<string>, Action<Response>>>();
+		static List<Request> sPending = new List<Request>();
 
-		internal static void Add(Task<string> task, Action<Response> callback)
+		internal static void Add(Request request)
 		{
 			if (sInstance == null)
 			{
@@ -61,16 +95,21 @@ namespace HTTP
 				DontDestroyOnLoad(go);
 				sInstance = go.AddComponent<RequestRunner>();
 			}
-			sPending.Add(new KeyValuePair<Task<string>, Action<Response>>(task, callback));
+			sPending.Add(request);
 		}
 
 		void Update()
 		{
-			foreach (KeyValuePair<Task<string>, Action<Response>> p in sPending.ToArray())
+			foreach (Request request in sPending.ToArray())
+				if (request.Finish()) sPending.Remove(request);
+		}
+
+		void OnDestroy()
+		{
+			if (ReferenceEquals(sInstance, this))
 			{
-				if (!p.Key.IsCompleted) continue;
-				sPending.Remove(p);
-				if (p.Value != null) p.Value(new Response(p.Key.Status == TaskStatus.RanToCompletion ? p.Key.Result : null));
+				sInstance = null;
+				sPending.Clear();
 			}
 		}
 	}
