@@ -6,10 +6,10 @@ using UnityEngine;
 // children over earlier ones), which keeps the touch until release. Started by the first collider put on stage.
 public static class FTouchManager
 {
-	protected static List<FUICollider> mColliders = new List<FUICollider> ();
-	protected static Futile mSubscribedTo;
-	protected static FTouch mTouch;
-	protected static FUICollider mOwner;
+	static List<FUICollider> mColliders = new List<FUICollider> ();
+	static Futile mSubscribedTo;
+	static FTouch mTouch;
+	static FUICollider mOwner;
 
 	public static void AddCollider (FUICollider collider)
 	{
