@@ -42,6 +42,10 @@ public static class FTouchManager
 
 	static void HandleUpdate ()
 	{
+		if (Futile.Screen == null) {
+			return;
+		}
+
 		Vector2 position = ScreenToStage (Input.mousePosition);
 
 		if (Input.GetMouseButtonDown (0)) {

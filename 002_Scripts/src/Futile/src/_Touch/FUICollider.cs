@@ -75,9 +75,7 @@ public class FUICollider : FNode
 			SetSize (mExtents.width, mExtents.height);
 		}
 
-		for (int i = 0; i < mChildNodes.Count; ++i) {
-			mChildNodes[i].HandleResize ();
-		}
+		ResizeChildren ();
 	}
 
 	public override void HandleAddedToStage ()

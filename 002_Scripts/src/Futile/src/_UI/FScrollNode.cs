@@ -32,9 +32,6 @@ public class FScrollNode : FNode
 
 	public bool CanScrollY { get; set; }
 
-	// Children outside the view take no touches.
-	public bool ClipToExtents { get; set; }
-
 	public bool CanZoom { get; set; }
 
 	public float MinZoomScale { get; set; }
@@ -145,9 +142,7 @@ public class FScrollNode : FNode
 			}
 		}
 
-		for (int i = 0; i < mChildNodes.Count; ++i) {
-			mChildNodes[i].HandleResize ();
-		}
+		ResizeChildren ();
 	}
 
 	#region Touch

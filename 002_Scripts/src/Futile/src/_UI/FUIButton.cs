@@ -96,6 +96,7 @@ public class FUIButton : FNode
 		get { return Size.x; }
 		set {
 			mSize.x = value;
+			base.Width = value;
 			UpdateSize ();
 		}
 	}
@@ -104,6 +105,7 @@ public class FUIButton : FNode
 		get { return Size.y; }
 		set {
 			mSize.y = value;
+			base.Height = value;
 			UpdateSize ();
 		}
 	}
@@ -288,9 +290,7 @@ public class FUIButton : FNode
 		}
 		UpdateSize ();
 
-		for (int i = 0; i < mChildNodes.Count; ++i) {
-			mChildNodes[i].HandleResize ();
-		}
+		ResizeChildren ();
 	}
 
 	#endregion
