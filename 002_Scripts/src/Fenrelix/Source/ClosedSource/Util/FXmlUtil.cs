@@ -22,6 +22,12 @@ public static class FXmlUtil
         return (attrib != null) ? attrib.Value : defaultValue;
     }
 
+    // The attribute parsed as T, or T's default when it is missing or does not parse.
+    public static T GetAttrib<T>(this XmlElement element, string name)
+    {
+        return element.GetAttrib(name, default(T));
+    }
+
     // Typed by the default: the parsed attribute, or the default when it is missing or does not parse.
     public static T GetAttrib<T>(this XmlElement element, string name, T defaultValue)
     {
