@@ -427,13 +427,13 @@ namespace UnityEngine
 				// As in Unity, an exception ends the coroutine and is logged.
 				try { more = e.MoveNext(); }
 				catch (Exception ex) { Debug.LogException(ex); break; }
+				if (mDone) return;
 				if (!more)
 				{
 					mStack.Pop();
 					continue;
 				}
 				object y = e.Current;
-				if (mDone) return;
 				if (y is IEnumerator) { mStack.Push((IEnumerator)y); continue; }
 				if (y is WaitForSeconds) mResumeTime = Time.time + ((WaitForSeconds)y).mSeconds;
 				else if (y is WaitForEndOfFrame) mEndOfFrame = true;

@@ -32,6 +32,7 @@ namespace UnityEngine
 		// Nothing is on screen to read: the pixels stay as they are.
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void Apply() { }
+		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		// Not a real PNG: a tiny header with the size, enough for LoadImage to read back.
 		public byte[] EncodeToPNG()
 		{

@@ -241,6 +241,13 @@ public class GoTweenConfig
 		mOnComplete.Add(onComplete);
 		return this;
 	}
+
+	// The game also hands over plain methods, such as a node's RemoveFromContainer.
+	public GoTweenConfig onComplete(Action onComplete)
+	{
+		mOnComplete.Add(tween => onComplete());
+		return this;
+	}
 }
 
 // Tweens placed on one timeline, each started at its own time.
