@@ -105,6 +105,9 @@ public static class FTouchManager
 			}
 
 			List<int> order = DrawOrder (collider);
+			if (order[0] < 0) {
+				continue; // its stage is not one of Futile's
+			}
 			if (best == null || CompareOrder (order, bestOrder) > 0) {
 				best = collider;
 				bestOrder = order;

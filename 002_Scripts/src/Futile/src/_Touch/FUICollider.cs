@@ -5,6 +5,9 @@ using UnityEngine;
 // to the topmost visible collider under it; that collider keeps the touch until it is released or cancelled.
 public class FUICollider : FNode
 {
+	// The activation distance of a collider that sets none but sits in a scroll node (or has a parent container).
+	public const float cDefaultContainerActivationDistance = 40.0f;
+
 	protected Vector2 mSize;
 	protected FUICollider mParentContainerCollider;
 
@@ -46,7 +49,7 @@ public class FUICollider : FNode
 		mParentContainerCollider = collider;
 	}
 
-	// The collider set above, else the collider of the scroll node this one sits in.
+	// The collider set above, else the collider of the scroll node this one sits in (none for a scroll node's own).
 	public FUICollider ParentContainerCollider {
 		get {
 			if (mParentContainerCollider != null) {
@@ -54,11 +57,21 @@ public class FUICollider : FNode
 			}
 			for (FNode node = Container; node != null; node = node.Container) {
 				FScrollNode scroll = node as FScrollNode;
-				if (scroll != null && scroll.Collider != null && scroll.Collider != this) {
-					return scroll.Collider;
+				if (scroll != null && scroll.Collider != null) {
+					return scroll.Collider != this ? scroll.Collider : null;
 				}
 			}
 			return null;
+		}
+	}
+
+	// The distance set, else the default when there is a parent container to hand the drag to; 0: none.
+	protected float ActivationDistance {
+		get {
+			if (ReleaseActivationDistance > 0) {
+				return ReleaseActivationDistance;
+			}
+			return ParentContainerCollider != null ? cDefaultContainerActivationDistance : 0;
 		}
 	}
 
@@ -102,7 +115,8 @@ public class FUICollider : FNode
 	// Returns the collider that owns the touch afterwards: this one, the parent container it was handed to, or null.
 	internal FUICollider TouchMove (FTouch touch)
 	{
-		if (ReleaseActivationDistance > 0 && (touch.Position - touch.StartPosition).magnitude > ReleaseActivationDistance) {
+		float distance = ActivationDistance;
+		if (distance > 0 && (touch.Position - touch.StartPosition).magnitude > distance) {
 			TouchCancel (touch);
 
 			FUICollider container = ParentContainerCollider;
@@ -122,7 +136,7 @@ public class FUICollider : FNode
 
 	internal void TouchRelease (FTouch touch)
 	{
-		if (ReleaseActivationDistance > 0 && !ContainsPoint (touch.Position)) {
+		if (ActivationDistance > 0 && !ContainsPoint (touch.Position)) {
 			TouchCancel (touch);
 			return;
 		}

@@ -264,9 +264,15 @@ public class FUIButton : FNode
 	}
 
 	// Background and border follow the button's size unless given their own; the collider always does.
+	// Without constraints the button's size is its extents, for the label's constraints to measure.
 	protected void UpdateSize ()
 	{
 		Vector2 size = Size;
+
+		if (!HasConstraints () && size.x > 0 && size.y > 0) {
+			mExtents = new Rect (mPosition.x - size.x * 0.5f, mPosition.y - size.y * 0.5f, size.x, size.y);
+			mHasExtents = true;
+		}
 
 		if (mBackgroundSize.x <= 0 && mSize.x > 0 && mSize.y > 0) {
 			if (mBackground != null) {
