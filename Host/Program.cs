@@ -27,30 +27,41 @@ public static class Program
 			}
 		}
 
+		Start (mode, map);
+		string line;
+		while ((line = commands.ReadLine ()) != null) {
+			if (line.Trim ().Length == 0) continue;
+			Console.WriteLine ("> " + line.Trim ());
+			if (!Run (line) || EngineLoop.QuitRequested) break;
+		}
+		return 0;
+	}
+
+	// What Unity does with the first scene: the screen, the scene's two objects, then frames.
+	public static void Start (FBootstrap.StartModes mode, string map)
+	{
 		Screen.SetResolution (768, 1024, false);
 		new GameObject ("AppInit").AddComponent<FAppInit> ();
 		FBootstrap bootstrap = new GameObject ("Bootstrap").AddComponent<FBootstrap> ();
 		bootstrap.StartMode = mode;
 		bootstrap.MapFilename = map;
 		Frames (cSettleFrames);
+	}
 
-		string line;
-		while ((line = commands.ReadLine ()) != null) {
-			string[] words = line.Trim ().Split (new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0) continue;
-			Console.WriteLine ("> " + line.Trim ());
-			switch (words[0]) {
-			case "frames": Frames (int.Parse (words[1])); break;
-			case "tap": Tap (words); break;
-			case "drag": Drag (Float (words[1]), Float (words[2]), Float (words[3]), Float (words[4])); break;
-			case "back": Input.SetKeyUp (KeyCode.Escape); Frames (cSettleFrames); break;
-			case "screen": PrintScreen (); break;
-			case "quit": EngineLoop.Quit (); return 0;
-			default: Console.WriteLine ("unknown command: " + words[0]); break;
-			}
-			if (EngineLoop.QuitRequested) return 0;
+	// Runs one command; false once it is quit.
+	public static bool Run (string line)
+	{
+		string[] words = line.Trim ().Split (new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		switch (words[0]) {
+		case "frames": Frames (int.Parse (words[1])); break;
+		case "tap": Tap (words); break;
+		case "drag": Drag (Float (words[1]), Float (words[2]), Float (words[3]), Float (words[4])); break;
+		case "back": Input.SetKeyUp (KeyCode.Escape); Frames (cSettleFrames); break;
+		case "screen": PrintScreen (); break;
+		case "quit": EngineLoop.Quit (); return false;
+		default: Console.WriteLine ("unknown command: " + words[0]); break;
 		}
-		return 0;
+		return true;
 	}
 
 	static float Float (string s)
@@ -102,7 +113,7 @@ public static class Program
 	static readonly string[] sStageNames = { "World", "UI", "Debug" };
 
 	// The visible node of that name, or the button whose label shows that text; the topmost one wins.
-	static FNode Find (string name)
+	public static FNode Find (string name)
 	{
 		FNode found = null;
 		foreach (string stageName in sStageNames) {

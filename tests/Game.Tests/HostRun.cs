@@ -1,0 +1,24 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+// Runs the game as a player does: the Host in its own process (the game's statics live once per process),
+// with a fresh data folder, the given start mode and commands; returns what it printed.
+public static class HostRun
+{
+	public static string Play (string startMode, params string[] commands)
+	{
+		string dataDir = Path.Combine (Path.GetTempPath (), "game-test-" + Guid.NewGuid ().ToString ("N"));
+		ProcessStartInfo info = new ProcessStartInfo ("dotnet", "\"" + Path.Combine (AppContext.BaseDirectory, "Host.dll") + "\" " + startMode);
+		info.RedirectStandardInput = true;
+		info.RedirectStandardOutput = true;
+		info.Environment["GAME_DATA_DIR"] = dataDir;
+		using (Process host = Process.Start (info)) {
+			host.StandardInput.WriteLine (string.Join ("\n", commands));
+			host.StandardInput.WriteLine ("quit");
+			string output = host.StandardOutput.ReadToEnd ();
+			host.WaitForExit ();
+			return output;
+		}
+	}
+}
