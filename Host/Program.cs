@@ -133,8 +133,15 @@ public static class Program
 		return found;
 	}
 
+	// The board's item visuals are unnamed nodes: the screen names them by their item's type and tile.
+	static readonly System.Collections.Generic.Dictionary<FNode, FItem> sItemNodes = new System.Collections.Generic.Dictionary<FNode, FItem> ();
+
 	static void PrintScreen ()
 	{
+		sItemNodes.Clear ();
+		if (FApp.World != null && FApp.World.Items != null) {
+			foreach (FItem item in FApp.World.Items) if (item.Node != null) sItemNodes[item.Node] = item;
+		}
 		foreach (string stageName in sStageNames) {
 			FStage stage = Futile.GetStage (stageName);
 			if (stage != null) Print (stage, 0);
@@ -146,8 +153,11 @@ public static class Program
 		if (!node.Visible) return;
 		Vector2 at = node.LocalToStage (Vector2.zero);
 		FLabel label = node as FLabel;
+		FItem item;
+		string text = label != null ? " '" + label.Text + "'" : "";
+		if (sItemNodes.TryGetValue (node, out item)) text = " item " + item.Type.Name + " at " + item.GetPositionAsPoint ().x + "," + item.GetPositionAsPoint ().y;
 		Console.WriteLine ("{0}{1} \"{2}\"{3} ({4:0}, {5:0})", new string (' ', depth * 2), node.GetType ().Name, node.Name,
-		                   label != null ? " '" + label.Text + "'" : "", at.x, at.y);
+		                   text, at.x, at.y);
 		for (int i = 0; i < node.ChildCount; i++) Print (node.GetChildAt (i), depth + 1);
 	}
 }

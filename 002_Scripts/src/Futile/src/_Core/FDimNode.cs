@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-// A node with a size of its own (set explicitly, or by its constraints).
+// A node with a size of its own (set explicitly, or by its constraints): its children lay out within that size.
 public class FDimNode : FNode
 {
 	protected float mWidth;
@@ -14,12 +14,12 @@ public class FDimNode : FNode
 
 	public override float Width {
 		get { return mWidth; }
-		set { mWidth = value; base.Width = value; }
+		set { mWidth = value; base.Width = value; mHasExtents = true; }
 	}
 
 	public override float Height {
 		get { return mHeight; }
-		set { mHeight = value; base.Height = value; }
+		set { mHeight = value; base.Height = value; mHasExtents = true; }
 	}
 
 	public override void HandleResize ()
