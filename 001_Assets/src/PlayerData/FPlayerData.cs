@@ -1303,7 +1303,7 @@ public class FPlayerData
         int starCount = li.Stars;
         if( newStars < 0 )
         {
-            newStars = level.ComputeStarCountForScore( score );
+            newStars = level.ComputeStarCountForScore( score, false );
         }
 
         if( newStars > starCount )

@@ -21,10 +21,11 @@ public class FPoint2
 		y = p.y;
 	}
 
+	// The tile holding a world position (an item on tile (x, y) stands at (x + 0.5, y + 0.5)).
 	public FPoint2 (Vector3 v)
 	{
-		x = Mathf.RoundToInt (v.x);
-		y = Mathf.RoundToInt (v.y);
+		x = Mathf.FloorToInt (v.x);
+		y = Mathf.FloorToInt (v.y);
 	}
 
 	public Vector3 ToVector3 (float z = 0)

@@ -560,7 +560,7 @@ public partial class FWorld : MonoBehaviour
         {
             if (selectedLevel != null)
             {
-                amountOfStars = selectedLevel.ComputeStarCountForScore(ControlPlayer.Score);
+                amountOfStars = selectedLevel.ComputeStarCountForScore(ControlPlayer.Score, false);
             }
             if (ControlPlayer.Score > FApp.PlayerData.GetLevelScore(mName)) {
                 newStarScore = FApp.PlayerData.SetLevelScore(mName, ControlPlayer.Score, -1);
