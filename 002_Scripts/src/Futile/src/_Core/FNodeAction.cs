@@ -186,10 +186,11 @@ public class FNodeActionSpawn : FNodeActionSequence
 		return allDone ? leftOver : -1;
 	}
 
+	// Also when stopped before it began (inside a sequence that had not reached it): what was not done is stopped.
 	protected internal override void HandleStopped ()
 	{
 		for (int i = 0; i < mActions.Count; ++i) {
-			if (!mDone[i]) mActions[i].HandleStopped ();
+			if (i >= mDone.Count || !mDone[i]) mActions[i].HandleStopped ();
 		}
 	}
 }
