@@ -1,6 +1,10 @@
+using System;
+using System.IO;
+using System.Threading;
 using Xunit;
 
-// The game's own rules that rest on the plug-in replacements: FRandom's repeatable sequences (MersenneTwister).
+// The game's own rules that rest on the plug-in replacements: FRandom's repeatable sequences
+// (MersenneTwister) and FSaveFile's compressed, obfuscated, signed saves (the LZMA coder).
 public class PluginRulesTests
 {
 	[Fact]
@@ -44,5 +48,62 @@ public class PluginRulesTests
 			Assert.InRange(random.RangeDouble(-5.0, 5.0), -5.0, 5.0);
 		}
 		Assert.True(sawMin && sawMax);
+	}
+
+	static void SaveAndWait(FSaveFile file, string text)
+	{
+		file.Save(text);
+		while (file.SaveInProgess) Thread.Sleep(5);
+	}
+
+	[Fact]
+	public void SaveFileReadsBackWhatItWroteAndKeepsTheLatest()
+	{
+		string name = "PluginRules_" + Guid.NewGuid().ToString("N");
+		FSaveFile file = new FSaveFile(name, true, true, false);
+		SaveAndWait(file, "<PlayerData lives=\"3\" />");
+		SaveAndWait(file, "<PlayerData lives=\"5\" />");
+
+		bool badHash = false;
+		Action onBadHash = () => badHash = true;
+		FSaveFile.BadHashEvent += onBadHash;
+		try
+		{
+			FSaveFile loaded = new FSaveFile(name, true, true, false);
+			Assert.True(loaded.Load());
+			Assert.Equal("<PlayerData lives=\"5\" />", loaded.DataAsUTF8String);
+			Assert.False(badHash);
+			loaded.Delete();
+		}
+		finally
+		{
+			FSaveFile.BadHashEvent -= onBadHash;
+		}
+	}
+
+	[Fact]
+	public void SaveFileStoresNoPlainTextAndFlagsASignatureMadeWithAnotherSalt()
+	{
+		string name = "PluginRules_" + Guid.NewGuid().ToString("N");
+		FSaveFile file = new FSaveFile(name, true, true, false);
+		SaveAndWait(file, "secret level progress");
+
+		string[] bins = Directory.GetFiles(FSaveFile.PersistentDataPath, name + "*.bin");
+		Assert.Single(bins);
+		Assert.DoesNotContain("secret", File.ReadAllText(bins[0]));
+
+		bool badHash = false;
+		Action onBadHash = () => badHash = true;
+		FSaveFile.BadHashEvent += onBadHash;
+		try
+		{
+			Assert.True(new FSaveFile(name, true, true, false, true, "another salt").Load());
+			Assert.True(badHash);
+		}
+		finally
+		{
+			FSaveFile.BadHashEvent -= onBadHash;
+			file.Delete();
+		}
 	}
 }
