@@ -34,7 +34,7 @@ public static class FTouchManager
 	}
 
 	// Unity's screen position (pixels, origin bottom-left) in stage coordinates (origin at the centre, y up).
-	public static Vector2 ScreenToStage (Vector3 screenPosition)
+	static Vector2 ScreenToStage (Vector3 screenPosition)
 	{
 		return new Vector2 ((screenPosition.x / Screen.width - 0.5f) * Futile.Screen.Width,
 		                    (screenPosition.y / Screen.height - 0.5f) * Futile.Screen.Height);
