@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using System.Xml;
+using UnityEngine;
+using Xunit;
+
+// The game's rules as it plays them: the app is started as the bootstrap does, then a level of the
+// campaign is loaded and played through the game's own calls. The game's statics are shared, so these
+// run alone.
+[CollectionDefinition("GameRules", DisableParallelization = true)]
+public class GameRulesCollection { }
+
+[Collection("GameRules")]
+public class GameRulesTests
+{
+	static XmlElement Xml(string text)
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml(text);
+		return doc.DocumentElement;
+	}
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++) EngineLoop.Step();
+	}
+
+	static FWorld LoadLevel(string map, int seed)
+	{
+		FApp.Init();
+		Frames(2);
+		FWorld.SetBaseRandomSeed(seed);
+		FWorld.SetRandomKeyForLevel(seed);
+		FApp.HUD.LoadLevel(map);
+		Frames(3);
+		return FApp.World;
+	}
+
+	static List<string> Board(FWorld world)
+	{
+		List<string> items = new List<string>();
+		for (int y = 0; y < world.TileMap.Size.y; y++)
+			for (int x = 0; x < world.TileMap.Size.x; x++)
+			{
+				FItem item = world.TileMap.GetTile(x, y).GetItem();
+				items.Add(item == null ? "-" : item.Type.Name);
+			}
+		return items;
+	}
+
+	[Fact]
+	public void BoardFillRollsTheLootTableFromTheLevelSeed()
+	{
+		List<string> first = Board(LoadLevel("Level001", 77));
+		List<string> again = Board(LoadLevel("Level001", 77));
+		List<string> other = Board(LoadLevel("Level001", 78));
+
+		Assert.Equal(FApp.World.TileMap.Size.x * FApp.World.TileMap.Size.y, first.Count);
+		Assert.Equal(first, again);
+		Assert.NotEqual(first, other);
+
+		// every item placed is one the level's start loot table rolls
+		HashSet<string> rolled = new HashSet<string>();
+		List<FItemType> roll = new List<FItemType>();
+		FRandom random = new FRandom(1);
+		for (int i = 0; i < 200; i++) FApp.LootTableManager.GetLootTable(FApp.World.StartLootTable).Evaluate(FApp.World.ControlPlayer, roll, random);
+		roll.ForEach(t => rolled.Add(t.Name));
+		Assert.All(first, name => Assert.Contains(name, rolled));
+	}
+
+	[Fact]
+	public void ObjectiveProgressesWithTheCollectedResourceAndWinsWhenComplete()
+	{
+		FWorld world = LoadLevel("Level001", 5);
+		FObjective objective = Assert.Single(world.Objectives);
+		Assert.True(objective.Active);
+		Assert.Equal(FObjective.Types.Resource, objective.Type);
+		int goal = objective.Count;
+
+		world.ControlPlayer.AdjustResourceAmount(objective.Target, goal - 3);
+		world.CheckObjectives(false, false);
+		Assert.Equal((goal - 3) / (float)goal, objective.Progress, 3);
+		Assert.Equal("3", objective.GetNumberProgressString());
+		Assert.False(objective.Completed);
+		Assert.False(world.QueuedOver);
+
+		world.ControlPlayer.AdjustResourceAmount(objective.Target, 3);
+		world.CheckObjectives(false, false);
+		Assert.True(objective.Completed);
+		Assert.Equal(1.0f, objective.Progress);
+		Assert.Equal(FWorld.OverStates.Win, world.QueueFinishState);
+	}
+
+	[Fact]
+	public void TriggersFireOnTheirRoundAndCompleteAtTheirLimit()
+	{
+		FWorld world = LoadLevel("Level001", 5);
+		FTriggerManager triggers = FTriggerManager.CreateFromXml(Xml(
+			"<Triggers><ResourceGrant Name='Gift' Resource='Turns' Amount='3'/>" +
+			"<MinimumMatchCount Name='Fours' Count='4' MinimumRound='3'/></Triggers>"));
+		Frames(120);
+		Assert.True(world.ControlPlayer.OnTurn);
+		int turns = world.ControlPlayer.GetResourceAmount("Turns");
+
+		triggers.Update(Time.deltaTime);
+		triggers.Update(Time.deltaTime);
+		Assert.Equal(turns + 3, world.ControlPlayer.GetResourceAmount("Turns"));
+		Assert.True(triggers.GetTrigger("Gift").Complete);
+		Assert.Equal(3, world.MinimumMatchCount);
+
+		world.NumberRounds = 3;
+		triggers.Update(Time.deltaTime);
+		Assert.Equal(4, world.MinimumMatchCount);
+		Assert.True(triggers.GetTrigger("Fours").Complete);
+	}
+
+	[Fact]
+	public void BoughtUpgradeRaisesItsItemTypeOnce()
+	{
+		FApp.Init();
+		FUpgradeManager.LoadXml(Xml(
+			"<Upgrades><Upgrade Name='TestToughChieftain' Cost='0' StartsUnlocked='true'>" +
+			"<Effect Type='ItemTypeProperty' Op='Add' Property='MaximumHitpoints' ValueInt='2' TargetType='Chieftain'/></Upgrade></Upgrades>"));
+		FUpgrade upgrade = FUpgradeManager.GetUpgrade("TestToughChieftain");
+		int before = FApp.ItemTypeManager.GetDefaultType("Chieftain").MaximumHitpoints;
+
+		Assert.True(upgrade.Purchase(true));
+		FUpgradeManager.ApplyOwnedUpgrades();
+		Assert.True(upgrade.IsOwned());
+		Assert.Equal(before + 2, FApp.ItemTypeManager.GetDefaultType("Chieftain").MaximumHitpoints);
+
+		FApp.ResetUpgradeableData();
+		FUpgradeManager.ApplyOwnedUpgrades();
+		Assert.Equal(before + 2, FApp.ItemTypeManager.GetDefaultType("Chieftain").MaximumHitpoints);
+	}
+}
