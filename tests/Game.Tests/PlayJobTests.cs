@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Playing the match-3 game as a player does, through the Host: the map, a level's start, swaps, winning,
+// losing, the pause page, an age-up, the in-game consumables and the lives. The board is random, so the
+// moves are chosen from what `screen` shows, one at a time (HostSession).
+public class PlayJobTests
+{
+	static readonly string[] sFood = { "Berries", "Meat" };
+	static readonly string[] sMatchable = { "Berries", "Meat", "Log", "Rock", "Nugget" };
+
+	#region Reading the screen
+
+	// What each `screen` command printed, in order.
+	static List<string> Screens (string output)
+	{
+		return output.Split (new[] { "> screen\n" }, StringSplitOptions.None).Skip (1)
+			.Select (s => s.Split (new[] { "\n> " }, StringSplitOptions.None)[0]).ToList ();
+	}
+
+	// The lines of the named node and of everything under it.
+	static string Node (string screen, string name)
+	{
+		string[] lines = screen.Split ('\n');
+		int i = Array.FindIndex (lines, l => l.Contains ("\"" + name + "\""));
+		if (i < 0) return string.Empty;
+		int depth = lines[i].Length - lines[i].TrimStart ().Length;
+		int end = i + 1;
+		while (end < lines.Length && lines[end].Length - lines[end].TrimStart ().Length > depth) end++;
+		return string.Join ("\n", lines, i, end - i);
+	}
+
+	// The first number a label shows under the named node.
+	static int Number (string screen, string name)
+	{
+		return int.Parse (Regex.Match (Node (screen, name), "'(\\d+)'").Groups[1].Value);
+	}
+
+	static Dictionary<(int, int), (string type, int x, int y)> Board (string screen)
+	{
+		Dictionary<(int, int), (string, int, int)> board = new Dictionary<(int, int), (string, int, int)> ();
+		foreach (Match m in Regex.Matches (screen, "item (\\S+) at (\\d+),(\\d+) \\((-?\\d+), (-?\\d+)\\)"))
+			board[(int.Parse (m.Groups[2].Value), int.Parse (m.Groups[3].Value))] =
+				(m.Groups[1].Value, int.Parse (m.Groups[4].Value), int.Parse (m.Groups[5].Value));
+		return board;
+	}
+
+	#endregion
+
+	#region Choosing a move
+
+	static int Run (Dictionary<(int, int), (string type, int x, int y)> board, (int x, int y) p, int dx, int dy)
+	{
+		string type = board[p].type;
+		int n = 1;
+		foreach (int sign in new[] { 1, -1 })
+			for (int i = 1; board.TryGetValue ((p.x + sign * dx * i, p.y + sign * dy * i), out var o) && o.type == type; i++) n++;
+		return n;
+	}
+
+	// A swap of two neighbours that lines up three or more, as the drag command for it, and the types it matches:
+	// the first found scanning from the top row or from the bottom one; one that matches a wanted type, none to avoid.
+	static (string drag, string[] matched) FindSwap (string screen, string[] want, string[] avoid, bool fromTop)
+	{
+		var board = Board (screen);
+		foreach (var p in board.Keys.OrderBy (k => fromTop ? -k.Item2 : k.Item2).ThenBy (k => k.Item1)) {
+			foreach (var q in new[] { (p.Item1 + 1, p.Item2), (p.Item1, p.Item2 + 1) }) {
+				if (!board.ContainsKey (q) || !sMatchable.Contains (board[p].type) || !sMatchable.Contains (board[q].type)) continue;
+				var swapped = new Dictionary<(int, int), (string type, int x, int y)> (board);
+				swapped[p] = board[q];
+				swapped[q] = board[p];
+				string[] matched = new[] { p, q }.Where (t => Run (swapped, t, 1, 0) >= 3 || Run (swapped, t, 0, 1) >= 3)
+					.Select (t => swapped[t].type).Distinct ().ToArray ();
+				if (matched.Length == 0 || (want != null && !matched.Intersect (want).Any ()) || (avoid != null && matched.Intersect (avoid).Any ())) continue;
+				return ("drag " + board[p].x + " " + board[p].y + " " + board[q].x + " " + board[q].y, matched);
+			}
+		}
+		return (null, null);
+	}
+
+	// Moves until the screen shows what is waited for; returns that screen.
+	static string PlayUntil (HostSession game, Func<string, bool> done, string[] want, string[] avoid, bool fromTop)
+	{
+		for (int move = 0; move < 60; move++) {
+			string screen = game.Do ("screen");
+			if (done (screen)) return screen;
+			string drag = FindSwap (screen, want, avoid, fromTop).drag ?? FindSwap (screen, null, null, fromTop).drag;
+			game.Do (drag ?? "frames 60");
+			game.Do ("frames 60");
+		}
+		return game.Do ("screen");
+	}
+
+	#endregion
+
+	[Fact]
+	public void TheCampaignMapShowsTheCurrentLevelAndLevelOneStarts ()
+	{
+		List<string> screens = Screens (HostRun.Play ("MainMenu", "tap Campaign", "screen", "tap MapLevelButtonLevel001", "screen",
+		                                              "tap Play", "screen", "tap Play!", "screen"));
+		Match button = Regex.Match (screens[0], "FMapLevelGridButton \"MapLevelButtonLevel001\" \\((-?\\d+), (-?\\d+)\\)");
+		Assert.Contains ("FPageMetaMap \"MetaMap\"", screens[0]);
+		Assert.InRange (int.Parse (button.Groups[1].Value), -384, 384);
+		Assert.InRange (int.Parse (button.Groups[2].Value), -512, 512);
+		Assert.Contains ("'Level 1: Berry Bushes'", screens[1]);
+		Assert.Contains ("FPageObjectives \"PageObjectives\"", screens[2]);
+		Assert.Contains ("FPageGame \"PageGame\"", screens[3]);
+		Assert.DoesNotContain ("FPageObjectives", screens[3]);
+		Assert.Equal (36, Board (screens[3]).Count);
+	}
+
+	[Fact]
+	public void TheGameStartModeOpensTheNamedMap ()
+	{
+		string screen = Screens (HostRun.Play ("Game Level002", "screen"))[0];
+		Assert.Contains ("FPageGame \"PageGame\"", screen);
+		Assert.Equal (12, Number (screen, "TurnPanel"));
+		Assert.Equal ("Hut", Board (screen)[(0, 0)].type);
+	}
+
+	[Fact]
+	public void ASwapThatLinesUpThreeClearsThemAndCounts ()
+	{
+		using (HostSession game = new HostSession ("Game Level001")) {
+			string before = game.Do ("screen");
+			var swap = FindSwap (before, sFood, null, true);
+			if (swap.drag == null) swap = FindSwap (before, null, null, true);
+			string output = game.Do (swap.drag) + game.Do ("frames 180");
+			string after = game.Do ("screen");
+
+			Assert.DoesNotContain ("Exception", output);
+			Assert.Equal (Number (before, "TurnPanel") - 1, Number (after, "TurnPanel"));
+			Assert.True (Number (after, "ScorePanel") > 0);
+			Assert.True (new[] { "FoodHolder", "WoodHolder", "StoneHolder", "GoldHolder" }.Sum (n => Number (after, n)) >= 3);
+			Assert.Equal (36, Board (after).Count);
+			if (swap.matched.Intersect (sFood).Any ()) Assert.True (Number (after, "ObjectiveIcon0Text") <= 12);
+		}
+	}
+
+	[Fact]
+	public void WinningLevelOneUnlocksLevelTwoAndSavesIt ()
+	{
+		string data;
+		using (HostSession game = new HostSession ("MainMenu")) {
+			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
+			string end = PlayUntil (game, s => s.Contains ("FPageGameOver") || s.Contains ("FPageGameOutOfTurns"), sFood, null, false);
+			Assert.Contains ("'Level Complete!'", end);
+
+			game.Do ("frames 60");
+			game.Do ("tap Continue");
+			string map = game.Do ("screen");
+			Assert.Contains ("FPageMetaMap", map);
+			Assert.Contains ("'2'", Node (map, "MapLevelButtonLevel002"));
+			Assert.DoesNotContain ("'3'", Node (map, "MapLevelButtonLevel003"));
+			Assert.Equal (3, Number (map, "MetaMapStarCountText"));
+			data = game.DataDir;
+		}
+		using (HostSession again = new HostSession ("MetaMap", data)) {
+			string map = again.Do ("screen");
+			Assert.Contains ("'2'", Node (map, "MapLevelButtonLevel002"));
+			Assert.Contains ("'Level 2: The Woods'", again.Do ("tap MapLevelButtonLevel002") + again.Do ("screen"));
+		}
+	}
+
+	[Fact]
+	public void RunningOutOfTurnsEndsOnTheLosePage ()
+	{
+		using (HostSession game = new HostSession ("Game Level002")) {
+			string end = PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns") || s.Contains ("FPageGameOver"), null, new[] { "Log", "Rock" }, true);
+			Assert.Contains ("'Out of turns'", end);
+			Assert.Equal (0, Number (end, "TurnPanel"));
+
+			game.Do ("tap Continue");
+			Assert.Contains ("FPageGameOutOfTurns", game.Do ("screen"));
+			game.Do ("tap Finish");
+			Assert.Contains ("'Level Failed'", game.Do ("screen"));
+			game.Do ("tap Continue");
+			Assert.Contains ("FPageMetaMap", game.Do ("screen"));
+		}
+	}
+
+	[Fact]
+	public void PauseResumesAndQuittingAfterAMoveCostsTheLifeTheLevelTook ()
+	{
+		using (HostSession game = new HostSession ("MainMenu")) {
+			game.Do ("tap Campaign");
+			Assert.Contains ("'5'", Node (game.Do ("screen"), "RefillLives"));
+			foreach (string tap in new[] { "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
+			game.Do (FindSwap (game.Do ("screen"), null, null, true).drag);
+
+			game.Do ("tap ButtonPause");
+			string paused = game.Do ("screen");
+			Assert.Contains ("FPagePause \"Pause\"", paused);
+			Assert.Contains ("'1. Berry Bushes'", paused);
+			game.Do ("tap Resume");
+			string resumed = game.Do ("screen");
+			Assert.DoesNotContain ("FPagePause", resumed);
+			Assert.Contains ("FPageGame \"PageGame\"", resumed);
+
+			game.Do ("tap ButtonPause");
+			game.Do ("tap MainMenu");
+			Assert.Contains ("'Quit level?'", game.Do ("screen"));
+			game.Do ("tap Yes");
+			string map = game.Do ("screen");
+			Assert.Contains ("FPageMetaMap", map);
+			Assert.DoesNotContain ("FPageGame", map);
+			Assert.Contains ("'4'", Node (map, "RefillLives"));
+			Assert.Contains ("'Next life in 30:00'", Node (map, "MetamapLifePanel"));
+		}
+	}
+
+	[Fact]
+	public void LevelThreeAgesUpAndOffersTheUnitsOfTheNewAge ()
+	{
+		using (HostSession game = new HostSession ("Game Level003")) {
+			string ageUp = PlayUntil (game, s => s.Contains ("FPageAgeUp2") || s.Contains ("FPageGameOver") || s.Contains ("FPageGameOutOfTurns"),
+			                          null, new[] { "Nugget" }, false);
+			Assert.Contains ("'New Age!'", ageUp);
+			Assert.Contains ("\"AgeUpEntryWarrior\"", ageUp);
+
+			game.Do ("tap AgeUpEntryVillager");
+			Assert.Contains ("'Already in your tribe.'", game.Do ("screen"));
+			game.Do ("tap AgeUpEntryWarrior");
+			Assert.Contains ("'Unlocked by level 3.'", game.Do ("screen"));
+			game.Do ("tap PageAgeUpCloseButton");
+			string screen = game.Do ("screen");
+			Assert.DoesNotContain ("FPageAgeUp2", screen);
+			Assert.NotNull (FindSwap (screen, null, null, true).drag);
+		}
+	}
+
+	[Fact]
+	public void TheConsumablesPanelOffersAPurchaseThatCannotGoThroughOffline ()
+	{
+		List<string> screens = Screens (HostRun.Play ("Game Level001", "tap ConsumableActivator", "screen", "tap ConsumableButton0", "screen",
+		                                              "tap BackButton", "screen"));
+		Assert.Contains ("\"ConsumableButton2\"", Node (screens[0], "DialogConsumables"));
+		Assert.Contains ("FPagePurchaseItem \"PurchaseItem\"", screens[1]);
+		Assert.Contains ("'Wildcards'", screens[1]);
+		Assert.Contains ("'The store cannot be reached.'", screens[1]);
+		Assert.DoesNotContain ("FPagePurchaseItem", screens[2]);
+		Assert.Equal (15, Number (screens[2], "TurnPanel"));
+	}
+}
