@@ -77,8 +77,11 @@ public static class Program
 	static void Tap (string[] words)
 	{
 		Vector2 at;
-		if (words.Length == 3) {
-			at = new Vector2 (Float (words[1]), Float (words[2]));
+		float x, y;
+		System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+		if (words.Length == 3 && float.TryParse (words[1], System.Globalization.NumberStyles.Float, invariant, out x) &&
+		    float.TryParse (words[2], System.Globalization.NumberStyles.Float, invariant, out y)) {
+			at = new Vector2 (x, y);
 		} else {
 			string name = string.Join (" ", words, 1, words.Length - 1);
 			FNode node = Find (name);

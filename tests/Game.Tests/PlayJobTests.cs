@@ -21,16 +21,28 @@ public class PlayJobTests
 			.Select (s => s.Split (new[] { "\n> " }, StringSplitOptions.None)[0]).ToList ();
 	}
 
-	// The lines of the named node and of everything under it.
-	static string Node (string screen, string name)
+	// The lines of each node of that name and of everything under it.
+	static IEnumerable<string> Nodes (string screen, string name)
 	{
 		string[] lines = screen.Split ('\n');
-		int i = Array.FindIndex (lines, l => l.Contains ("\"" + name + "\""));
-		if (i < 0) return string.Empty;
-		int depth = lines[i].Length - lines[i].TrimStart ().Length;
-		int end = i + 1;
-		while (end < lines.Length && lines[end].Length - lines[end].TrimStart ().Length > depth) end++;
-		return string.Join ("\n", lines, i, end - i);
+		for (int i = 0; i < lines.Length; i++) {
+			if (!lines[i].Contains ("\"" + name + "\"")) continue;
+			int depth = lines[i].Length - lines[i].TrimStart ().Length;
+			int end = i + 1;
+			while (end < lines.Length && lines[end].Length - lines[end].TrimStart ().Length > depth) end++;
+			yield return string.Join ("\n", lines, i, end - i);
+		}
+	}
+
+	static string Node (string screen, string name)
+	{
+		return Nodes (screen, name).FirstOrDefault () ?? string.Empty;
+	}
+
+	static string TapAt (string node)
+	{
+		Match m = Regex.Match (node, "\\((-?\\d+), (-?\\d+)\\)");
+		return "tap " + m.Groups[1].Value + " " + m.Groups[2].Value;
 	}
 
 	// The first number a label shows under the named node.
@@ -81,15 +93,27 @@ public class PlayJobTests
 		return (null, null);
 	}
 
-	// Moves until the screen shows what is waited for; returns that screen.
-	static string PlayUntil (HostSession game, Func<string, bool> done, string[] want, string[] avoid, bool fromTop)
+	// Moves until the screen shows what is waited for, and returns that screen. On the way it answers the
+	// shuffle dialog and the level's intro (picking an unlocked perk); a player out to lose or to reach an age retries a level won by chance.
+	static string PlayUntil (HostSession game, Func<string, bool> done, string[] want, string[] avoid, bool fromTop, bool retryWins = false)
 	{
-		for (int move = 0; move < 60; move++) {
+		for (int move = 0; move < 120; move++) {
 			string screen = game.Do ("screen");
 			if (done (screen)) return screen;
-			string drag = FindSwap (screen, want, avoid, fromTop).drag ?? FindSwap (screen, null, null, fromTop).drag;
-			game.Do (drag ?? "frames 60");
-			game.Do ("frames 60");
+			if (screen.Contains ("FPageOkDialog")) {
+				game.Do ("tap OK");
+			} else if (screen.Contains ("FPagePerks")) {
+				game.Do (TapAt (Nodes (screen, "TogglePerk").First (n => !n.Contains ("FSprite"))));
+				game.Do ("tap PagePerksNextButton");
+			} else if (screen.Contains ("FPageObjectives")) {
+				game.Do ("tap PageObjectivesNextButton");
+			} else if (retryWins && screen.Contains ("'Level Complete!'")) {
+				game.Do ("frames 60");
+				game.Do ("tap Retry");
+			} else {
+				game.Do (FindSwap (screen, want, avoid, fromTop).drag ?? FindSwap (screen, null, null, fromTop).drag ?? "frames 60");
+				game.Do ("frames 60");
+			}
 		}
 		return game.Do ("screen");
 	}
@@ -169,7 +193,7 @@ public class PlayJobTests
 	public void RunningOutOfTurnsEndsOnTheLosePage ()
 	{
 		using (HostSession game = new HostSession ("Game Level002")) {
-			string end = PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns") || s.Contains ("FPageGameOver"), null, new[] { "Log", "Rock" }, true);
+			string end = PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns"), null, new[] { "Log", "Rock" }, true, true);
 			Assert.Contains ("'Out of turns'", end);
 			Assert.Equal (0, Number (end, "TurnPanel"));
 
@@ -213,11 +237,20 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void LevelThreeAgesUpAndOffersTheUnitsOfTheNewAge ()
+	public void LevelThreeStartsWithAPerkPickAndAgesUpToOfferTheUnitsOfTheNewAge ()
 	{
 		using (HostSession game = new HostSession ("Game Level003")) {
-			string ageUp = PlayUntil (game, s => s.Contains ("FPageAgeUp2") || s.Contains ("FPageGameOver") || s.Contains ("FPageGameOutOfTurns"),
-			                          null, new[] { "Nugget" }, false);
+			foreach (string tap in new[] { "tap ButtonPause", "tap Restart", "tap Yes", "tap PageObjectivesNextButton" }) game.Do (tap);
+			string perks = game.Do ("screen");
+			Assert.Contains ("'Your first perk is free.'", perks);
+			game.Do ("tap PagePerksNextButton");
+			Assert.Contains ("'Pick a perk first.'", game.Do ("screen"));
+			game.Do ("tap Resource Boost");
+			game.Do ("tap Resource Boost");
+			game.Do ("tap PagePerksNextButton");
+			Assert.DoesNotContain ("FPagePerks", game.Do ("screen"));
+
+			string ageUp = PlayUntil (game, s => s.Contains ("FPageAgeUp2") || s.Contains ("FPageGameOutOfTurns"), null, new[] { "Nugget" }, false, true);
 			Assert.Contains ("'New Age!'", ageUp);
 			Assert.Contains ("\"AgeUpEntryWarrior\"", ageUp);
 
