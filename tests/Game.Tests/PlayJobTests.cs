@@ -94,7 +94,7 @@ public class PlayJobTests
 	}
 
 	// Moves until the screen shows what is waited for, and returns that screen. On the way it answers the
-	// shuffle dialog and the level's intro (picking an unlocked perk); a player out to lose or to reach an age retries a level won by chance.
+	// shuffle dialog, popups and the level's intro (picking an unlocked perk); a player out to lose or to reach an age retries a level won by chance.
 	static string PlayUntil (HostSession game, Func<string, bool> done, string[] want, string[] avoid, bool fromTop, bool retryWins = false)
 	{
 		for (int move = 0; move < 120; move++) {
@@ -102,8 +102,11 @@ public class PlayJobTests
 			if (done (screen)) return screen;
 			if (screen.Contains ("FPageOkDialog")) {
 				game.Do ("tap OK");
+			} else if (screen.Contains ("FUIPopup \"Popup\"")) {
+				game.Do ("tap Popup");
 			} else if (screen.Contains ("FPagePerks")) {
-				game.Do (TapAt (Nodes (screen, "TogglePerk").First (n => !n.Contains ("FSprite"))));
+				game.Do ("frames 60");
+				game.Do (TapAt (Nodes (screen, "TogglePerk").First (n => n.Contains ("FUIToggleButton") && !n.Contains ("FSprite"))));
 				game.Do ("tap PagePerksNextButton");
 			} else if (screen.Contains ("FPageObjectives")) {
 				game.Do ("tap PageObjectivesNextButton");
@@ -156,7 +159,7 @@ public class PlayJobTests
 			string after = game.Do ("screen");
 
 			Assert.DoesNotContain ("Exception", output);
-			Assert.Equal (Number (before, "TurnPanel") - 1, Number (after, "TurnPanel"));
+			Assert.True (Number (before, "TurnPanel") - 1 == Number (after, "TurnPanel"), swap.drag + "\n" + before + "\n" + output + "\n" + after);
 			Assert.True (Number (after, "ScorePanel") > 0);
 			Assert.True (new[] { "FoodHolder", "WoodHolder", "StoneHolder", "GoldHolder" }.Sum (n => Number (after, n)) >= 3);
 			Assert.Equal (36, Board (after).Count);
@@ -251,7 +254,7 @@ public class PlayJobTests
 			Assert.DoesNotContain ("FPagePerks", game.Do ("screen"));
 
 			string ageUp = PlayUntil (game, s => s.Contains ("FPageAgeUp2") || s.Contains ("FPageGameOutOfTurns"), null, new[] { "Nugget" }, false, true);
-			Assert.Contains ("'New Age!'", ageUp);
+			Assert.True (ageUp.Contains ("'New Age!'"), ageUp.Substring (ageUp.IndexOf ("FStage \"UI\"")));
 			Assert.Contains ("\"AgeUpEntryWarrior\"", ageUp);
 
 			game.Do ("tap AgeUpEntryVillager");
