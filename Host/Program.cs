@@ -77,8 +77,10 @@ public static class Program
 	static void Tap (string[] words)
 	{
 		Vector2 at;
-		if (words.Length == 3) {
-			at = new Vector2 (Float (words[1]), Float (words[2]));
+		float x, y;
+		if (words.Length == 3 && float.TryParse (words[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x)
+		    && float.TryParse (words[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y)) {
+			at = new Vector2 (x, y);
 		} else {
 			string name = string.Join (" ", words, 1, words.Length - 1);
 			FNode node = Find (name);

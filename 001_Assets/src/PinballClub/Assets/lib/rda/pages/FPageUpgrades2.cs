@@ -1720,7 +1720,7 @@ public class FPageUpgrades2 : FUIPage
 				FCategoryEntry2 e = mCategoryList.ListItems[i] as FCategoryEntry2;
 				if(e != null && e.Category == mCurrentUpgradeCategory)
 				{
-					e.Unselect();
+					e.Unselect(false);
 				}
 			}
 		}
