@@ -2,7 +2,7 @@
 // (FAppInit, and FBootstrap with its StartMode), then runs frames and reads one command a line
 // from standard input or from the file named on the command line:
 //   frames N | tap NAME | tap X Y | drag X1 Y1 X2 Y2 | back | screen | quit
-// Positions are stage coordinates, as `screen` prints them: origin at the screen centre, y up.
+// Positions are stage coordinates, as `screen` prints them: origin at the screen centre, y up; a sprite's line ends with its image.
 // Usage: dotnet run --project Host [MainMenu|MetaMap|Game MAPFILE] [COMMANDFILE]
 using System;
 using System.IO;
@@ -77,8 +77,11 @@ public static class Program
 	static void Tap (string[] words)
 	{
 		Vector2 at;
-		if (words.Length == 3) {
-			at = new Vector2 (Float (words[1]), Float (words[2]));
+		float x, y;
+		System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
+		if (words.Length == 3 && float.TryParse (words[1], System.Globalization.NumberStyles.Float, invariant, out x)
+		    && float.TryParse (words[2], System.Globalization.NumberStyles.Float, invariant, out y)) {
+			at = new Vector2 (x, y);
 		} else {
 			string name = string.Join (" ", words, 1, words.Length - 1);
 			FNode node = Find (name);
@@ -146,8 +149,10 @@ public static class Program
 		if (!node.Visible) return;
 		Vector2 at = node.LocalToStage (Vector2.zero);
 		FLabel label = node as FLabel;
-		Console.WriteLine ("{0}{1} \"{2}\"{3} ({4:0}, {5:0})", new string (' ', depth * 2), node.GetType ().Name, node.Name,
-		                   label != null ? " '" + label.Text + "'" : "", at.x, at.y);
+		FSprite sprite = node as FSprite;
+		Console.WriteLine ("{0}{1} \"{2}\"{3} ({4:0}, {5:0}){6}", new string (' ', depth * 2), node.GetType ().Name, node.Name,
+		                   label != null ? " '" + label.Text + "'" : "", at.x, at.y,
+		                   sprite != null && sprite.Element != null ? " " + sprite.Element.Name : "");
 		for (int i = 0; i < node.ChildCount; i++) Print (node.GetChildAt (i), depth + 1);
 	}
 }

@@ -18,7 +18,8 @@ using UnityEngine;
 ///     &lt;String Name="Misc.LevelName"&gt;Level: {0}&lt;/String&gt;      (Format's arguments go in {0}, {1}, ...)
 ///   &lt;/Strings&gt;
 ///
-/// A missing key shows the key itself (GetString, Format); GetStringOrNull and FormatOrNull give null.
+/// A missing key shows the key itself (GetString(key), Format); GetString(key, bool), GetStringOrNull and FormatOrNull
+/// give null, and their callers put their own text in its place (an episode's number, an item type's plain name).
 /// </summary>
 public static class FLoc
 {
@@ -171,20 +172,25 @@ public static class FLoc
 
   #region Strings
 
-  // The string for the key; when it is missing, null if nullIfMissing, else the key itself.
-  public static string GetString(string key, bool nullIfMissing = false)
+  // The string for the key, or the key itself when it is missing.
+  public static string GetString(string key)
   {
-    string value;
-    if (key != null && mStrings.TryGetValue(key, out value))
-    {
-      return value;
-    }
-    return nullIfMissing ? null : key;
+    return GetStringOrNull(key) ?? key;
+  }
+
+  // The string for the key, or null when it is missing: FPageSpecialOffer (true) and the loaders of episodes, item
+  // types, perks, ages and consumables (false) put their own text in its place. Only one language's strings are
+  // loaded (SetLocaleAndLanguage falls back to the default language's file as a whole), so either way there is no
+  // other table to fall back on.
+  public static string GetString(string key, bool fallback)
+  {
+    return GetStringOrNull(key);
   }
 
   public static string GetStringOrNull(string key)
   {
-    return GetString(key, true);
+    string value;
+    return (key != null && mStrings.TryGetValue(key, out value)) ? value : null;
   }
 
   public static string Format(string key, params object[] args)

@@ -7,7 +7,9 @@ using System.Collections.Generic;
 public class FFacebook
 {
 	protected static string mAppID = string.Empty;
-	protected static FFacebookFriend mUser = null;
+	// The player's own entry, ranked among the friends (FPageLeaderboards adds it to their list); it has a
+	// Facebook ID only while signed in.
+	protected static FFacebookFriend mUser = new FFacebookFriend( string.Empty, null, 0 );
 	protected static List<FFacebookFriend> mFriendScores = new List<FFacebookFriend>();
 	protected static Dictionary<string, FFacebookRequest> mRequests = new Dictionary<string, FFacebookRequest>();
 
@@ -21,7 +23,7 @@ public class FFacebook
 
 	public static bool IsLoggedIn()
 	{
-		return mUser != null;
+		return mUser.ID != null;
 	}
 
 	public static bool LoggingIn { get; protected set; }
@@ -33,7 +35,7 @@ public class FFacebook
 
 	public static string UserID
 	{
-		get { return ( mUser != null ) ? mUser.ID : null; }
+		get { return mUser.ID; }
 	}
 
 	// The URL scheme Facebook uses to hand links back to the app.
@@ -51,7 +53,7 @@ public class FFacebook
 
 	public static void Logout()
 	{
-		mUser = null;
+		mUser = new FFacebookFriend( string.Empty, null, 0 );
 		mFriendScores.Clear();
 		mRequests.Clear();
 		RaiseRequestsChanged();
