@@ -8,7 +8,17 @@ public static class HostRun
 {
 	public static string Play (string startMode, params string[] commands)
 	{
-		string dataDir = Path.Combine (Path.GetTempPath (), "game-test-" + Guid.NewGuid ().ToString ("N"));
+		return PlayIn (NewDataDir (), startMode, commands);
+	}
+
+	public static string NewDataDir ()
+	{
+		return Path.Combine (Path.GetTempPath (), "game-test-" + Guid.NewGuid ().ToString ("N"));
+	}
+
+	// The same in the data folder given: a second run there finds what the first one saved.
+	public static string PlayIn (string dataDir, string startMode, params string[] commands)
+	{
 		ProcessStartInfo info = new ProcessStartInfo ("dotnet", "\"" + Path.Combine (AppContext.BaseDirectory, "Host.dll") + "\" " + startMode);
 		info.RedirectStandardInput = true;
 		info.RedirectStandardOutput = true;
