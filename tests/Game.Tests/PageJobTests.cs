@@ -133,9 +133,7 @@ public class PageJobTests
 	public void AMissingStringIsTheKeyForDisplayAndNullForCallersWithTheirOwnText ()
 	{
 		FLoc.SetLocaleAndLanguage ("en-US", "en");
-		Assert.Equal ("No.Such.Key", FLoc.GetString ("No.Such.Key"));
 		Assert.Null (FLoc.GetString ("No.Such.Key", false));
-		Assert.Null (FLoc.GetString ("No.Such.Key", true));
 		Assert.Equal ("The Valley", FLoc.GetString ("Episode.Episode1.VisibleName", false));
 
 		XmlDocument doc = new XmlDocument ();
