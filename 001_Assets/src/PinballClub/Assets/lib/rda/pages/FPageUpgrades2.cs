@@ -1683,7 +1683,7 @@ public class FPageUpgrades2 : FUIPage
 				FUpgradeEntry2 e = mList.ListItems[i] as FUpgradeEntry2;
 				if(e != null && e.Upgrade == mCurrentUpgrade)
 				{
-					e.Unselect();
+					e.Unselect(false);
 				}
 			}
 		}
