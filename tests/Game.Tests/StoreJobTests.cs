@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+// The meta map's shop, played as a player does: the store, the upgrades, the lives, the consumables. A returning
+// player (gold, lives, consumables saved by earlier play) is the save the game itself writes, put in the data folder.
+public class StoreJobTests
+{
+	const string cSaveName = "PlayerData.xml";
+
+	// A data folder holding a saved player: the children given of the game's ComboSave, written as FSaveFile writes them.
+	static string SavedPlayer (string children)
+	{
+		string dataDir = HostRun.NewDataDir ();
+		Directory.CreateDirectory (dataDir);
+		FSaveFile save = new FSaveFile (Path.Combine (dataDir, cSaveName), true, true, false, true, cSaveName, cSaveName);
+		save.Save ("<ComboSave Version=\"1\"><LifeRegenTime>" + DateTime.UtcNow.ToString ("o") + "</LifeRegenTime>" + children + "</ComboSave>");
+		while (save.SaveInProgess) Thread.Sleep (5);
+		return dataDir;
+	}
+
+	// What the game saved last in that folder.
+	static string Saved (string dataDir)
+	{
+		FSaveFile save = new FSaveFile (Path.Combine (dataDir, cSaveName), true, true, false, true, cSaveName, cSaveName);
+		Assert.True (save.Load ());
+		return save.DataAsUTF8String;
+	}
+
+	// What each `screen` command printed, in order.
+	static List<string> Screens (string output)
+	{
+		List<string> screens = new List<string> ();
+		foreach (string part in output.Split ("\n> ")) {
+			if (part.StartsWith ("screen\n")) screens.Add (part);
+		}
+		return screens;
+	}
+
+	// The lines of the named node and its children.
+	static string Node (string screen, string name)
+	{
+		Match m = Regex.Match (screen, "( *)\\S+ \"" + name + "\"[^\n]*\n((\\1  [^\n]*\n)*)");
+		return m.Value;
+	}
+
+	[Fact]
+	public void TheStoreListsItsPacksAndAMoneyPackCannotBeBoughtOffline ()
+	{
+		string dataDir = SavedPlayer ("<Gold>2000</Gold>");
+		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap StoreButton", "screen", "tap Pouch of Gold", "screen",
+		                                "tap StoreItemButton", "screen", "back", "tap Starter Pack", "screen", "tap BackButton", "tap BackButton", "screen");
+		List<string> screens = Screens (output);
+		string store = Node (screens[0], "Store");
+		Assert.Contains ("'2,000'", store);
+		foreach (string pack in new[] { "'Bone Club'", "'Starter Pack'", "'Pouch of Gold'", "'Sack of Gold'", "'Chest of Gold'", "'Perks'" }) Assert.Contains (pack, store);
+		Assert.DoesNotContain ("'Wildcards'", store);
+
+		// A money pack: the store's prices never came (offline), so the buy button is off and says why; tapping it does nothing.
+		foreach (int i in new[] { 1, 2 }) {
+			string pack = Node (screens[i], "PurchaseItem");
+			Assert.Contains ("'Pouch of Gold'", pack);
+			Assert.Contains ("'1,000 gold'", pack);
+			Assert.Contains ("'The store cannot be reached.'", pack);
+			Assert.Contains ("'No connection'", pack);
+		}
+		Assert.Contains ("'A bone club and 2,500 gold'", Node (screens[3], "PurchaseItem"));
+
+		// Closed: back on the map, nothing granted, nothing spent.
+		Assert.DoesNotContain ("FPageStore", screens[4]);
+		Assert.Contains ("'2,000'", Node (screens[4], "MetamapLifePanel"));
+		Assert.Contains ("<Gold>2000</Gold>", Saved (dataDir));
+		Assert.Contains ("<NonConsumableIAPs />", Saved (dataDir));
+		Assert.DoesNotContain ("Exception", output);
+	}
+
+	[Fact]
+	public void AnUpgradeBoughtWithGoldAppliesAndLockedTooDearAndMoneyUpgradesAreRefused ()
+	{
+		string dataDir = SavedPlayer ("<Gold>700</Gold>");
+		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap UpgradesButton", "screen",
+		                                "tap UpgradeStartPower1", "tap UpgradeBuyButton", "screen",
+		                                "tap UpgradeExtraTurns1", "tap UpgradeBuyButton", "screen", "tap Yes", "screen",
+		                                "tap CategoryVillagerUpgrades", "tap UpgradeVillagerHealth1", "tap UpgradeBuyButton", "screen", "back",
+		                                "tap CategoryChieftainUpgrades", "tap UpgradeListTab1", "tap UpgradeWeapon01", "tap IAPUpgradeBuyButton", "screen",
+		                                "tap OK", "screen");
+		List<string> screens = Screens (output);
+		Assert.Contains ("FPageUpgrades2 \"PageUpgrades\"", screens[0]);
+		Assert.Contains ("'700'", screens[0]);
+		Assert.Contains ("'Chieftain'", screens[0]);
+		Assert.Contains ("\"UpgradeExtraTurns1\"", screens[0]);
+		Assert.DoesNotContain ("\"UpgradeExtraTurns2\"", screens[0]);
+
+		// Not unlocked yet: refused with the reason.
+		Assert.Contains ("'This item is locked.'", Node (screens[1], "Popup"));
+
+		// Affordable: asked, bought, paid; the next rank takes its place in the list.
+		Assert.Contains ("'Buy Extra Turn for 500 gold?'", screens[2]);
+		Assert.Contains ("'200'", screens[3]);
+		Assert.Contains ("\"UpgradeExtraTurns2\"", screens[3]);
+		Assert.DoesNotContain ("\"UpgradeExtraTurns1\"", screens[3]);
+
+		// The next category; too dear: the game offers gold instead, which cannot be bought offline.
+		Assert.Contains ("'Villagers'", screens[4]);
+		Assert.Contains ("'You have 200 gold; Tough Villagers costs 800.'", Node (screens[4], "PurchaseItem"));
+		Assert.Contains ("'No connection'", Node (screens[4], "PurchaseItem"));
+
+		// A money upgrade: the purchase goes to the store, which answers unpaid; the game says so and grants nothing.
+		Assert.Contains ("'Bone Club'", screens[5]);
+		Assert.Contains ("'The purchase did not go through.'", Node (screens[5], "WaitDialog"));
+		Assert.DoesNotContain ("WaitDialog", screens[6]);
+		Assert.Contains ("\"IAPUpgradeBuyButton\"", screens[6]);
+
+		// Saved, and its effect applies: one more turn in every level.
+		string saved = Saved (dataDir);
+		Assert.Contains ("<Gold>200</Gold>", saved);
+		Assert.Contains ("Upgrade=\"ExtraTurns1\"", saved.Substring (saved.IndexOf ("<UpgradesOwnedOrder")));
+		Assert.DoesNotContain ("Weapon01", saved.Substring (saved.IndexOf ("<UpgradesOwnedOrder")));
+		string level = HostRun.PlayIn (dataDir, "Game Level001", "screen");
+		Assert.Contains ("'16'", Node (Screens (level)[0], "TurnPanel"));
+		Assert.DoesNotContain ("Exception", output + level);
+	}
+
+	[Fact]
+	public void TheLivesPanelOpensGetLivesWhenShortAndNeitherRefillNorFriendsGiveLivesHere ()
+	{
+		string full = HostRun.Play ("MainMenu", "tap Campaign", "tap RefillLives", "screen");
+		Assert.DoesNotContain ("FPageGetLives", Screens (full)[0]);
+
+		string dataDir = SavedPlayer ("<Gold>2000</Gold><Lives>2</Lives>");
+		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "screen", "tap RefillLives", "screen", "tap Refill", "screen", "back",
+		                                "tap Ask friends", "screen", "tap OKButton", "screen");
+		List<string> screens = Screens (output);
+		Assert.Contains ("'2'", Node (screens[0], "RefillLives"));
+		Assert.Contains ("'Next life in ", Node (screens[0], "MetamapLifePanel"));
+
+		string getLives = Node (screens[1], "GetLives");
+		foreach (string text in new[] { "'Lives: 2'", "'Tell me when lives are full'", "'Refill'", "'Ask friends'", "'OK'" }) Assert.Contains (text, getLives);
+
+		// The refill is a store pack: offline it cannot be bought.
+		Assert.Contains ("'Refill Lives'", Node (screens[2], "PurchaseItem"));
+		Assert.Contains ("'The store cannot be reached.'", Node (screens[2], "PurchaseItem"));
+
+		// Asking friends needs a Facebook session, which cannot be opened here: still signed out, still two lives.
+		Assert.Contains ("'Lives: 2'", Node (screens[3], "GetLives"));
+		Assert.DoesNotContain ("FPageGetLives", screens[4]);
+		Assert.Contains ("'2'", Node (screens[4], "RefillLives"));
+		Assert.Contains ("'2,000'", Node (screens[4], "MetamapLifePanel"));
+		Assert.Contains ("<Lives>2</Lives>", Saved (dataDir));
+		Assert.DoesNotContain ("Exception", full + output);
+	}
+
+	[Fact]
+	public void ConsumablesOwnedShowTheirCountInTheLevel ()
+	{
+		string dataDir = SavedPlayer ("<Consumables><Entry Consumable=\"Wildcard\" Amount=\"2\" /></Consumables>");
+		string output = HostRun.PlayIn (dataDir, "Game Level001", "screen", "tap ConsumableActivator", "screen");
+		List<string> screens = Screens (output);
+		Assert.Contains ("'2'", Node (screens[0], "ConsumableActivator"));
+		Assert.Contains ("'2'", Node (screens[1], "ConsumableButton0"));
+		Assert.Contains ("''", Node (screens[1], "ConsumableButton1"));
+		Assert.DoesNotContain ("Exception", output);
+	}
+}
