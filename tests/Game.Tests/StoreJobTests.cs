@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml;
 using Xunit;
 
 // The meta map's shop, played as a player does: the store, the upgrades, the lives, the consumables. A returning
@@ -163,5 +164,80 @@ public class StoreJobTests
 		Assert.Contains ("'2'", Node (screens[1], "ConsumableButton0"));
 		Assert.Contains ("''", Node (screens[1], "ConsumableButton1"));
 		Assert.DoesNotContain ("Exception", output);
+	}
+}
+
+// The rules the shop rests on, through the game's own calls after the start FApp.Init does: paying with gold and
+// an upgrade's availability. The game's statics are shared, so these run with the other game rules, alone.
+[Collection("GameRules")]
+public class StoreRulesTests
+{
+	static void SetGold (int gold)
+	{
+		FApp.PlayerData.SpendGold (FApp.PlayerData.Gold);
+		FApp.PlayerData.EarnGold (gold);
+	}
+
+	[Fact]
+	public void GoldBuysAConsumableOrAGoldPackAndTooLittleIsRefusedWithNothingTaken ()
+	{
+		FApp.Init ();
+		FConsumableProto wildcard = FApp.ConsumableManager.GetConsumableProto ("Wildcard");
+		int owned = FApp.PlayerData.GetConsumableAmount ("Wildcard");
+		SetGold (wildcard.BuyCost + 100);
+		Assert.True (wildcard.Purchase ());
+		Assert.Equal (100, FApp.PlayerData.Gold);
+		Assert.Equal (owned + wildcard.BuyAmount, FApp.PlayerData.GetConsumableAmount ("Wildcard"));
+		Assert.False (wildcard.CanAfford ());
+		Assert.False (wildcard.Purchase ());
+		Assert.Equal (100, FApp.PlayerData.Gold);
+		Assert.Equal (owned + wildcard.BuyAmount, FApp.PlayerData.GetConsumableAmount ("Wildcard"));
+
+		// A pack priced in gold pays and applies at once; a money pack goes to the store, which answers unpaid.
+		FIAPPack lives = FIAPManager.GetPack ("lives");
+		FApp.PlayerData.Lives = 1;
+		SetGold ((int)lives.Cost);
+		Assert.True (lives.Buy ());
+		Assert.Equal (0, FApp.PlayerData.Gold);
+		Assert.Equal (FApp.PlayerData.MaximumLives, FApp.PlayerData.Lives);
+		FApp.PlayerData.Lives = 1;
+		Assert.False (lives.Buy ());
+		Assert.Equal (1, FApp.PlayerData.Lives);
+		Assert.False (FIAPManager.GetPack ("gold1").Buy ());
+		Assert.Equal (0, FApp.PlayerData.Gold);
+	}
+
+	[Fact]
+	public void AnUpgradeIsForSaleOnceUnlockedAndItsPrerequisiteOwnedAndSellsOnlyToWhoCanPay ()
+	{
+		FApp.Init ();
+		XmlDocument doc = new XmlDocument ();
+		doc.LoadXml ("<Upgrades><Upgrade Name='StoreRuleRank1' Cost='300'/><Upgrade Name='StoreRuleRank2' Cost='600' Prereq='StoreRuleRank1'/></Upgrades>");
+		FUpgradeManager.LoadXml (doc.DocumentElement);
+		FUpgrade rank1 = FUpgradeManager.GetUpgrade ("StoreRuleRank1");
+		FUpgrade rank2 = FUpgradeManager.GetUpgrade ("StoreRuleRank2");
+		SetGold (1000);
+
+		Assert.True (rank1.IsLocked ());
+		Assert.False (rank1.AvailableForPurchase ());
+		Assert.False (rank1.Purchase ());
+		rank1.Unlock ();
+		rank2.Unlock ();
+		Assert.True (rank1.AvailableForPurchase ());
+		Assert.False (rank2.AvailableForPurchase ());
+
+		SetGold (299);
+		Assert.False (rank1.CanAfford ());
+		Assert.False (rank1.Purchase ());
+		Assert.Equal (299, FApp.PlayerData.Gold);
+		Assert.False (rank1.IsOwned ());
+
+		SetGold (300);
+		Assert.True (rank1.Purchase ());
+		Assert.Equal (0, FApp.PlayerData.Gold);
+		Assert.True (rank1.IsOwned ());
+		Assert.False (rank1.AvailableForPurchase ());
+		Assert.True (rank2.AvailableForPurchase ());
+		Assert.False (rank2.CanAfford ());
 	}
 }
