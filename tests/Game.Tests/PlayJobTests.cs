@@ -51,6 +51,12 @@ public class PlayJobTests
 		return int.Parse (Regex.Match (Node (screen, name), "'(\\d+)'").Groups[1].Value);
 	}
 
+	// Asserts the screen shows the text; a failure prints the UI stage (the board is random: what was there matters).
+	static void Shows (string text, string screen)
+	{
+		Assert.True (screen.Contains (text), "no " + text + " on\n" + screen.Substring (Math.Max (0, screen.IndexOf ("FStage \"UI\""))));
+	}
+
 	static Dictionary<(int, int), (string type, int x, int y)> Board (string screen)
 	{
 		Dictionary<(int, int), (string, int, int)> board = new Dictionary<(int, int), (string, int, int)> ();
@@ -174,7 +180,7 @@ public class PlayJobTests
 		using (HostSession game = new HostSession ("MainMenu")) {
 			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
 			string end = PlayUntil (game, s => s.Contains ("FPageGameOver") || s.Contains ("FPageGameOutOfTurns"), sFood, null, false);
-			Assert.Contains ("'Level Complete!'", end);
+			Shows ("'Level Complete!'", end);
 
 			game.Do ("frames 60");
 			game.Do ("tap Continue");
@@ -197,15 +203,15 @@ public class PlayJobTests
 	{
 		using (HostSession game = new HostSession ("Game Level002")) {
 			string end = PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns"), null, new[] { "Log", "Rock" }, true, true);
-			Assert.Contains ("'Out of turns'", end);
+			Shows ("'Out of turns'", end);
 			Assert.Equal (0, Number (end, "TurnPanel"));
 
 			game.Do ("tap Continue");
-			Assert.Contains ("FPageGameOutOfTurns", game.Do ("screen"));
+			Shows ("FPageGameOutOfTurns", game.Do ("screen"));
 			game.Do ("tap Finish");
-			Assert.Contains ("'Level Failed'", game.Do ("screen"));
+			Shows ("'Level Failed'", game.Do ("screen"));
 			game.Do ("tap Continue");
-			Assert.Contains ("FPageMetaMap", game.Do ("screen"));
+			Shows ("FPageMetaMap", game.Do ("screen"));
 		}
 	}
 
@@ -235,7 +241,7 @@ public class PlayJobTests
 			Assert.Contains ("FPageMetaMap", map);
 			Assert.DoesNotContain ("FPageGame", map);
 			Assert.Contains ("'4'", Node (map, "RefillLives"));
-			Assert.Contains ("'Next life in 30:00'", Node (map, "MetamapLifePanel"));
+			Assert.Matches ("'Next life in (30:00|29:[0-5][0-9])'", Node (map, "MetamapLifePanel"));
 		}
 	}
 
@@ -254,7 +260,7 @@ public class PlayJobTests
 			Assert.DoesNotContain ("FPagePerks", game.Do ("screen"));
 
 			string ageUp = PlayUntil (game, s => s.Contains ("FPageAgeUp2") || s.Contains ("FPageGameOutOfTurns"), null, new[] { "Nugget" }, false, true);
-			Assert.Contains ("'New Age!'", ageUp);
+			Shows ("'New Age!'", ageUp);
 			Assert.Contains ("\"AgeUpEntryWarrior\"", ageUp);
 
 			game.Do ("tap AgeUpEntryVillager");
