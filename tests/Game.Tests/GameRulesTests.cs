@@ -132,4 +132,61 @@ public class GameRulesTests
 		FUpgradeManager.ApplyOwnedUpgrades();
 		Assert.Equal(before + 2, FApp.ItemTypeManager.GetDefaultType("Chieftain").MaximumHitpoints);
 	}
+
+	// Whether the item at (x, y) of a row-by-row board lies in a line of three or more of its type.
+	static bool InLineOfThree(List<string> board, int w, int h, int x, int y)
+	{
+		string type = board[y * w + x];
+		int across = 1, down = 1;
+		for (int i = x - 1; i >= 0 && board[y * w + i] == type; i--) across++;
+		for (int i = x + 1; i < w && board[y * w + i] == type; i++) across++;
+		for (int j = y - 1; j >= 0 && board[j * w + x] == type; j--) down++;
+		for (int j = y + 1; j < h && board[j * w + x] == type; j++) down++;
+		return across >= 3 || down >= 3;
+	}
+
+	[Fact]
+	public void TheFilledBoardHasNoLineOfThreeAndASwapMatchesExactlyWhereItLinesUpThree()
+	{
+		FWorld world = LoadLevel("Level001", 11);
+		int w = world.TileMap.Size.x, h = world.TileMap.Size.y;
+		List<string> board = Board(world);
+		float delay;
+		Assert.False(world.CheckForMatch(false, 1, out delay));
+		for (int y = 0; y < h; y++)
+			for (int x = 0; x < w; x++)
+				Assert.False(InLineOfThree(board, w, h, x, y));
+
+		int matching = 0;
+		for (int y = 0; y < h; y++)
+			for (int x = 0; x < w; x++)
+				foreach (int[] d in new[] { new[] { 1, 0 }, new[] { 0, 1 } })
+				{
+					int x2 = x + d[0], y2 = y + d[1];
+					if (x2 >= w || y2 >= h) continue;
+					List<string> swapped = new List<string>(board);
+					swapped[y * w + x] = board[y2 * w + x2];
+					swapped[y2 * w + x2] = board[y * w + x];
+					bool lines = InLineOfThree(swapped, w, h, x, y) || InLineOfThree(swapped, w, h, x2, y2);
+					FItem a = world.TileMap.GetTile(x, y).GetItem(), b = world.TileMap.GetTile(x2, y2).GetItem();
+					Assert.Equal(lines, world.HasMatchOnSwap(a, b, new List<FItem>()));
+					if (lines) matching++;
+				}
+		Assert.True(matching > 0);
+		Assert.Equal(board, Board(world));
+	}
+
+	[Fact]
+	public void WinningALevelUnlocksTheNextOneAndTheSaveKeepsIt()
+	{
+		FApp.Init();
+		Frames(2);
+		FApp.CampaignManager.GetLevel("Level001").ApplyWinEffects();
+		Assert.True(FApp.PlayerData.IsLevelUnlocked("Level002"));
+
+		FApp.PlayerData.RealSave(null, true);
+		FPlayerData loaded = new FPlayerData();
+		loaded.Load(false);
+		Assert.True(loaded.IsLevelUnlocked("Level002"));
+	}
 }
