@@ -125,6 +125,47 @@ public class StoreJobTests
 		Assert.DoesNotContain ("Exception", output + level);
 	}
 
+	// The perk toggles' images in page order (Fast Start, Resource Boost, Pet, Damage Bonus): ButtonOn or ButtonOff.
+	static string Toggles (string screen)
+	{
+		List<string> images = new List<string> ();
+		foreach (Match m in Regex.Matches (screen, "FUIToggleButton \"TogglePerk\"[^\n]*\n[^\n]*\n[^\n]*(ButtonOn|ButtonOff)\\.png")) images.Add (m.Groups[1].Value);
+		return string.Join (" ", images);
+	}
+
+	[Fact]
+	public void ThePerksPageBeforeALevelGivesTheFirstPerkFreeSpendsOneForTheNextAndOffersMoreFromTheStore ()
+	{
+		string dataDir = SavedPlayer ("<Perks>1</Perks><PerksUnlocked><Entry Perk=\"FastStart\" Unlocked=\"True\" /><Entry Perk=\"Pet\" Unlocked=\"True\" /></PerksUnlocked>");
+		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap MapLevelButtonLevel001", "tap Play", "tap PageObjectivesNextButton", "screen",
+		                                "tap Fast Start", "tap Resource Boost", "tap Pet", "screen", "tap PagePerksNextButton", "screen",
+		                                "tap ButtonPause", "tap Restart", "tap Yes", "tap PageObjectivesNextButton", "tap Fast Start", "tap Pet", "screen",
+		                                "tap BackButton", "screen");
+		List<string> screens = Screens (output);
+		string perks = Node (screens[0], "PagePerks");
+		foreach (string text in new[] { "'Fast Start'", "'Resource Boost'", "'Pet'", "'Damage Bonus'", "'Your first perk is free.'" }) Assert.Contains (text, perks);
+		Assert.Equal ("ButtonOff ButtonOff ButtonOff ButtonOff", Toggles (screens[0]));
+		Assert.Equal (2, Regex.Matches (perks, "MetaMapLock.png").Count);
+
+		// The first pick is free, a locked perk stays off, the next pick takes one of the player's perks.
+		Assert.Equal ("ButtonOn ButtonOff ButtonOn ButtonOff", Toggles (screens[1]));
+		Assert.Contains ("'Each perk lasts one level.", Node (screens[1], "ExplainBox"));
+
+		// Played: the villager and the dog are on the board.
+		Assert.DoesNotContain ("FPagePerks", screens[2]);
+		Assert.Contains (" item Villager at ", screens[2]);
+		Assert.Contains (" item Dog at ", screens[2]);
+
+		// Restarted with no perks left: a second pick offers the perks pack, which cannot be bought offline.
+		string pack = Node (screens[3], "PurchaseItem");
+		Assert.Contains ("'5 perks'", pack);
+		Assert.Contains ("'The store cannot be reached.'", pack);
+		Assert.DoesNotContain ("FPagePurchaseItem", screens[4]);
+		Assert.Equal ("ButtonOn ButtonOff ButtonOff ButtonOff", Toggles (screens[4]));
+		Assert.Contains ("<Perks>0</Perks>", Saved (dataDir));
+		Assert.DoesNotContain ("Exception", output);
+	}
+
 	[Fact]
 	public void TheLivesPanelOpensGetLivesWhenShortAndNeitherRefillNorFriendsGiveLivesHere ()
 	{
