@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 
@@ -30,5 +32,30 @@ public static class HostRun
 			host.WaitForExit ();
 			return output;
 		}
+	}
+
+	// What each `screen` command printed, in order.
+	public static List<string> Screens (string output)
+	{
+		return output.Split (new[] { "> screen\n" }, StringSplitOptions.None).Skip (1)
+			.Select (s => s.Split (new[] { "\n> " }, StringSplitOptions.None)[0]).ToList ();
+	}
+
+	// The lines of each node of that name and of everything under it.
+	public static IEnumerable<string> Nodes (string screen, string name)
+	{
+		string[] lines = screen.Split ('\n');
+		for (int i = 0; i < lines.Length; i++) {
+			if (!lines[i].Contains ("\"" + name + "\"")) continue;
+			int depth = lines[i].Length - lines[i].TrimStart ().Length;
+			int end = i + 1;
+			while (end < lines.Length && lines[end].Length - lines[end].TrimStart ().Length > depth) end++;
+			yield return string.Join ("\n", lines, i, end - i);
+		}
+	}
+
+	public static string Node (string screen, string name)
+	{
+		return Nodes (screen, name).FirstOrDefault () ?? string.Empty;
 	}
 }

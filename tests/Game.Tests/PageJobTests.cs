@@ -8,16 +8,6 @@ using Xunit;
 // and the rules they rest on (the player's own leaderboard entry signed out, strings missing from the table).
 public class PageJobTests
 {
-	// What each `screen` command printed, in order.
-	static List<string> Screens (string output)
-	{
-		List<string> screens = new List<string> ();
-		foreach (string part in output.Split ("\n> ")) {
-			if (part.StartsWith ("screen\n")) screens.Add (part);
-		}
-		return screens;
-	}
-
 	// The image of the toggle whose label shows that text: ButtonOn or ButtonOff.
 	static string Toggle (string screen, string label)
 	{
@@ -29,7 +19,7 @@ public class PageJobTests
 	{
 		string dataDir = HostRun.NewDataDir ();
 		string first = HostRun.PlayIn (dataDir, "MainMenu", "tap Options", "screen", "tap Music", "tap Sound", "tap Manual hints", "screen", "back");
-		List<string> before = Screens (first);
+		List<string> before = HostRun.Screens (first);
 		Assert.Equal ("ButtonOn", Toggle (before[0], "Music"));
 		Assert.Equal ("ButtonOn", Toggle (before[0], "Manual hints"));
 		Assert.Equal ("ButtonOff", Toggle (before[1], "Music"));
@@ -38,7 +28,7 @@ public class PageJobTests
 
 		// Restarted on the same saves: the options kept; about and credits from Data/TextNuggets; back, back to the menu.
 		string second = HostRun.PlayIn (dataDir, "MainMenu", "tap Options", "screen", "tap About", "screen", "back", "tap Credits", "screen", "back", "back", "screen");
-		List<string> after = Screens (second);
+		List<string> after = HostRun.Screens (second);
 		Assert.Equal ("ButtonOff", Toggle (after[0], "Music"));
 		Assert.Equal ("ButtonOff", Toggle (after[0], "Sound"));
 		Assert.Equal ("ButtonOff", Toggle (after[0], "Manual hints"));
@@ -60,7 +50,7 @@ public class PageJobTests
 		Assert.Contains ("FPageNews \"News\"", offline);
 		Assert.Contains ("'News'", offline);
 		Assert.DoesNotContain ("FNewsListItem", offline);
-		Assert.DoesNotContain ("FPageNews", Screens (offline)[1]);
+		Assert.DoesNotContain ("FPageNews", HostRun.Screens (offline)[1]);
 
 		// News cached by an earlier download (its time to download again is past): shown, and the badge counts them.
 		string dataDir = HostRun.NewDataDir ();
@@ -68,7 +58,7 @@ public class PageJobTests
 		File.WriteAllText (Path.Combine (dataDir, "DownloadCache.xml"), "<DownloadCache><Entry OriginalURL=\"static/CavemaniaNews.xml\" Filename=\"news.xml\" LastAccess=\"0\" Created=\"0\" TTL=\"-1\"/></DownloadCache>");
 		File.WriteAllText (Path.Combine (dataDir, "DownloadCache", "news.xml"), "<Root><News><Item ID=\"1\" Title=\"Old news\" Description=\"Older.\"/><Item ID=\"2\" Title=\"Mammoth season\" Description=\"New levels soon.\"/></News></Root>");
 		string cached = HostRun.PlayIn (dataDir, "MainMenu", "screen", "tap News", "screen", "tap NewsCloseButton", "screen");
-		List<string> screens = Screens (cached);
+		List<string> screens = HostRun.Screens (cached);
 		Assert.Contains ("FLabel \"\" '2'", screens[0]);
 		Assert.True (screens[1].IndexOf ("'Mammoth season'") > 0 && screens[1].IndexOf ("'Mammoth season'") < screens[1].IndexOf ("'Old news'"));
 		Assert.DoesNotContain ("FPageNews", screens[2]);
@@ -83,7 +73,7 @@ public class PageJobTests
 	public void ConnectButtonsComeBackSignedOutAndTheMenuGoesOn ()
 	{
 		string output = HostRun.Play ("MainMenu", "tap Facebook", "tap GoogleLogin", "screen", "tap Yodo1GMG", "screen", "tap OK", "tap Campaign", "screen");
-		List<string> screens = Screens (output);
+		List<string> screens = HostRun.Screens (output);
 		Assert.Equal (2, Regex.Matches (screens[0], "'Connect'").Count);
 		Assert.Contains ("'You must be connected to the Internet to view More Games.'", screens[1]);
 		// Signed out the meta map has neither the leaderboards nor the requests button.
@@ -98,7 +88,7 @@ public class PageJobTests
 	{
 		string output = HostRun.Play ("MainMenu", "back", "screen", "tap No", "tap Options", "tap About", "back", "back", "tap News", "back",
 		                              "tap Campaign", "back", "screen", "back", "tap Yes", "screen");
-		List<string> screens = Screens (output);
+		List<string> screens = HostRun.Screens (output);
 		Assert.Contains ("'Quit?'", screens[0]);
 		Assert.Contains ("FPageMainMenu", screens[1]);
 		Assert.DoesNotContain ("FPageMetaMap", screens[1]);

@@ -14,31 +14,6 @@ public class PlayJobTests
 
 	#region Reading the screen
 
-	// What each `screen` command printed, in order.
-	static List<string> Screens (string output)
-	{
-		return output.Split (new[] { "> screen\n" }, StringSplitOptions.None).Skip (1)
-			.Select (s => s.Split (new[] { "\n> " }, StringSplitOptions.None)[0]).ToList ();
-	}
-
-	// The lines of each node of that name and of everything under it.
-	static IEnumerable<string> Nodes (string screen, string name)
-	{
-		string[] lines = screen.Split ('\n');
-		for (int i = 0; i < lines.Length; i++) {
-			if (!lines[i].Contains ("\"" + name + "\"")) continue;
-			int depth = lines[i].Length - lines[i].TrimStart ().Length;
-			int end = i + 1;
-			while (end < lines.Length && lines[end].Length - lines[end].TrimStart ().Length > depth) end++;
-			yield return string.Join ("\n", lines, i, end - i);
-		}
-	}
-
-	static string Node (string screen, string name)
-	{
-		return Nodes (screen, name).FirstOrDefault () ?? string.Empty;
-	}
-
 	static string TapAt (string node)
 	{
 		Match m = Regex.Match (node, "\\((-?\\d+), (-?\\d+)\\)");
@@ -48,7 +23,7 @@ public class PlayJobTests
 	// The first number a label shows under the named node.
 	static int Number (string screen, string name)
 	{
-		return int.Parse (Regex.Match (Node (screen, name), "'(\\d+)'").Groups[1].Value);
+		return int.Parse (Regex.Match (HostRun.Node (screen, name), "'(\\d+)'").Groups[1].Value);
 	}
 
 	// Asserts the screen shows the text; a failure prints the UI stage (the board is random: what was there matters).
@@ -112,7 +87,7 @@ public class PlayJobTests
 				game.Do ("tap Popup");
 			} else if (screen.Contains ("FPagePerks")) {
 				game.Do ("frames 60");
-				game.Do (TapAt (Nodes (screen, "TogglePerk").First (n => n.Contains ("FUIToggleButton") && !n.Contains ("FSprite"))));
+				game.Do (TapAt (HostRun.Nodes (screen, "TogglePerk").First (n => n.Contains ("FUIToggleButton") && !n.Contains ("FSprite"))));
 				game.Do ("tap PagePerksNextButton");
 			} else if (screen.Contains ("FPageObjectives")) {
 				game.Do ("tap PageObjectivesNextButton");
@@ -132,7 +107,7 @@ public class PlayJobTests
 	[Fact]
 	public void TheCampaignMapShowsTheCurrentLevelAndLevelOneStarts ()
 	{
-		List<string> screens = Screens (HostRun.Play ("MainMenu", "tap Campaign", "screen", "tap MapLevelButtonLevel001", "screen",
+		List<string> screens = HostRun.Screens (HostRun.Play ("MainMenu", "tap Campaign", "screen", "tap MapLevelButtonLevel001", "screen",
 		                                              "tap Play", "screen", "tap Play!", "screen"));
 		Match button = Regex.Match (screens[0], "FMapLevelGridButton \"MapLevelButtonLevel001\" \\((-?\\d+), (-?\\d+)\\)");
 		Assert.Contains ("FPageMetaMap \"MetaMap\"", screens[0]);
@@ -148,7 +123,7 @@ public class PlayJobTests
 	[Fact]
 	public void TheGameStartModeOpensTheNamedMap ()
 	{
-		string screen = Screens (HostRun.Play ("Game Level002", "screen"))[0];
+		string screen = HostRun.Screens (HostRun.Play ("Game Level002", "screen"))[0];
 		Assert.Contains ("FPageGame \"PageGame\"", screen);
 		Assert.Equal (12, Number (screen, "TurnPanel"));
 		Assert.Equal ("Hut", Board (screen)[(0, 0)].type);
@@ -186,14 +161,14 @@ public class PlayJobTests
 			game.Do ("tap Continue");
 			string map = game.Do ("screen");
 			Assert.Contains ("FPageMetaMap", map);
-			Assert.Contains ("'2'", Node (map, "MapLevelButtonLevel002"));
-			Assert.DoesNotContain ("'3'", Node (map, "MapLevelButtonLevel003"));
+			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonLevel002"));
+			Assert.DoesNotContain ("'3'", HostRun.Node (map, "MapLevelButtonLevel003"));
 			Assert.InRange (Number (map, "MetaMapStarCountText"), 1, 3);
 			data = game.DataDir;
 		}
 		using (HostSession again = new HostSession ("MetaMap", data)) {
 			string map = again.Do ("screen");
-			Assert.Contains ("'2'", Node (map, "MapLevelButtonLevel002"));
+			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonLevel002"));
 			Assert.Contains ("'Level 2: The Woods'", again.Do ("tap MapLevelButtonLevel002") + again.Do ("screen"));
 		}
 	}
@@ -220,7 +195,7 @@ public class PlayJobTests
 	{
 		using (HostSession game = new HostSession ("MainMenu")) {
 			game.Do ("tap Campaign");
-			Assert.Contains ("'5'", Node (game.Do ("screen"), "RefillLives"));
+			Assert.Contains ("'5'", HostRun.Node (game.Do ("screen"), "RefillLives"));
 			foreach (string tap in new[] { "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
 			game.Do (FindSwap (game.Do ("screen"), null, null, true).drag);
 
@@ -240,8 +215,8 @@ public class PlayJobTests
 			string map = game.Do ("screen");
 			Assert.Contains ("FPageMetaMap", map);
 			Assert.DoesNotContain ("FPageGame", map);
-			Assert.Contains ("'4'", Node (map, "RefillLives"));
-			Assert.Matches ("'Next life in (30:00|29:[0-5][0-9])'", Node (map, "MetamapLifePanel"));
+			Assert.Contains ("'4'", HostRun.Node (map, "RefillLives"));
+			Assert.Matches ("'Next life in (30:00|29:[0-5][0-9])'", HostRun.Node (map, "MetamapLifePanel"));
 		}
 	}
 
@@ -277,9 +252,9 @@ public class PlayJobTests
 	[Fact]
 	public void TheConsumablesPanelOffersAPurchaseThatCannotGoThroughOffline ()
 	{
-		List<string> screens = Screens (HostRun.Play ("Game Level001", "tap ConsumableActivator", "screen", "tap ConsumableButton0", "screen",
+		List<string> screens = HostRun.Screens (HostRun.Play ("Game Level001", "tap ConsumableActivator", "screen", "tap ConsumableButton0", "screen",
 		                                              "tap BackButton", "screen"));
-		Assert.Contains ("\"ConsumableButton2\"", Node (screens[0], "DialogConsumables"));
+		Assert.Contains ("\"ConsumableButton2\"", HostRun.Node (screens[0], "DialogConsumables"));
 		Assert.Contains ("FPagePurchaseItem \"PurchaseItem\"", screens[1]);
 		Assert.Contains ("'Wildcards'", screens[1]);
 		Assert.Contains ("'The store cannot be reached.'", screens[1]);

@@ -31,48 +31,31 @@ public class StoreJobTests
 		return save.DataAsUTF8String;
 	}
 
-	// What each `screen` command printed, in order.
-	static List<string> Screens (string output)
-	{
-		List<string> screens = new List<string> ();
-		foreach (string part in output.Split ("\n> ")) {
-			if (part.StartsWith ("screen\n")) screens.Add (part);
-		}
-		return screens;
-	}
-
-	// The lines of the named node and its children.
-	static string Node (string screen, string name)
-	{
-		Match m = Regex.Match (screen, "( *)\\S+ \"" + name + "\"[^\n]*\n((\\1  [^\n]*\n)*)");
-		return m.Value;
-	}
-
 	[Fact]
 	public void TheStoreListsItsPacksAndAMoneyPackCannotBeBoughtOffline ()
 	{
 		string dataDir = SavedPlayer ("<Gold>2000</Gold>");
 		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap StoreButton", "screen", "tap Pouch of Gold", "screen",
 		                                "tap StoreItemButton", "screen", "back", "tap Starter Pack", "screen", "tap BackButton", "tap BackButton", "screen");
-		List<string> screens = Screens (output);
-		string store = Node (screens[0], "Store");
+		List<string> screens = HostRun.Screens (output);
+		string store = HostRun.Node (screens[0], "Store");
 		Assert.Contains ("'2,000'", store);
 		foreach (string pack in new[] { "'Bone Club'", "'Starter Pack'", "'Pouch of Gold'", "'Sack of Gold'", "'Chest of Gold'", "'Perks'" }) Assert.Contains (pack, store);
 		Assert.DoesNotContain ("'Wildcards'", store);
 
 		// A money pack: the store's prices never came (offline), so the buy button is off and says why; tapping it does nothing.
 		foreach (int i in new[] { 1, 2 }) {
-			string pack = Node (screens[i], "PurchaseItem");
+			string pack = HostRun.Node (screens[i], "PurchaseItem");
 			Assert.Contains ("'Pouch of Gold'", pack);
 			Assert.Contains ("'1,000 gold'", pack);
 			Assert.Contains ("'The store cannot be reached.'", pack);
 			Assert.Contains ("'No connection'", pack);
 		}
-		Assert.Contains ("'A bone club and 2,500 gold'", Node (screens[3], "PurchaseItem"));
+		Assert.Contains ("'A bone club and 2,500 gold'", HostRun.Node (screens[3], "PurchaseItem"));
 
 		// Closed: back on the map, nothing granted, nothing spent.
 		Assert.DoesNotContain ("FPageStore", screens[4]);
-		Assert.Contains ("'2,000'", Node (screens[4], "MetamapLifePanel"));
+		Assert.Contains ("'2,000'", HostRun.Node (screens[4], "MetamapLifePanel"));
 		Assert.Contains ("<Gold>2000</Gold>", Saved (dataDir));
 		Assert.Contains ("<NonConsumableIAPs />", Saved (dataDir));
 		Assert.DoesNotContain ("Exception", output);
@@ -88,7 +71,7 @@ public class StoreJobTests
 		                                "tap CategoryVillagerUpgrades", "tap UpgradeVillagerHealth1", "tap UpgradeBuyButton", "screen", "back",
 		                                "tap CategoryChieftainUpgrades", "tap UpgradeListTab1", "tap UpgradeWeapon01", "tap IAPUpgradeBuyButton", "screen",
 		                                "tap OK", "screen");
-		List<string> screens = Screens (output);
+		List<string> screens = HostRun.Screens (output);
 		Assert.Contains ("FPageUpgrades2 \"PageUpgrades\"", screens[0]);
 		Assert.Contains ("'700'", screens[0]);
 		Assert.Contains ("'Chieftain'", screens[0]);
@@ -96,7 +79,7 @@ public class StoreJobTests
 		Assert.DoesNotContain ("\"UpgradeExtraTurns2\"", screens[0]);
 
 		// Not unlocked yet: refused with the reason.
-		Assert.Contains ("'This item is locked.'", Node (screens[1], "Popup"));
+		Assert.Contains ("'This item is locked.'", HostRun.Node (screens[1], "Popup"));
 
 		// Affordable: asked, bought, paid; the next rank takes its place in the list.
 		Assert.Contains ("'Buy Extra Turn for 500 gold?'", screens[2]);
@@ -106,12 +89,12 @@ public class StoreJobTests
 
 		// The next category; too dear: the game offers gold instead, which cannot be bought offline.
 		Assert.Contains ("'Villagers'", screens[4]);
-		Assert.Contains ("'You have 200 gold; Tough Villagers costs 800.'", Node (screens[4], "PurchaseItem"));
-		Assert.Contains ("'No connection'", Node (screens[4], "PurchaseItem"));
+		Assert.Contains ("'You have 200 gold; Tough Villagers costs 800.'", HostRun.Node (screens[4], "PurchaseItem"));
+		Assert.Contains ("'No connection'", HostRun.Node (screens[4], "PurchaseItem"));
 
 		// A money upgrade: the purchase goes to the store, which answers unpaid; the game says so and grants nothing.
 		Assert.Contains ("'Bone Club'", screens[5]);
-		Assert.Contains ("'The purchase did not go through.'", Node (screens[5], "WaitDialog"));
+		Assert.Contains ("'The purchase did not go through.'", HostRun.Node (screens[5], "WaitDialog"));
 		Assert.DoesNotContain ("WaitDialog", screens[6]);
 		Assert.Contains ("\"IAPUpgradeBuyButton\"", screens[6]);
 
@@ -121,7 +104,7 @@ public class StoreJobTests
 		Assert.Contains ("Upgrade=\"ExtraTurns1\"", saved.Substring (saved.IndexOf ("<UpgradesOwnedOrder")));
 		Assert.DoesNotContain ("Weapon01", saved.Substring (saved.IndexOf ("<UpgradesOwnedOrder")));
 		string level = HostRun.PlayIn (dataDir, "Game Level001", "screen");
-		Assert.Contains ("'16'", Node (Screens (level)[0], "TurnPanel"));
+		Assert.Contains ("'16'", HostRun.Node (HostRun.Screens (level)[0], "TurnPanel"));
 		Assert.DoesNotContain ("Exception", output + level);
 	}
 
@@ -141,15 +124,15 @@ public class StoreJobTests
 		                                "tap Fast Start", "tap Resource Boost", "tap Pet", "screen", "tap PagePerksNextButton", "screen",
 		                                "tap ButtonPause", "tap Restart", "tap Yes", "tap PageObjectivesNextButton", "tap Fast Start", "tap Pet", "screen",
 		                                "tap BackButton", "screen");
-		List<string> screens = Screens (output);
-		string perks = Node (screens[0], "PagePerks");
+		List<string> screens = HostRun.Screens (output);
+		string perks = HostRun.Node (screens[0], "PagePerks");
 		foreach (string text in new[] { "'Fast Start'", "'Resource Boost'", "'Pet'", "'Damage Bonus'", "'Your first perk is free.'" }) Assert.Contains (text, perks);
 		Assert.Equal ("ButtonOff ButtonOff ButtonOff ButtonOff", Toggles (screens[0]));
 		Assert.Equal (2, Regex.Matches (perks, "MetaMapLock.png").Count);
 
 		// The first pick is free, a locked perk stays off, the next pick takes one of the player's perks.
 		Assert.Equal ("ButtonOn ButtonOff ButtonOn ButtonOff", Toggles (screens[1]));
-		Assert.Contains ("'Each perk lasts one level.", Node (screens[1], "ExplainBox"));
+		Assert.Contains ("'Each perk lasts one level.", HostRun.Node (screens[1], "ExplainBox"));
 
 		// Played: the villager and the dog are on the board.
 		Assert.DoesNotContain ("FPagePerks", screens[2]);
@@ -157,7 +140,7 @@ public class StoreJobTests
 		Assert.Contains (" item Dog at ", screens[2]);
 
 		// Restarted with no perks left: a second pick offers the perks pack, which cannot be bought offline.
-		string pack = Node (screens[3], "PurchaseItem");
+		string pack = HostRun.Node (screens[3], "PurchaseItem");
 		Assert.Contains ("'5 perks'", pack);
 		Assert.Contains ("'The store cannot be reached.'", pack);
 		Assert.DoesNotContain ("FPagePurchaseItem", screens[4]);
@@ -170,27 +153,27 @@ public class StoreJobTests
 	public void TheLivesPanelOpensGetLivesWhenShortAndNeitherRefillNorFriendsGiveLivesHere ()
 	{
 		string full = HostRun.Play ("MainMenu", "tap Campaign", "tap RefillLives", "screen");
-		Assert.DoesNotContain ("FPageGetLives", Screens (full)[0]);
+		Assert.DoesNotContain ("FPageGetLives", HostRun.Screens (full)[0]);
 
 		string dataDir = SavedPlayer ("<Gold>2000</Gold><Lives>2</Lives>");
 		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "screen", "tap RefillLives", "screen", "tap Refill", "screen", "back",
 		                                "tap Ask friends", "screen", "tap OKButton", "screen");
-		List<string> screens = Screens (output);
-		Assert.Contains ("'2'", Node (screens[0], "RefillLives"));
-		Assert.Contains ("'Next life in ", Node (screens[0], "MetamapLifePanel"));
+		List<string> screens = HostRun.Screens (output);
+		Assert.Contains ("'2'", HostRun.Node (screens[0], "RefillLives"));
+		Assert.Contains ("'Next life in ", HostRun.Node (screens[0], "MetamapLifePanel"));
 
-		string getLives = Node (screens[1], "GetLives");
+		string getLives = HostRun.Node (screens[1], "GetLives");
 		foreach (string text in new[] { "'Lives: 2'", "'Tell me when lives are full'", "'Refill'", "'Ask friends'", "'OK'" }) Assert.Contains (text, getLives);
 
 		// The refill is a store pack: offline it cannot be bought.
-		Assert.Contains ("'Refill Lives'", Node (screens[2], "PurchaseItem"));
-		Assert.Contains ("'The store cannot be reached.'", Node (screens[2], "PurchaseItem"));
+		Assert.Contains ("'Refill Lives'", HostRun.Node (screens[2], "PurchaseItem"));
+		Assert.Contains ("'The store cannot be reached.'", HostRun.Node (screens[2], "PurchaseItem"));
 
 		// Asking friends needs a Facebook session, which cannot be opened here: still signed out, still two lives.
-		Assert.Contains ("'Lives: 2'", Node (screens[3], "GetLives"));
+		Assert.Contains ("'Lives: 2'", HostRun.Node (screens[3], "GetLives"));
 		Assert.DoesNotContain ("FPageGetLives", screens[4]);
-		Assert.Contains ("'2'", Node (screens[4], "RefillLives"));
-		Assert.Contains ("'2,000'", Node (screens[4], "MetamapLifePanel"));
+		Assert.Contains ("'2'", HostRun.Node (screens[4], "RefillLives"));
+		Assert.Contains ("'2,000'", HostRun.Node (screens[4], "MetamapLifePanel"));
 		Assert.Contains ("<Lives>2</Lives>", Saved (dataDir));
 		Assert.DoesNotContain ("Exception", full + output);
 	}
@@ -200,10 +183,10 @@ public class StoreJobTests
 	{
 		string dataDir = SavedPlayer ("<Consumables><Entry Consumable=\"Wildcard\" Amount=\"2\" /></Consumables>");
 		string output = HostRun.PlayIn (dataDir, "Game Level001", "screen", "tap ConsumableActivator", "screen");
-		List<string> screens = Screens (output);
-		Assert.Contains ("'2'", Node (screens[0], "ConsumableActivator"));
-		Assert.Contains ("'2'", Node (screens[1], "ConsumableButton0"));
-		Assert.Contains ("''", Node (screens[1], "ConsumableButton1"));
+		List<string> screens = HostRun.Screens (output);
+		Assert.Contains ("'2'", HostRun.Node (screens[0], "ConsumableActivator"));
+		Assert.Contains ("'2'", HostRun.Node (screens[1], "ConsumableButton0"));
+		Assert.Contains ("''", HostRun.Node (screens[1], "ConsumableButton1"));
 		Assert.DoesNotContain ("Exception", output);
 	}
 }
