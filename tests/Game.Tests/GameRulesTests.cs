@@ -177,6 +177,21 @@ public class GameRulesTests
 	}
 
 	[Fact]
+	public void APerkPlacesItsItemInPlaceOfAPlainItemNeverOverOnePlacedThatFrame()
+	{
+		FWorld world = LoadLevel("Level001", 7);
+		int w = world.TileMap.Size.x, h = world.TileMap.Size.y;
+		for (int y = 0; y < h; y++)
+			for (int x = 0; x < w; x++)
+				if (x + y > 0) world.SpawnItem(new FPoint2(x, y), "Villager", 0, 0, true);
+		FPerkManager.Get("Pet").Start(true);
+		Frames(2);
+		List<string> board = Board(world);
+		Assert.Equal("Dog", board[0]);
+		Assert.Equal(w * h - 1, board.FindAll(t => t == "Villager").Count);
+	}
+
+	[Fact]
 	public void WinningALevelUnlocksTheNextOneAndTheSaveKeepsIt()
 	{
 		FApp.Init();

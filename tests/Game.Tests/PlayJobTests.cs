@@ -198,6 +198,8 @@ public class PlayJobTests
 			Assert.Contains ("'5'", HostRun.Node (game.Do ("screen"), "RefillLives"));
 			foreach (string tap in new[] { "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
 			game.Do (FindSwap (game.Do ("screen"), null, null, true).drag);
+			// the move counts once its round is over (the turn counter goes down); quitting before that refunds the life
+			for (int i = 0; i < 10 && Number (game.Do ("screen"), "TurnPanel") == 15; i++) game.Do ("frames 60");
 
 			game.Do ("tap ButtonPause");
 			string paused = game.Do ("screen");

@@ -50,7 +50,7 @@ public partial class FWorld : MonoBehaviour {
 
 
 	// A random tile where an item of the type may be placed at the start, in place of a plain
-	// matchable item; x is -1 when there is none.
+	// matchable item (not one that is dying: an item was placed there already); x is -1 when there is none.
 	public FPoint2 GetStartItemSpawnPoint(string itemType) {
 		FItemType type = FApp.ItemTypeManager.GetDefaultType(itemType);
 		mTempTiles.Clear();
@@ -60,7 +60,7 @@ public partial class FWorld : MonoBehaviour {
 				if (tile == null || !tile.IsPassableFor(type))
 					continue;
 				FItem item = tile.GetItem();
-				if (item != null && (item.Locked || !item.Type.Matchable || item.Type == type))
+				if (item != null && (!item.Alive || item.Locked || !item.Type.Matchable || item.Type == type))
 					continue;
 				mTempTiles.Add(tile);
 			}
