@@ -50,9 +50,9 @@ public class GameRulesTests
 	[Fact]
 	public void BoardFillRollsTheLootTableFromTheLevelSeed()
 	{
-		List<string> first = Board(LoadLevel("Level001", 77));
-		List<string> again = Board(LoadLevel("Level001", 77));
-		List<string> other = Board(LoadLevel("Level001", 78));
+		List<string> first = Board(LoadLevel("Map001", 77));
+		List<string> again = Board(LoadLevel("Map001", 77));
+		List<string> other = Board(LoadLevel("Map001", 78));
 
 		Assert.Equal(FApp.World.TileMap.Size.x * FApp.World.TileMap.Size.y, first.Count);
 		Assert.Equal(first, again);
@@ -70,7 +70,7 @@ public class GameRulesTests
 	[Fact]
 	public void ObjectiveProgressesWithTheCollectedResourceAndWinsWhenComplete()
 	{
-		FWorld world = LoadLevel("Level001", 5);
+		FWorld world = LoadLevel("Map001", 5);
 		FObjective objective = Assert.Single(world.Objectives);
 		Assert.True(objective.Active);
 		Assert.Equal(FObjective.Types.Resource, objective.Type);
@@ -93,7 +93,7 @@ public class GameRulesTests
 	[Fact]
 	public void TriggersFireOnTheirRoundAndCompleteAtTheirLimit()
 	{
-		FWorld world = LoadLevel("Level001", 5);
+		FWorld world = LoadLevel("Map001", 5);
 		FTriggerManager triggers = FTriggerManager.CreateFromXml(Xml(
 			"<Triggers><ResourceGrant Name='Gift' Resource='Turns' Amount='3'/>" +
 			"<MinimumMatchCount Name='Fours' Count='4' MinimumRound='3'/></Triggers>"));
@@ -148,7 +148,7 @@ public class GameRulesTests
 	[Fact]
 	public void TheFilledBoardHasNoLineOfThreeAndASwapMatchesExactlyWhereItLinesUpThree()
 	{
-		FWorld world = LoadLevel("Level001", 11);
+		FWorld world = LoadLevel("Map001", 11);
 		int w = world.TileMap.Size.x, h = world.TileMap.Size.y;
 		List<string> board = Board(world);
 		float delay;
@@ -179,7 +179,7 @@ public class GameRulesTests
 	[Fact]
 	public void APerkPlacesItsItemInPlaceOfAPlainItemNeverOverOnePlacedThatFrame()
 	{
-		FWorld world = LoadLevel("Level001", 7);
+		FWorld world = LoadLevel("Map001", 7);
 		int w = world.TileMap.Size.x, h = world.TileMap.Size.y;
 		for (int y = 0; y < h; y++)
 			for (int x = 0; x < w; x++)
@@ -196,12 +196,12 @@ public class GameRulesTests
 	{
 		FApp.Init();
 		Frames(2);
-		FApp.CampaignManager.GetLevel("Level001").ApplyWinEffects();
-		Assert.True(FApp.PlayerData.IsLevelUnlocked("Level002"));
+		FApp.CampaignManager.GetLevel("Map001").ApplyWinEffects();
+		Assert.True(FApp.PlayerData.IsLevelUnlocked("Map002"));
 
 		FApp.PlayerData.RealSave(null, true);
 		FPlayerData loaded = new FPlayerData();
 		loaded.Load(false);
-		Assert.True(loaded.IsLevelUnlocked("Level002"));
+		Assert.True(loaded.IsLevelUnlocked("Map002"));
 	}
 }

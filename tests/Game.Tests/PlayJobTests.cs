@@ -107,9 +107,9 @@ public class PlayJobTests
 	[Fact]
 	public void TheCampaignMapShowsTheCurrentLevelAndLevelOneStarts ()
 	{
-		List<string> screens = HostRun.Screens (HostRun.Play ("MainMenu", "tap Campaign", "screen", "tap MapLevelButtonLevel001", "screen",
+		List<string> screens = HostRun.Screens (HostRun.Play ("MainMenu", "tap Campaign", "screen", "tap MapLevelButtonMap001", "screen",
 		                                              "tap Play", "screen", "tap Play!", "screen"));
-		Match button = Regex.Match (screens[0], "FMapLevelGridButton \"MapLevelButtonLevel001\" \\((-?\\d+), (-?\\d+)\\)");
+		Match button = Regex.Match (screens[0], "FMapLevelGridButton \"MapLevelButtonMap001\" \\((-?\\d+), (-?\\d+)\\)");
 		Assert.Contains ("FPageMetaMap \"MetaMap\"", screens[0]);
 		Assert.InRange (int.Parse (button.Groups[1].Value), -384, 384);
 		Assert.InRange (int.Parse (button.Groups[2].Value), -512, 512);
@@ -123,7 +123,7 @@ public class PlayJobTests
 	[Fact]
 	public void TheGameStartModeOpensTheNamedMap ()
 	{
-		string screen = HostRun.Screens (HostRun.Play ("Game Level002", "screen"))[0];
+		string screen = HostRun.Screens (HostRun.Play ("Game Map002", "screen"))[0];
 		Assert.Contains ("FPageGame \"PageGame\"", screen);
 		Assert.Equal (12, Number (screen, "TurnPanel"));
 		Assert.Equal ("Hut", Board (screen)[(0, 0)].type);
@@ -132,7 +132,7 @@ public class PlayJobTests
 	[Fact]
 	public void ASwapThatLinesUpThreeClearsThemAndCounts ()
 	{
-		using (HostSession game = new HostSession ("Game Level001")) {
+		using (HostSession game = new HostSession ("Game Map001")) {
 			string before = game.Do ("screen");
 			var swap = FindSwap (before, sFood, null, true);
 			if (swap.drag == null) swap = FindSwap (before, null, null, true);
@@ -153,7 +153,7 @@ public class PlayJobTests
 	{
 		string data;
 		using (HostSession game = new HostSession ("MainMenu")) {
-			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
+			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap001", "tap Play", "tap Play!" }) game.Do (tap);
 			string end = PlayUntil (game, s => s.Contains ("FPageGameOver") || s.Contains ("FPageGameOutOfTurns"), sFood, null, false);
 			Shows ("'Level Complete!'", end);
 
@@ -161,22 +161,22 @@ public class PlayJobTests
 			game.Do ("tap Continue");
 			string map = game.Do ("screen");
 			Assert.Contains ("FPageMetaMap", map);
-			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonLevel002"));
-			Assert.DoesNotContain ("'3'", HostRun.Node (map, "MapLevelButtonLevel003"));
+			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonMap002"));
+			Assert.DoesNotContain ("'3'", HostRun.Node (map, "MapLevelButtonMap003"));
 			Assert.InRange (Number (map, "MetaMapStarCountText"), 1, 3);
 			data = game.DataDir;
 		}
 		using (HostSession again = new HostSession ("MetaMap", data)) {
 			string map = again.Do ("screen");
-			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonLevel002"));
-			Assert.Contains ("'Level 2: The Woods'", again.Do ("tap MapLevelButtonLevel002") + again.Do ("screen"));
+			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonMap002"));
+			Assert.Contains ("'Level 2: The Woods'", again.Do ("tap MapLevelButtonMap002") + again.Do ("screen"));
 		}
 	}
 
 	[Fact]
 	public void RunningOutOfTurnsEndsOnTheLosePage ()
 	{
-		using (HostSession game = new HostSession ("Game Level002")) {
+		using (HostSession game = new HostSession ("Game Map002")) {
 			string end = PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns"), null, new[] { "Log", "Rock" }, true, true);
 			Shows ("'Out of turns'", end);
 			Assert.Equal (0, Number (end, "TurnPanel"));
@@ -196,7 +196,7 @@ public class PlayJobTests
 		using (HostSession game = new HostSession ("MainMenu")) {
 			game.Do ("tap Campaign");
 			Assert.Contains ("'5'", HostRun.Node (game.Do ("screen"), "RefillLives"));
-			foreach (string tap in new[] { "tap MapLevelButtonLevel001", "tap Play", "tap Play!" }) game.Do (tap);
+			foreach (string tap in new[] { "tap MapLevelButtonMap001", "tap Play", "tap Play!" }) game.Do (tap);
 			game.Do (FindSwap (game.Do ("screen"), null, null, true).drag);
 			// the move counts once its round is over (the turn counter goes down); quitting before that refunds the life
 			for (int i = 0; i < 10 && Number (game.Do ("screen"), "TurnPanel") == 15; i++) game.Do ("frames 60");
@@ -225,7 +225,7 @@ public class PlayJobTests
 	[Fact]
 	public void LevelThreeStartsWithAPerkPickAndAgesUpToOfferTheUnitsOfTheNewAge ()
 	{
-		using (HostSession game = new HostSession ("Game Level003")) {
+		using (HostSession game = new HostSession ("Game Map003")) {
 			foreach (string tap in new[] { "tap ButtonPause", "tap Restart", "tap Yes", "tap PageObjectivesNextButton" }) game.Do (tap);
 			string perks = game.Do ("screen");
 			Assert.Contains ("'Your first perk is free.'", perks);
@@ -254,7 +254,7 @@ public class PlayJobTests
 	[Fact]
 	public void TheConsumablesPanelOffersAPurchaseThatCannotGoThroughOffline ()
 	{
-		List<string> screens = HostRun.Screens (HostRun.Play ("Game Level001", "tap ConsumableActivator", "screen", "tap ConsumableButton0", "screen",
+		List<string> screens = HostRun.Screens (HostRun.Play ("Game Map001", "tap ConsumableActivator", "screen", "tap ConsumableButton0", "screen",
 		                                              "tap BackButton", "screen"));
 		Assert.Contains ("\"ConsumableButton2\"", HostRun.Node (screens[0], "DialogConsumables"));
 		Assert.Contains ("FPagePurchaseItem \"PurchaseItem\"", screens[1]);

@@ -12,6 +12,6 @@ public class StartTests
 		Assert.Contains ("FPageMainMenu \"MainMenu\"", menu);
 		Assert.Contains ("FLabel \"CampaignLabel\" 'Play'", menu);
 		Assert.Contains ("FPageMetaMap \"MetaMap\"", map);
-		Assert.Contains ("MapLevelButtonLevel001", map);
+		Assert.Contains ("MapLevelButtonMap001", map);
 	}
 }

@@ -103,7 +103,7 @@ public class StoreJobTests
 		Assert.Contains ("<Gold>200</Gold>", saved);
 		Assert.Contains ("Upgrade=\"ExtraTurns1\"", saved.Substring (saved.IndexOf ("<UpgradesOwnedOrder")));
 		Assert.DoesNotContain ("Weapon01", saved.Substring (saved.IndexOf ("<UpgradesOwnedOrder")));
-		string level = HostRun.PlayIn (dataDir, "Game Level001", "screen");
+		string level = HostRun.PlayIn (dataDir, "Game Map001", "screen");
 		Assert.Contains ("'16'", HostRun.Node (HostRun.Screens (level)[0], "TurnPanel"));
 		Assert.DoesNotContain ("Exception", output + level);
 	}
@@ -120,7 +120,7 @@ public class StoreJobTests
 	public void ThePerksPageBeforeALevelGivesTheFirstPerkFreeSpendsOneForTheNextAndOffersMoreFromTheStore ()
 	{
 		string dataDir = SavedPlayer ("<Perks>1</Perks><PerksUnlocked><Entry Perk=\"FastStart\" Unlocked=\"True\" /><Entry Perk=\"Pet\" Unlocked=\"True\" /></PerksUnlocked>");
-		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap MapLevelButtonLevel001", "tap Play", "tap PageObjectivesNextButton", "screen",
+		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap MapLevelButtonMap001", "tap Play", "tap PageObjectivesNextButton", "screen",
 		                                "tap Fast Start", "tap Resource Boost", "tap Pet", "screen", "tap PagePerksNextButton", "screen",
 		                                "tap ButtonPause", "tap Restart", "tap Yes", "tap PageObjectivesNextButton", "tap Fast Start", "tap Pet", "screen",
 		                                "tap BackButton", "screen");
@@ -182,7 +182,7 @@ public class StoreJobTests
 	public void ConsumablesOwnedShowTheirCountInTheLevel ()
 	{
 		string dataDir = SavedPlayer ("<Consumables><Entry Consumable=\"Wildcard\" Amount=\"2\" /></Consumables>");
-		string output = HostRun.PlayIn (dataDir, "Game Level001", "screen", "tap ConsumableActivator", "screen");
+		string output = HostRun.PlayIn (dataDir, "Game Map001", "screen", "tap ConsumableActivator", "screen");
 		List<string> screens = HostRun.Screens (output);
 		Assert.Contains ("'2'", HostRun.Node (screens[0], "ConsumableActivator"));
 		Assert.Contains ("'2'", HostRun.Node (screens[1], "ConsumableButton0"));
