@@ -31,7 +31,8 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		// The kind of network the device is on (as Unity answers), not whether the internet answers: a local network here.
+		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static int targetFrameRate { get; set; }
 		public static void OpenURL(string url) { }
 		public static void Quit() { EngineLoop.QuitRequested = true; }

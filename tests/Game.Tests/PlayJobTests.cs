@@ -174,13 +174,26 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void RunningOutOfTurnsEndsOnTheLosePage ()
+	public void RunningOutOfTurnsOffersMoreForGoldThenEndsOnTheLosePage ()
 	{
-		using (HostSession game = new HostSession ("Game Map002")) {
+		using (HostSession game = new HostSession ("Game Map002", StoreJobTests.SavedPlayer ("<Gold>400</Gold>"))) {
 			string end = PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns"), null, new[] { "Log", "Rock" }, true, true);
 			Shows ("'Out of turns'", end);
 			Assert.Equal (0, Number (end, "TurnPanel"));
 
+			// 400 gold buys five more turns, and the board takes a move again.
+			game.Do ("frames 60");
+			game.Do ("tap Continue");
+			string more = game.Do ("screen");
+			Assert.DoesNotContain ("FPageGameOutOfTurns", more);
+			Assert.Equal (5, Number (more, "TurnPanel"));
+			game.Do (FindSwap (more, null, null, true).drag);
+			for (int i = 0; i < 10 && Number (game.Do ("screen"), "TurnPanel") == 5; i++) game.Do ("frames 60");
+			Assert.Equal (4, Number (game.Do ("screen"), "TurnPanel"));
+
+			// Out again with no gold left: Continue takes nothing and the page stays.
+			PlayUntil (game, s => s.Contains ("FPageGameOutOfTurns"), null, new[] { "Log", "Rock" }, true, true);
+			game.Do ("frames 60");
 			game.Do ("tap Continue");
 			Shows ("FPageGameOutOfTurns", game.Do ("screen"));
 			game.Do ("tap Finish");
@@ -252,14 +265,16 @@ public class PlayJobTests
 	}
 
 	[Fact]
-	public void TheConsumablesPanelOffersAPurchaseThatCannotGoThroughOffline ()
+	public void TheConsumablesPanelOffersAPackThatTooLittleGoldDoesNotBuy ()
 	{
-		List<string> screens = HostRun.Screens (HostRun.Play ("Game Map001", "tap ConsumableActivator", "screen", "tap ConsumableButton0", "screen",
-		                                              "tap BackButton", "screen"));
+		List<string> screens = HostRun.Screens (HostRun.Play ("Game Map001", "tap ConsumableActivator", "screen", "tap ConsumableButton0",
+		                                              "tap StoreItemButton", "screen", "tap BackButton", "screen"));
 		Assert.Contains ("\"ConsumableButton2\"", HostRun.Node (screens[0], "DialogConsumables"));
 		Assert.Contains ("FPagePurchaseItem \"PurchaseItem\"", screens[1]);
 		Assert.Contains ("'Wildcards'", screens[1]);
-		Assert.Contains ("'The store cannot be reached.'", screens[1]);
+		Assert.Contains ("'Buy Wildcards for 500 gold?'", screens[1]);
+		Assert.DoesNotContain ("PurchaseItemSpinnerCollider", screens[1]);
+		Assert.Contains ("''", HostRun.Node (screens[1], "ConsumableButton0"));
 		Assert.DoesNotContain ("FPagePurchaseItem", screens[2]);
 		Assert.Equal (15, Number (screens[2], "TurnPanel"));
 	}

@@ -13,7 +13,7 @@ public class StoreJobTests
 	const string cSaveName = "PlayerData.xml";
 
 	// A data folder holding a saved player: the children given of the game's ComboSave, written as FSaveFile writes them.
-	static string SavedPlayer (string children)
+	internal static string SavedPlayer (string children)
 	{
 		string dataDir = HostRun.NewDataDir ();
 		Directory.CreateDirectory (dataDir);
@@ -32,11 +32,13 @@ public class StoreJobTests
 	}
 
 	[Fact]
-	public void TheStoreListsItsPacksAndAMoneyPackCannotBeBoughtOffline ()
+	public void TheStoreListsItsPacksAMoneyPackCannotBeBoughtOfflineAndTheGoldPerksPackCan ()
 	{
 		string dataDir = SavedPlayer ("<Gold>2000</Gold>");
 		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "tap StoreButton", "screen", "tap Pouch of Gold", "screen",
-		                                "tap StoreItemButton", "screen", "back", "tap Starter Pack", "screen", "tap BackButton", "tap BackButton", "screen");
+		                                "tap StoreItemButton", "screen", "back", "tap Starter Pack", "screen", "tap BackButton",
+		                                "drag 200 -213 0 -213", "tap Perks", "screen", "tap StoreItemButton", "screen",
+		                                "tap BackButton", "tap BackButton", "screen");
 		List<string> screens = HostRun.Screens (output);
 		string store = HostRun.Node (screens[0], "Store");
 		Assert.Contains ("'2,000'", store);
@@ -53,10 +55,16 @@ public class StoreJobTests
 		}
 		Assert.Contains ("'A bone club and 2,500 gold'", HostRun.Node (screens[3], "PurchaseItem"));
 
-		// Closed: back on the map, nothing granted, nothing spent.
-		Assert.DoesNotContain ("FPageStore", screens[4]);
-		Assert.Contains ("'2,000'", HostRun.Node (screens[4], "MetamapLifePanel"));
-		Assert.Contains ("<Gold>2000</Gold>", Saved (dataDir));
+		// The perks pack costs gold: its price shows, and buying pays it and grants five perks.
+		Assert.Contains ("'Buy Perks for 500 gold?'", HostRun.Node (screens[4], "PurchaseItem"));
+		Assert.Contains ("'500'", HostRun.Node (screens[4], "PurchaseItem"));
+		Assert.Contains ("'1,500'", HostRun.Node (screens[5], "Store"));
+
+		// Closed: back on the map, the money packs granted nothing, the perks are saved.
+		Assert.DoesNotContain ("FPageStore", screens[6]);
+		Assert.Contains ("'1,500'", HostRun.Node (screens[6], "MetamapLifePanel"));
+		Assert.Contains ("<Gold>1500</Gold>", Saved (dataDir));
+		Assert.Contains ("<Perks>5</Perks>", Saved (dataDir));
 		Assert.Contains ("<NonConsumableIAPs />", Saved (dataDir));
 		Assert.DoesNotContain ("Exception", output);
 	}
@@ -139,10 +147,10 @@ public class StoreJobTests
 		Assert.Contains (" item Villager at ", screens[2]);
 		Assert.Contains (" item Dog at ", screens[2]);
 
-		// Restarted with no perks left: a second pick offers the perks pack, which cannot be bought offline.
+		// Restarted with no perks left: a second pick offers the perks pack for its gold.
 		string pack = HostRun.Node (screens[3], "PurchaseItem");
 		Assert.Contains ("'5 perks'", pack);
-		Assert.Contains ("'The store cannot be reached.'", pack);
+		Assert.Contains ("'Buy Perks for 500 gold?'", pack);
 		Assert.DoesNotContain ("FPagePurchaseItem", screens[4]);
 		Assert.Equal ("ButtonOn ButtonOff ButtonOff ButtonOff", Toggles (screens[4]));
 		Assert.Contains ("<Perks>0</Perks>", Saved (dataDir));
@@ -150,14 +158,14 @@ public class StoreJobTests
 	}
 
 	[Fact]
-	public void TheLivesPanelOpensGetLivesWhenShortAndNeitherRefillNorFriendsGiveLivesHere ()
+	public void TheLivesPanelOpensGetLivesWhenShortFriendsGiveNoLivesHereAndRefillBuysThemWithGold ()
 	{
 		string full = HostRun.Play ("MainMenu", "tap Campaign", "tap RefillLives", "screen");
 		Assert.DoesNotContain ("FPageGetLives", HostRun.Screens (full)[0]);
 
 		string dataDir = SavedPlayer ("<Gold>2000</Gold><Lives>2</Lives>");
-		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "screen", "tap RefillLives", "screen", "tap Refill", "screen", "back",
-		                                "tap Ask friends", "screen", "tap OKButton", "screen");
+		string output = HostRun.PlayIn (dataDir, "MainMenu", "tap Campaign", "screen", "tap RefillLives", "screen",
+		                                "tap Ask friends", "screen", "tap Refill", "screen", "tap StoreItemButton", "screen");
 		List<string> screens = HostRun.Screens (output);
 		Assert.Contains ("'2'", HostRun.Node (screens[0], "RefillLives"));
 		Assert.Contains ("'Next life in ", HostRun.Node (screens[0], "MetamapLifePanel"));
@@ -165,29 +173,36 @@ public class StoreJobTests
 		string getLives = HostRun.Node (screens[1], "GetLives");
 		foreach (string text in new[] { "'Lives: 2'", "'Tell me when lives are full'", "'Refill'", "'Ask friends'", "'OK'" }) Assert.Contains (text, getLives);
 
-		// The refill is a store pack: offline it cannot be bought.
-		Assert.Contains ("'Refill Lives'", HostRun.Node (screens[2], "PurchaseItem"));
-		Assert.Contains ("'The store cannot be reached.'", HostRun.Node (screens[2], "PurchaseItem"));
-
 		// Asking friends needs a Facebook session, which cannot be opened here: still signed out, still two lives.
-		Assert.Contains ("'Lives: 2'", HostRun.Node (screens[3], "GetLives"));
+		Assert.Contains ("'Lives: 2'", HostRun.Node (screens[2], "GetLives"));
+
+		// The refill is a pack paid in gold: bought, the lives are full and both pages close.
+		Assert.Contains ("'Buy Refill Lives for 300 gold?'", HostRun.Node (screens[3], "PurchaseItem"));
 		Assert.DoesNotContain ("FPageGetLives", screens[4]);
-		Assert.Contains ("'2'", HostRun.Node (screens[4], "RefillLives"));
-		Assert.Contains ("'2,000'", HostRun.Node (screens[4], "MetamapLifePanel"));
-		Assert.Contains ("<Lives>2</Lives>", Saved (dataDir));
+		Assert.DoesNotContain ("FPagePurchaseItem", screens[4]);
+		Assert.Contains ("'5'", HostRun.Node (screens[4], "RefillLives"));
+		Assert.Contains ("'1,700'", HostRun.Node (screens[4], "MetamapLifePanel"));
+		Assert.Contains ("<Lives>5</Lives>", Saved (dataDir));
 		Assert.DoesNotContain ("Exception", full + output);
 	}
 
 	[Fact]
-	public void ConsumablesOwnedShowTheirCountInTheLevel ()
+	public void AWildcardPackBoughtWithGoldInTheLevelIsCountedAndKept ()
 	{
-		string dataDir = SavedPlayer ("<Consumables><Entry Consumable=\"Wildcard\" Amount=\"2\" /></Consumables>");
-		string output = HostRun.PlayIn (dataDir, "Game Map001", "screen", "tap ConsumableActivator", "screen");
+		string dataDir = SavedPlayer ("<Gold>600</Gold>");
+		string output = HostRun.PlayIn (dataDir, "Game Map001", "tap ConsumableActivator", "tap ConsumableButton0", "screen",
+		                                "tap StoreItemButton", "screen");
 		List<string> screens = HostRun.Screens (output);
-		Assert.Contains ("'2'", HostRun.Node (screens[0], "ConsumableActivator"));
-		Assert.Contains ("'2'", HostRun.Node (screens[1], "ConsumableButton0"));
+		Assert.Contains ("'Buy Wildcards for 500 gold?'", HostRun.Node (screens[0], "PurchaseItem"));
+		Assert.Contains ("'500'", HostRun.Node (screens[0], "PurchaseItem"));
+		Assert.DoesNotContain ("FPagePurchaseItem", screens[1]);
+		Assert.Contains ("'3'", HostRun.Node (screens[1], "ConsumableButton0"));
 		Assert.Contains ("''", HostRun.Node (screens[1], "ConsumableButton1"));
-		Assert.DoesNotContain ("Exception", output);
+		Assert.Contains ("<Gold>100</Gold>", Saved (dataDir));
+
+		string again = HostRun.PlayIn (dataDir, "Game Map001", "screen");
+		Assert.Contains ("'3'", HostRun.Node (HostRun.Screens (again)[0], "ConsumableActivator"));
+		Assert.DoesNotContain ("Exception", output + again);
 	}
 }
 
@@ -217,15 +232,18 @@ public class StoreRulesTests
 		Assert.Equal (100, FApp.PlayerData.Gold);
 		Assert.Equal (owned + wildcard.BuyAmount, FApp.PlayerData.GetConsumableAmount ("Wildcard"));
 
-		// A pack priced in gold pays and applies at once; a money pack goes to the store, which answers unpaid.
+		// A pack priced in gold pays, applies and answers its caller at once; a money pack goes to the store, which answers unpaid.
 		FIAPPack lives = FIAPManager.GetPack ("lives");
+		string answer = null;
 		FApp.PlayerData.Lives = 1;
 		SetGold ((int)lives.Cost);
-		Assert.True (lives.Buy ());
+		Assert.True (FIAPManager.BuyPack ("lives", () => answer = "bought", () => answer = "refused"));
+		Assert.Equal ("bought", answer);
 		Assert.Equal (0, FApp.PlayerData.Gold);
 		Assert.Equal (FApp.PlayerData.MaximumLives, FApp.PlayerData.Lives);
 		FApp.PlayerData.Lives = 1;
-		Assert.False (lives.Buy ());
+		Assert.False (FIAPManager.BuyPack ("lives", () => answer = "bought", () => answer = "refused"));
+		Assert.Equal ("refused", answer);
 		Assert.Equal (1, FApp.PlayerData.Lives);
 		Assert.False (FIAPManager.GetPack ("gold1").Buy ());
 		Assert.Equal (0, FApp.PlayerData.Gold);

@@ -235,6 +235,16 @@ public class FIAPManager
 
 		bool buySucceeded = pack.Buy();
 
+		// a pack paid in gold is done here: no app store answers later.
+		if (pack.Currency != FPlayerData.Currency.Money)
+		{
+			System.Action doneAction = buySucceeded ? completeAction : canceledAction;
+			if (doneAction != null)
+			{
+				doneAction();
+			}
+		}
+
 		return buySucceeded;
 	}
 

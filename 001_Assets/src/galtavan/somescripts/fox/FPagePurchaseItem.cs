@@ -357,14 +357,14 @@ public class FPagePurchaseItem : FUIPage
         SetItemVisualConstraints();
         
         if (Application.internetReachability == NetworkReachability.NotReachable ||
-            !pack.ExternalCostLoaded)
+            !pack.IsReady())
         {
             mCostButton.SetText(FLoc.GetString("NoConnection"), "DimboBodyStroke", 32.0f);
             mCostButton.Enable(false);
         }
         else
         {
-            mCostButton.SetText(pack.ExternalCostString, "DimboBodyStroke", 32.0f);
+            mCostButton.SetText(pack.Currency == FPlayerData.Currency.Money ? pack.ExternalCostString : pack.Cost.ToString(), "DimboBodyStroke", 32.0f);
             mCostButton.Label.BlankMissingGlyphs = true;
             mCostButton.Enable(true);
         }
@@ -462,7 +462,7 @@ public class FPagePurchaseItem : FUIPage
         }
         
         if (Application.internetReachability == NetworkReachability.NotReachable ||
-            !mIAPPack.ExternalCostLoaded)
+            !mIAPPack.IsReady())
         {
             mPurchaseQuestion.Text = FLoc.GetString("IAP.NoConnection");
             mCostButton.Enable(false);
@@ -470,7 +470,9 @@ public class FPagePurchaseItem : FUIPage
         }
         else
         {
-            mPurchaseQuestion.Text = FLoc.Format("PurchaseQuestion.IAP", mIAPPack.PurchaseDetailName, mIAPPack.ExternalCostString);
+            mPurchaseQuestion.Text = mIAPPack.Currency == FPlayerData.Currency.Money ?
+                FLoc.Format("PurchaseQuestion.IAP", mIAPPack.PurchaseDetailName, mIAPPack.ExternalCostString) :
+                FLoc.Format("PurchaseQuestion.Upgrade", mIAPPack.PurchaseDetailName, mIAPPack.Cost);
             mPurchaseQuestion.BlankMissingGlyphs = true;
             mCostButton.Enable(true);
             mCostButton.Color = Color.white;
