@@ -58,7 +58,7 @@ public static class Program
 		case "drag": Drag (Float (words[1]), Float (words[2]), Float (words[3]), Float (words[4])); break;
 		case "back": Input.SetKeyUp (KeyCode.Escape); Frames (cSettleFrames); break;
 		case "screen": PrintScreen (); break;
-		case "quit": EngineLoop.Quit (); return false;
+		case "quit": EngineLoop.Pause (true); EngineLoop.Quit (); return false;
 		default: Console.WriteLine ("unknown command: " + words[0]); break;
 		}
 		return true;

@@ -158,7 +158,7 @@ public class PlayJobTests
 			Shows ("'Level Complete!'", end);
 
 			game.Do ("frames 60");
-			game.Do ("tap Continue");
+			Assert.DoesNotContain ("Exception", game.Do ("tap Continue"));
 			string map = game.Do ("screen");
 			Assert.Contains ("FPageMetaMap", map);
 			Assert.Contains ("'2'", HostRun.Node (map, "MapLevelButtonMap002"));
@@ -185,7 +185,7 @@ public class PlayJobTests
 			Shows ("FPageGameOutOfTurns", game.Do ("screen"));
 			game.Do ("tap Finish");
 			Shows ("'Level Failed'", game.Do ("screen"));
-			game.Do ("tap Continue");
+			Assert.DoesNotContain ("Exception", game.Do ("tap Continue"));
 			Shows ("FPageMetaMap", game.Do ("screen"));
 		}
 	}
@@ -213,7 +213,7 @@ public class PlayJobTests
 			game.Do ("tap ButtonPause");
 			game.Do ("tap MainMenu");
 			Assert.Contains ("'Quit level?'", game.Do ("screen"));
-			game.Do ("tap Yes");
+			Assert.DoesNotContain ("Exception", game.Do ("tap Yes"));
 			string map = game.Do ("screen");
 			Assert.Contains ("FPageMetaMap", map);
 			Assert.DoesNotContain ("FPageGame", map);

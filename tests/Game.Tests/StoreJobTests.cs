@@ -13,7 +13,7 @@ public class StoreJobTests
 	const string cSaveName = "PlayerData.xml";
 
 	// A data folder holding a saved player: the children given of the game's ComboSave, written as FSaveFile writes them.
-	static string SavedPlayer (string children)
+	internal static string SavedPlayer (string children)
 	{
 		string dataDir = HostRun.NewDataDir ();
 		Directory.CreateDirectory (dataDir);
@@ -24,7 +24,7 @@ public class StoreJobTests
 	}
 
 	// What the game saved last in that folder.
-	static string Saved (string dataDir)
+	internal static string Saved (string dataDir)
 	{
 		FSaveFile save = new FSaveFile (Path.Combine (dataDir, cSaveName), true, true, false, true, cSaveName, cSaveName);
 		Assert.True (save.Load ());
@@ -51,7 +51,7 @@ public class StoreJobTests
 			Assert.Contains ("'The store cannot be reached.'", pack);
 			Assert.Contains ("'No connection'", pack);
 		}
-		Assert.Contains ("'A bone club and 2,500 gold'", HostRun.Node (screens[3], "PurchaseItem"));
+		Assert.Contains ("'A bone club, 2,500 gold and 5 perks'", HostRun.Node (screens[3], "PurchaseItem"));
 
 		// Closed: back on the map, nothing granted, nothing spent.
 		Assert.DoesNotContain ("FPageStore", screens[4]);

@@ -429,6 +429,7 @@ public class FApp
         {
             Time.timeScale = 1.0f;
             World.ReleaseStuff();
+            World.enabled = false;
             UnityEngine.Object.Destroy(World.gameObject);
             World = null;
             Futile.RemoveStage(Futile.GetStage("World"));

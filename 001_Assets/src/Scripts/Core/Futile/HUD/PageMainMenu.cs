@@ -811,6 +811,7 @@ public class FPageMainMenu : FUIPage
 		FApp.HUD.PushPage(FApp.HUD.PageMetaMap);
 
 		FApp.HUD.PageMetaMap.CheckForEpisodeRequests = true;
+		FApp.HUD.PageMetaMap.CheckForStarterPack = true;
 		if (!FApp.HUD.PageMetaMap.FocusOnLevel(FApp.CampaignManager.GetLevel(FApp.PlayerData.CurrentLevel)))
 		{
 			FApp.HUD.PageMetaMap.FocusOnPosition(Vector2.zero);
