@@ -24,7 +24,7 @@ public class StoreJobTests
 	}
 
 	// What the game saved last in that folder.
-	static string Saved (string dataDir)
+	internal static string Saved (string dataDir)
 	{
 		FSaveFile save = new FSaveFile (Path.Combine (dataDir, cSaveName), true, true, false, true, cSaveName, cSaveName);
 		Assert.True (save.Load ());
@@ -53,7 +53,7 @@ public class StoreJobTests
 			Assert.Contains ("'The store cannot be reached.'", pack);
 			Assert.Contains ("'No connection'", pack);
 		}
-		Assert.Contains ("'A bone club and 2,500 gold'", HostRun.Node (screens[3], "PurchaseItem"));
+		Assert.Contains ("'A bone club, 2,500 gold and 5 perks'", HostRun.Node (screens[3], "PurchaseItem"));
 
 		// The perks pack costs gold: its price shows, and buying pays it and grants five perks.
 		Assert.Contains ("'Buy Perks for 500 gold?'", HostRun.Node (screens[4], "PurchaseItem"));
