@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
@@ -18,20 +19,20 @@ public class PageJobTests
 	public void OptionsTogglesAreKeptAfterARestartAndAboutAndCreditsShowTheirTexts ()
 	{
 		string dataDir = HostRun.NewDataDir ();
-		string first = HostRun.PlayIn (dataDir, "MainMenu", "tap Options", "screen", "tap Music", "tap Sound", "tap Manual hints", "screen", "back");
+		string first = HostRun.PlayIn (dataDir, "MainMenu", "tap Options", "screen", "tap Music", "tap Sound", "tap Automatic hints", "screen", "back");
 		List<string> before = HostRun.Screens (first);
 		Assert.Equal ("ButtonOn", Toggle (before[0], "Music"));
-		Assert.Equal ("ButtonOn", Toggle (before[0], "Manual hints"));
+		Assert.Equal ("ButtonOn", Toggle (before[0], "Automatic hints"));
 		Assert.Equal ("ButtonOff", Toggle (before[1], "Music"));
 		Assert.Equal ("ButtonOff", Toggle (before[1], "Sound"));
-		Assert.Equal ("ButtonOff", Toggle (before[1], "Manual hints"));
+		Assert.Equal ("ButtonOff", Toggle (before[1], "Automatic hints"));
 
 		// Restarted on the same saves: the options kept; about and credits from Data/TextNuggets; back, back to the menu.
 		string second = HostRun.PlayIn (dataDir, "MainMenu", "tap Options", "screen", "tap About", "screen", "back", "tap Credits", "screen", "back", "back", "screen");
 		List<string> after = HostRun.Screens (second);
 		Assert.Equal ("ButtonOff", Toggle (after[0], "Music"));
 		Assert.Equal ("ButtonOff", Toggle (after[0], "Sound"));
-		Assert.Equal ("ButtonOff", Toggle (after[0], "Manual hints"));
+		Assert.Equal ("ButtonOff", Toggle (after[0], "Automatic hints"));
 		Assert.Equal ("ButtonOff", Toggle (after[0], "Show hitpoints"));
 		Assert.Contains ("'Version 1.0'", after[0]);
 		Assert.Contains ("'How to play'", after[1]);
@@ -40,6 +41,19 @@ public class PageJobTests
 		Assert.DoesNotContain ("FPageOptions", after[3]);
 		Assert.Contains ("FPageMainMenu", after[3]);
 		Assert.DoesNotContain ("Exception", first + second);
+	}
+
+	[Fact]
+	public void AutomaticHintsTickedLeaveTheLevelWithoutAHintButtonAndUntickedGiveIt ()
+	{
+		string[] play = { "back", "tap Campaign", "tap MapLevelButtonMap001", "tap Play", "tap Play!", "screen" };
+		List<string> ticked = HostRun.Screens (HostRun.Play ("MainMenu", new[] { "tap Options", "screen" }.Concat (play).ToArray ()));
+		List<string> unticked = HostRun.Screens (HostRun.Play ("MainMenu", new[] { "tap Options", "tap Automatic hints", "screen" }.Concat (play).ToArray ()));
+		Assert.Equal ("ButtonOn", Toggle (ticked[0], "Automatic hints"));
+		Assert.Contains ("FPageGame", ticked[1]);
+		Assert.DoesNotContain ("\"ButtonHint\"", ticked[1]);
+		Assert.Equal ("ButtonOff", Toggle (unticked[0], "Automatic hints"));
+		Assert.Contains ("\"ButtonHint\"", unticked[1]);
 	}
 
 	[Fact]
