@@ -90,7 +90,9 @@ public class PlayJobTests
 				game.Do (TapAt (HostRun.Nodes (screen, "TogglePerk").First (n => n.Contains ("FUIToggleButton") && !n.Contains ("FSprite"))));
 				game.Do ("tap PagePerksNextButton");
 			} else if (screen.Contains ("FPageObjectives")) {
-				game.Do ("tap PageObjectivesNextButton");
+				game.Do (screen.Contains ("\"PageObjectivesOkButton\"") ? "tap PageObjectivesOkButton" : "tap PageObjectivesNextButton");
+			} else if (screen.Contains ("FPageAgeUp2")) {
+				game.Do ("tap PageAgeUpCloseButton");
 			} else if (retryWins && screen.Contains ("'Level Complete!'")) {
 				game.Do ("frames 60");
 				game.Do ("tap Retry");
@@ -263,4 +265,179 @@ public class PlayJobTests
 		Assert.DoesNotContain ("FPagePurchaseItem", screens[2]);
 		Assert.Equal (15, Number (screens[2], "TurnPanel"));
 	}
+
+	#region The units, the consumables, the powers and the Hut (a returning player's save)
+
+	static string Tap ((string type, int x, int y) item)
+	{
+		return "tap " + item.x + " " + item.y;
+	}
+
+	static string Consumables (string entries)
+	{
+		return "<Consumables>" + entries + "</Consumables>";
+	}
+
+	// Uses the consumable of that button (the panel's order: Wildcard, CollectAll, Power, Heal, Meteor); returns what it printed.
+	static string Use (HostSession game, int button)
+	{
+		return game.Do ("tap ConsumableActivator") + game.Do ("tap ConsumableButton" + button) + game.Do ("tap Use") + game.Do ("frames 120");
+	}
+
+	// The board waits for the player's move: no page, dialog or popup over it, the level not over.
+	static bool Ready (string screen)
+	{
+		return screen.Contains ("FPageGame \"PageGame\"") && !Regex.IsMatch (screen, "FPage(?!Game \"PageGame\")|FUIPopup");
+	}
+
+	// Plays until the board has settled (the last move's matches over) waiting for a move, with what is asked for.
+	static string PlayUntilSettled (HostSession game, Func<string, bool> done, string[] want, string[] avoid, bool retryWins = false)
+	{
+		string screen = null;
+		for (int i = 0; i < 3 && (screen == null || !Ready (screen) || !done (screen)); i++) {
+			PlayUntil (game, s => Ready (s) && done (s), want, avoid, true, retryWins);
+			game.Do ("frames 120");
+			screen = game.Do ("screen");
+		}
+		return screen;
+	}
+
+	static int Owned (string screen)
+	{
+		return Number (screen, "ConsumableActivator");
+	}
+
+	[Fact]
+	public void LevelOnesUnitPanelTrainsAVillagerWithItsFoodOntoTheTileItIsDraggedTo ()
+	{
+		using (HostSession game = new HostSession ("MainMenu")) {
+			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap001", "tap Play", "tap Play!" }) game.Do (tap);
+			// 15 food wins the level: a win by chance is played again
+			string screen = PlayUntilSettled (game, s => Number (s, "FoodHolder") >= 10, sFood, null, true);
+			string entry = HostRun.Node (HostRun.Node (screen, "UIUnitPanel"), "PanelEntryVillager");
+			Assert.Contains ("UnitVillager.png", entry);
+			var tile = Board (screen).First (t => new[] { "Log", "Rock", "Nugget" }.Contains (t.Value.type));
+
+			string output = game.Do ("drag " + TapAt (entry).Substring (4) + " " + tile.Value.x + " " + tile.Value.y) + game.Do ("frames 120");
+			string after = game.Do ("screen");
+			Assert.Equal ("Villager", Board (after)[tile.Key].type);
+			Assert.Equal (Number (screen, "FoodHolder") - 10, Number (after, "FoodHolder"));
+			Assert.DoesNotContain ("Exception", output);
+		}
+	}
+
+	[Fact]
+	public void AWarriorPickedAtLevelThreesAgeUpShowsInTheUnitPanel ()
+	{
+		string data = StoreJobTests.SavedPlayer ("<CurrentLevel>2</CurrentLevel><LevelsUnlocked><Entry Level=\"Map003\" Unlocked=\"true\" /></LevelsUnlocked>" +
+		                                         "<UnitsUnlocked><Entry Unit=\"Warrior\" Unlocked=\"true\" /></UnitsUnlocked>");
+		using (HostSession game = new HostSession ("MainMenu", data)) {
+			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap003", "tap Play" }) game.Do (tap);
+			Shows ("'New Age!'", PlayUntil (game, s => s.Contains ("FPageAgeUp2") || s.Contains ("FPageGameOutOfTurns"), null, new[] { "Nugget" }, false, true));
+			game.Do ("tap AgeUpEntryWarrior");
+			game.Do ("tap AgeUpPanelSelectedItemSelectButton");
+			string screen = game.Do ("screen");
+			Assert.DoesNotContain ("FPageAgeUp2", screen);
+			Assert.Contains ("UnitWarrior.png", HostRun.Node (screen, "PanelEntryWarrior"));
+		}
+	}
+
+	[Fact]
+	public void AWildcardPlacedOnAnItemMakesAMatchAndCollectAllCollectsEveryItemOfAKind ()
+	{
+		string data = StoreJobTests.SavedPlayer (Consumables ("<Entry Consumable=\"Wildcard\" Amount=\"1\" /><Entry Consumable=\"CollectAll\" Amount=\"1\" />"));
+		using (HostSession game = new HostSession ("Game Map001", data)) {
+			var board = Board (game.Do ("screen"));
+			// a wildcard beside two of a kind lines up three
+			var spot = board.Keys.First (p => new[] { (1, 0), (-1, 0), (0, 1), (0, -1) }.Any (d => board.TryGetValue ((p.Item1 + d.Item1, p.Item2 + d.Item2), out var a)
+				&& board.TryGetValue ((p.Item1 + 2 * d.Item1, p.Item2 + 2 * d.Item2), out var b) && a.type == b.type && sMatchable.Contains (a.type)));
+			string output = Use (game, 0) + game.Do (Tap (board[spot])) + game.Do ("frames 180");
+			string matched = game.Do ("screen");
+			Assert.True (Number (matched, "ScorePanel") > 0);
+			Assert.Equal (1, Owned (matched));
+
+			board = Board (matched);
+			var kind = board.Values.First (v => sMatchable.Contains (v.type));
+			string holder = new Dictionary<string, string> { { "Berries", "FoodHolder" }, { "Meat", "FoodHolder" }, { "Log", "WoodHolder" },
+			                                                 { "Rock", "StoneHolder" }, { "Nugget", "GoldHolder" } }[kind.type];
+			output += Use (game, 1) + game.Do (Tap (kind)) + game.Do ("frames 240");
+			string collected = game.Do ("screen");
+			Assert.True (Number (collected, holder) - Number (matched, holder) >= board.Values.Count (v => v.type == kind.type));
+			Assert.Equal (0, Owned (collected));
+			Assert.DoesNotContain ("Exception", output);
+		}
+	}
+
+	[Fact]
+	public void ThePowerConsumableFillsThePowerAndTheChieftainsPowerThenGathersTheNuggets ()
+	{
+		using (HostSession game = new HostSession ("Game Map003", StoreJobTests.SavedPlayer (Consumables ("<Entry Consumable=\"Power\" Amount=\"1\" />")))) {
+			var board = Board (game.Do ("screen"));
+			int nuggets = board.Values.Count (v => v.type == "Nugget");
+			string output = Use (game, 2);
+			Assert.Equal (3, Regex.Matches (HostRun.Node (game.Do ("screen"), "PowerPanel"), "Crystal\\.png").Count);
+
+			output += game.Do (Tap (board[(3, 0)])) + game.Do ("frames 240");
+			string after = game.Do ("screen");
+			Assert.InRange (Regex.Matches (HostRun.Node (after, "PowerPanel"), "Crystal\\.png").Count, 0, 2);	// spent: a match of four it sets off may give some back
+			Assert.InRange (Number (after, "GoldHolder"), Math.Max (1, nuggets), 99);
+			Assert.DoesNotContain ("Exception", output);
+		}
+	}
+
+	[Fact]
+	public void HealMendsAUnitTheWolfBitAndAMeteorStrikesTheWolf ()
+	{
+		string data = StoreJobTests.SavedPlayer ("<CurrentLevel>2</CurrentLevel><LevelsUnlocked><Entry Level=\"Map003\" Unlocked=\"true\" /></LevelsUnlocked>" +
+		                                         Consumables ("<Entry Consumable=\"Heal\" Amount=\"2\" /><Entry Consumable=\"Meteor\" Amount=\"1\" />"));
+		using (HostSession game = new HostSession ("MainMenu", data)) {
+			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap003", "tap Play" }) game.Do (tap);
+			string screen = PlayUntilSettled (game, s => Number (s, "FoodHolder") >= 10, sFood, new[] { "Nugget" });
+			var board = Board (screen);
+			Assert.Equal ("Wolf", board[(6, 0)].type);
+			// a villager trained beside the wolf is bitten in the beasts' turn after the next move
+			var beside = new[] { (5, 0), (5, 1), (6, 1) }.First (p => sMatchable.Contains (board[p].type));
+			string output = game.Do ("drag " + TapAt (HostRun.Node (screen, "PanelEntryVillager")).Substring (4) + " " + board[beside].x + " " + board[beside].y) + game.Do ("frames 120");
+			screen = game.Do ("screen");
+			Assert.Equal ("Villager", Board (screen)[beside].type);
+			output += game.Do (FindSwap (screen, null, new[] { "Nugget" }, true).drag ?? FindSwap (screen, null, null, true).drag);
+			PlayUntilSettled (game, s => true, null, null);
+
+			output += Use (game, 3);
+			Assert.Equal (2, Owned (game.Do ("screen")));
+			output += Use (game, 3) + game.Do ("tap ConsumableActivator");
+			Assert.Equal (2, Owned (game.Do ("screen")));
+
+			output += Use (game, 4) + game.Do ("frames 120");
+			string after = game.Do ("screen");
+			Assert.Equal (1, Owned (after));
+			Assert.DoesNotContain ("item Wolf", after);
+			Assert.DoesNotContain ("Exception", output);
+		}
+	}
+
+	[Fact]
+	public void TappingLevelTwosHutOpensTheBuildingPickerAndPickingOneBuildsIt ()
+	{
+		string data = StoreJobTests.SavedPlayer ("<LevelsUnlocked><Entry Level=\"Map002\" Unlocked=\"true\" /></LevelsUnlocked>");
+		using (HostSession game = new HostSession ("MainMenu", data)) {
+			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap002", "tap Play" }) game.Do (tap);
+			// the Granary costs 5 wood, the Lumber Camp 5 stone
+			string screen = PlayUntilSettled (game, s => Number (s, "WoodHolder") >= 5 || Number (s, "StoneHolder") >= 5, new[] { "Log", "Rock" }, null);
+			string output = game.Do (Tap (Board (screen)[(0, 0)]));
+			string picker = game.Do ("screen");
+			Assert.Contains ("'Build'", picker);
+			foreach (string choice in new[] { "Granary", "LumberCamp", "Quarry" }) Assert.Contains ("\"AgeUpEntry" + choice + "\"", picker);
+
+			var (building, holder) = Number (screen, "WoodHolder") >= 5 ? ("Granary", "WoodHolder") : ("LumberCamp", "StoneHolder");
+			output += game.Do ("tap AgeUpEntry" + building) + game.Do ("tap AgeUpPanelSelectedItemSelectButton") + game.Do ("frames 60");
+			string after = game.Do ("screen");
+			Assert.DoesNotContain ("FPageAgeUp2", after);
+			Assert.Equal (building, Board (after)[(0, 0)].type);
+			Assert.Equal (Number (screen, holder) - 5, Number (after, holder));
+			Assert.DoesNotContain ("Exception", output);
+		}
+	}
+
+	#endregion
 }

@@ -13,7 +13,7 @@ public class StoreJobTests
 	const string cSaveName = "PlayerData.xml";
 
 	// A data folder holding a saved player: the children given of the game's ComboSave, written as FSaveFile writes them.
-	static string SavedPlayer (string children)
+	internal static string SavedPlayer (string children)
 	{
 		string dataDir = HostRun.NewDataDir ();
 		Directory.CreateDirectory (dataDir);
