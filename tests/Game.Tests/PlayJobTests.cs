@@ -345,6 +345,7 @@ public class PlayJobTests
 	public void AWarriorPickedAtLevelThreesAgeUpShowsInTheUnitPanel ()
 	{
 		string data = StoreJobTests.SavedPlayer ("<CurrentLevel>2</CurrentLevel><LevelsUnlocked><Entry Level=\"Map003\" Unlocked=\"true\" /></LevelsUnlocked>" +
+		                                         "<EpisodesUnlocked><Episode Name=\"Episode2\" Unlocked=\"true\" /></EpisodesUnlocked>" +
 		                                         "<UnitsUnlocked><Entry Unit=\"Warrior\" Unlocked=\"true\" /></UnitsUnlocked>");
 		using (HostSession game = new HostSession ("MainMenu", data)) {
 			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap003", "tap Play" }) game.Do (tap);
@@ -404,6 +405,7 @@ public class PlayJobTests
 	public void HealMendsAUnitTheWolfBitAndAMeteorStrikesTheWolf ()
 	{
 		string data = StoreJobTests.SavedPlayer ("<CurrentLevel>2</CurrentLevel><LevelsUnlocked><Entry Level=\"Map003\" Unlocked=\"true\" /></LevelsUnlocked>" +
+		                                         "<EpisodesUnlocked><Episode Name=\"Episode2\" Unlocked=\"true\" /></EpisodesUnlocked>" +
 		                                         Consumables ("<Entry Consumable=\"Heal\" Amount=\"2\" /><Entry Consumable=\"Meteor\" Amount=\"1\" />"));
 		using (HostSession game = new HostSession ("MainMenu", data)) {
 			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap003", "tap Play" }) game.Do (tap);
