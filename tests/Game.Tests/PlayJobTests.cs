@@ -75,7 +75,7 @@ public class PlayJobTests
 	}
 
 	// Moves until the screen shows what is waited for, and returns that screen. On the way it answers the
-	// shuffle dialog, popups and the level's intro (picking an unlocked perk); a player out to lose or to reach an age retries a level won by chance.
+	// shuffle dialog, popups and the level's intro (picking an unlocked perk); a player out to lose or to reach an age retries a level won by chance (and one lost, if out of turns is not waited for).
 	static string PlayUntil (HostSession game, Func<string, bool> done, string[] want, string[] avoid, bool fromTop, bool retryWins = false)
 	{
 		for (int move = 0; move < 120; move++) {
@@ -93,7 +93,10 @@ public class PlayJobTests
 				game.Do (screen.Contains ("\"PageObjectivesOkButton\"") ? "tap PageObjectivesOkButton" : "tap PageObjectivesNextButton");
 			} else if (screen.Contains ("FPageAgeUp2")) {
 				game.Do ("tap PageAgeUpCloseButton");
-			} else if (retryWins && screen.Contains ("'Level Complete!'")) {
+			} else if (retryWins && screen.Contains ("FPageGameOutOfTurns")) {
+				game.Do ("frames 60");
+				game.Do ("tap Finish");
+			} else if (retryWins && Regex.IsMatch (screen, "'Level (Complete!|Failed)'")) {
 				game.Do ("frames 60");
 				game.Do ("tap Retry");
 			} else {
@@ -327,8 +330,8 @@ public class PlayJobTests
 	{
 		using (HostSession game = new HostSession ("MainMenu")) {
 			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap001", "tap Play", "tap Play!" }) game.Do (tap);
-			// 15 food wins the level: a win by chance is played again
-			string screen = PlayUntilSettled (game, s => Number (s, "FoodHolder") >= 10, sFood, null, true);
+			// 15 food wins the level (its fireworks start before its page): a win by chance is played again
+			string screen = PlayUntilSettled (game, s => Number (s, "FoodHolder") is >= 10 and < 15, sFood, null, true);
 			string entry = HostRun.Node (HostRun.Node (screen, "UIUnitPanel"), "PanelEntryVillager");
 			Assert.Contains ("UnitVillager.png", entry);
 			var tile = Board (screen).First (t => new[] { "Log", "Rock", "Nugget" }.Contains (t.Value.type));
