@@ -412,7 +412,7 @@ public class PlayJobTests
 		                                         Consumables ("<Entry Consumable=\"Heal\" Amount=\"2\" /><Entry Consumable=\"Meteor\" Amount=\"1\" />"));
 		using (HostSession game = new HostSession ("MainMenu", data)) {
 			foreach (string tap in new[] { "tap Campaign", "tap MapLevelButtonMap003", "tap Play" }) game.Do (tap);
-			string screen = PlayUntilSettled (game, s => Number (s, "FoodHolder") >= 10, sFood, new[] { "Nugget" });
+			string screen = PlayUntilSettled (game, s => Number (s, "FoodHolder") >= 10, sFood, new[] { "Nugget" }, true);
 			var board = Board (screen);
 			Assert.Equal ("Wolf", board[(6, 0)].type);
 			// a villager trained beside the wolf is bitten in the beasts' turn after the next move
