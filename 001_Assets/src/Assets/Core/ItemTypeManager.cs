@@ -233,7 +233,7 @@ public class FItemTypeManager {
         int id = GetAbstractTypeID(itemType);
         for (int i = 0; i < mItemTypes.Count; i++) {
             if (mItemTypes[i].IsType(id))
-                its.Add(FApp.ItemTypeManager.ItemTypes[i]);
+                its.Add(mItemTypes[i]);
         }
     }
 
