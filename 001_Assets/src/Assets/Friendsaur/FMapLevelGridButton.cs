@@ -994,7 +994,7 @@ public class FMapLevelGridButton : FUIButton {
             if (current != null)
             {
                 FCampaignEpisode currentEpisode = FApp.CampaignManager.GetEpisodeForLevel(current.Name);
-                if (currentEpisode.ID >= episode.ID)
+                if (currentEpisode != null && currentEpisode.ID >= episode.ID)
                 {
                     retval = true;
                 }
