@@ -159,6 +159,7 @@ public class FUIRequestEntry : FUIScrollListItem
         mIcon.AddSimpleConstraintY(80, mBackground, Sides.HEIGHT, Sides.HEIGHT, 0, ScaleControls.SCALE_BOTH);
         AddChild(mIcon);
 
+        if (mRequest != null)
         switch (mRequest.RequestType)
         {
             case FFacebookRequestType.ReceiveLife:
