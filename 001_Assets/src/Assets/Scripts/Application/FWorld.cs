@@ -319,7 +319,7 @@ public partial class FWorld : MonoBehaviour
                                     {
                                         matchedItems.Clear();
                                     }
-                                    continue;
+                                    goto TrySwapDown;
                                 }
                             }
 
@@ -354,7 +354,7 @@ public partial class FWorld : MonoBehaviour
                                         {
                                             matchedItems.Clear();
                                         }
-                                        continue;
+                                        goto TrySwapDown;
                                     }
                                 }
 
@@ -381,6 +381,7 @@ public partial class FWorld : MonoBehaviour
                     }
 
                     // Try swapping down
+                    TrySwapDown:
                     item2 = GetItemOnTile(x, y + 1);
                     if (item2 == null)
                     {
