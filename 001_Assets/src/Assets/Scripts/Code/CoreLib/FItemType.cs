@@ -1361,8 +1361,8 @@ public class FItemType
 			}
 			FLabel label = new FLabel("DimboBodyStroke", name);
 			label.PointSize = 20f;
-			label.AddSimpleConstraintX(FApp.World.TileSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-			label.AddSimpleConstraintY(FApp.World.TileSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+			label.AddSimpleConstraintX((FApp.World != null) ? FApp.World.TileSize.x : FWorld.cDefaultTileSize.x, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+			label.AddSimpleConstraintY((FApp.World != null) ? FApp.World.TileSize.y : FWorld.cDefaultTileSize.y, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
 			label.ClipAndWrap(true);
 			visual.AddChild(label);
 		}
