@@ -1103,7 +1103,8 @@ public class FItem : IAnimTagResponder
 						FApp.HUD.PageGame.QueueFlyoffResource(-1, -999, quantity, (Vector2)FApp.World.GetScreenPosition(lootPoint, 0.5f));
 					}
 					FApp.PlayerData.EarnPerks(quantity);
-					return;
+					items.RemoveAt(0);
+					continue;
 				}
 				FConsumableProto proto = FApp.ConsumableManager.GetConsumableProto(items[0].Consumable);
 				if( proto != null)
