@@ -272,8 +272,10 @@ public class FPageEpisodeUnlock : FUIPage
         }
 
         // add request button
+        bool requestButtonCreated = false;
         if (mRequestEpisodeTokenButton == null)
         {
+            requestButtonCreated = true;
             mRequestEpisodeTokenButton = new FUIButton("RequestTokenButton");
             mRequestEpisodeTokenButton.SetBackground("ButtonConfirm.png");
             mRequestEpisodeTokenButton.HandleRelease += HandleRequestEpisodeTokenButton;
@@ -286,18 +288,21 @@ public class FPageEpisodeUnlock : FUIPage
             mDialog.RemoveChild(mRequestEpisodeTokenButton);
 
         // request button icon
-        FSprite customIcon = new FSprite(Yodo1Manager.IsLanguageChinese() ? "Yodo1ButtonSina.png" : "ButtonInternalFacebook.png");
-        customIcon.AddSimpleConstraintX(45, null, FNode.Sides.Left, FNode.Sides.Left, 10, FNode.ScaleControls.FloorPow2);
-        customIcon.AddSimpleConstraintY(45, null, FNode.Sides.Middle, FNode.Sides.Middle, 0, FNode.ScaleControls.FloorPow2);
-        mRequestEpisodeTokenButton.AddChild(customIcon);
+        if (requestButtonCreated)
+        {
+            FSprite customIcon = new FSprite(Yodo1Manager.IsLanguageChinese() ? "Yodo1ButtonSina.png" : "ButtonInternalFacebook.png");
+            customIcon.AddSimpleConstraintX(45, null, FNode.Sides.Left, FNode.Sides.Left, 10, FNode.ScaleControls.FloorPow2);
+            customIcon.AddSimpleConstraintY(45, null, FNode.Sides.Middle, FNode.Sides.Middle, 0, FNode.ScaleControls.FloorPow2);
+            mRequestEpisodeTokenButton.AddChild(customIcon);
 
-        FLabel getMoreLivesText = new FLabel("GetLivesButtonText", "DimboBodyStroke", FLoc.GetString("Episode.RequestFriendToken"));
-        getMoreLivesText.PointSize = cLabelPtSize;
-        getMoreLivesText.JustificationX = FNode.Sides.Center;
-        getMoreLivesText.ShrinkToFitContainer(true, cLabelPtSize);
-        getMoreLivesText.AddSimpleConstraintX(165, customIcon, FNode.Sides.Right, FNode.Sides.Left, 5, FNode.ScaleControls.FloorPow2);
-        getMoreLivesText.AddSimpleConstraintY(60, null, FNode.Sides.Middle, FNode.Sides.Middle, 0, FNode.ScaleControls.FloorPow2);
-        mRequestEpisodeTokenButton.AddChild(getMoreLivesText);
+            FLabel getMoreLivesText = new FLabel("GetLivesButtonText", "DimboBodyStroke", FLoc.GetString("Episode.RequestFriendToken"));
+            getMoreLivesText.PointSize = cLabelPtSize;
+            getMoreLivesText.JustificationX = FNode.Sides.Center;
+            getMoreLivesText.ShrinkToFitContainer(true, cLabelPtSize);
+            getMoreLivesText.AddSimpleConstraintX(165, customIcon, FNode.Sides.Right, FNode.Sides.Left, 5, FNode.ScaleControls.FloorPow2);
+            getMoreLivesText.AddSimpleConstraintY(60, null, FNode.Sides.Middle, FNode.Sides.Middle, 0, FNode.ScaleControls.FloorPow2);
+            mRequestEpisodeTokenButton.AddChild(getMoreLivesText);
+        }
 
         // add indicators for tokens
         if (mEpisodeTokenIndicators == null)
@@ -535,6 +540,7 @@ public class FPageEpisodeUnlock : FUIPage
                 Yodo1SnsManager.Instance.Login(KRSNSType.Sina,
                     () =>
                 {
+                    Yodo1SnsManager.Instance.setEpisodeName(episode.Name);
                     FApp.HUD.ShowRequests(FPageRequests.RequestType.RequestEpisode);
                 },
                     null);
