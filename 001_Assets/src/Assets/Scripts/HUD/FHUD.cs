@@ -284,7 +284,7 @@ public class FHUD : MonoBehaviour
         }
         
         // Unflag pages below
-        else if (page.DarkenLowerPages)
+        if (page.DarkenLowerPages)
         {
             // Brighten all remaining pages
             for (int pageIndex = mPageStack.Count-1; pageIndex >= 0; pageIndex--)
