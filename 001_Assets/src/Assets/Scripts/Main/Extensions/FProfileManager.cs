@@ -96,8 +96,11 @@ public class FProfileManager
 			}
 			Load(root);
 		}
-		catch (Exception)
+		catch (Exception e)
 		{
+			Debug.LogException(e);
+			sProfiles.Clear();
+			PopulateDefault();
 		}
 	}
 	
