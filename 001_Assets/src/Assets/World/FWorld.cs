@@ -506,6 +506,7 @@ public partial class FWorld : MonoBehaviour
 
                     amountToAdd += FApp.ResourceManager.BoostAmount(entry.ID);
                     amountToAdd += bonusResourcesAmount;
+                    bonusResourcesAmount = 0;
 
                     ControlPlayer.AdjustResourceAmount(entry.ID, amountToAdd);
                     bool inLastColumn = false;
