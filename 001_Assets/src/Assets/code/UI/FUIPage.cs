@@ -357,6 +357,14 @@ public class FUIPage : FNode
 			{
 				Go.to(dialog, dialogTime, new GoTweenConfig().floatProp("Alpha", 0.0f).onComplete(OnCompleteTransitionOut));
 			}
+
+			if(fade != null)
+			{
+				if(dialog == null)
+					Go.to(fade, fadeTime, new GoTweenConfig().floatProp("Alpha", 0.0f).onComplete(OnCompleteTransitionOut));
+				else
+					Go.to(fade, fadeTime, new GoTweenConfig().floatProp("Alpha", 0.0f));
+			}
 			break;
 		case TransitionStyles.Left:
 		case TransitionStyles.Right:
@@ -509,7 +517,7 @@ public class FUIPage : FNode
 			if(force || mPopups[i].DismissNode == null || mPopups[i].DismissNode == dismissingNode)
 				mPopups[i].TransitionOut();
 		}
-		mPopups.Clear();
+		mPopups.RemoveAll(p => force || p.DismissNode == null || p.DismissNode == dismissingNode);
 
 		return numPopups;
 	}
