@@ -150,6 +150,11 @@ public class FTrigger
     {
         if (mRequirements.Count > 0)
         {
+            if (State != States.None || InvokeCount >= InvokeLimit || FApp.World.NumberRounds - LastInvokeRound < InvokeFrequency)
+            {
+                return false;
+            }
+
             return CheckRequirements();
         }
 
