@@ -319,7 +319,8 @@ public class FCampaignManager
         for( int i = 0 ; i < mLevels.Count ; i++ )
         {
             mLevels[i].FinishLoad( this );
-            mLevelDictionary.Add( mLevels[i].Name , mLevels[i] );
+            if( mLevels[i].Name != null )
+                mLevelDictionary.Add( mLevels[i].Name , mLevels[i] );
         }
 
         return true;
