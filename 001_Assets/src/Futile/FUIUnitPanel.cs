@@ -407,13 +407,13 @@ public class FUIUnitPanel : FNode {
                 mConsumablePanel.AddChild(mWildcardNode);
             }
             if (FApp.HUD.PageGame.TeachingWildcardState == FWildcardTeachingStates.WildcardPanelClosed) {
-                ConsumableButton.MoveToTop();
+                mConsumableActivator.MoveToTop();
             }
         } else {
             RemoveChild(mTeachingColliderUnits);
 
             mConsumablePanel.RemoveChild(mTeachingColliderConsumables);
-            ConsumableButton.MoveToTop();
+            mConsumableActivator.MoveToTop();
         }
     }
 
