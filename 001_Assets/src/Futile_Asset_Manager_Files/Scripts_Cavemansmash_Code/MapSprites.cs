@@ -339,6 +339,9 @@ public class FMapLevelSprite : FNode
         if (campaignLevel == null)
             return;
 
+        if (mBackground == null)
+            SetBackground(mLockedBackground, Width, Height);
+
         if (FApp.PlayerData.IsLevelUnlocked(mLevelName))
         {
             mBackground.SetSprite(mUnlockedBackground);
