@@ -499,7 +499,7 @@ public class FPlayerData
                     NeedToShowConvertedBoostsToPerks = true;
                 }
 
-                if( kvp.Value > 0 )
+                else if( kvp.Value > 0 )
                 {
                     FConsumableInfo ci = GetConsumableInfo( cName, true );
                     ci.Amount = kvp.Value;
@@ -2039,8 +2039,8 @@ public class FPlayerData
                 }
             }
 
-            if( kvp.Value.Stars > 0 )
-                Stars += kvp.Value.Stars;
+            if( oldStars > 0 )
+                Stars += oldStars;
         }
     }
 
