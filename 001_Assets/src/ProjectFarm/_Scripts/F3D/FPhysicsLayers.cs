@@ -43,7 +43,7 @@ public class FPhysicsLayers
 		
 		for (int i = 0; i < count; ++i)
 		{
-			mLayerIndices[i] = LayerMask.NameToLayer(layerNames[i]);
+			mLayerIndices[i] = LayerMask.NameToLayer(i == (int)Layers.IgnoreRaycast ? "Ignore Raycast" : layerNames[i]);
 		}
 		
 		// setup collision masks for each layer
