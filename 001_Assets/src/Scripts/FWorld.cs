@@ -234,7 +234,7 @@ public partial class FWorld : MonoBehaviour
 						{
 							itemType = mQueuedSpawns[j];
 							mQueuedSpawns.RemoveAt(j);
-							return itemType;
+							break;
 						}
 					}
 				}
@@ -450,7 +450,7 @@ public partial class FWorld : MonoBehaviour
 								// Unfortunately I have to repeat this code because in the alternative case we
 								// don't prevent creating a match automatically, so we need to let it try
 								// to find another thing to spawn on this tile.
-								while (true)
+								for (int attempt = 0; attempt < 1000; attempt++)
 								{
 									List<FItemType> rolledItemTypes = FApp.ItemTypeManager.RollItems(ControlPlayer, lootTable, null);
 									if (rolledItemTypes == null || rolledItemTypes.Count <= 0)
