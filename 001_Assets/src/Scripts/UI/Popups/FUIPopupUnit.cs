@@ -518,7 +518,7 @@ public class FUIPopupUnit : FNode, IUIPopup
 		float titleWidth = 0;
 		float titleHeight = 0;
 
-		string titleLabelString = string.Copy(title);
+		string titleLabelString = (title != null) ? string.Copy(title) : null;
 
 		// Bool for extra popup height.  this happens when other stuff (HP, resource status) is shown in the popup
 		bool extraHeight = false;
