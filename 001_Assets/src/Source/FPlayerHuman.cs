@@ -785,6 +785,12 @@ public class FPlayerHuman : FPlayer
           {
             SetState(HumanStates.Done);
           }
+          else if(mStateBeforeAgeUp != HumanStates.None)
+          {
+            HumanStates prior = mStateBeforeAgeUp;
+            mStateBeforeAgeUp = HumanStates.None;
+            SetState(prior);
+          }
           else
           {
             SetState(HumanStates.WaitForAutoPowers);
