@@ -194,7 +194,7 @@ public class FObjectManager : MonoBehaviour
             Rigidbody rb = value.transform.rigidbody;
             if (rb != null)
             {
-                rb.isKinematic = false;
+                rb.isKinematic = list.IsKinematic;
             }
 		}
 
