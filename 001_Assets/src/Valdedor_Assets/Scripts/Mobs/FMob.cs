@@ -361,6 +361,7 @@ public class FMob : FUnit
                     mTempItems.Add(swapItem);
                 }
 
+                reqDirection = mLastMoveDirection;
                 break;
 
             case FBehaviorEntry.Directions.Target:
