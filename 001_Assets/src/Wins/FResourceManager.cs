@@ -129,12 +129,12 @@ public class FResourceManager {
                 if (FApp.World != null)
                 {
                     FApp.World.ControlPlayer.AdjustResourceAmount(resID, boostAmount);
-                    mBoostedResources.Add(resID, boostAmount);
+                    mBoostedResources[resID] = boostAmount;
                 }
             }
             else
             {
-                mBoostedResources.Add(resID, boostAmount);
+                mBoostedResources[resID] = boostAmount;
             }
         }
         else
