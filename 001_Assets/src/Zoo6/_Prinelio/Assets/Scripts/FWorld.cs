@@ -129,7 +129,7 @@ public partial class FWorld : MonoBehaviour
 
 				if ( this.mSelectedUnitPowerResult == FUnit.FPowerResults.Success && unitOnTap.UseManualPower( null, null ) == true )
 				{
-					controlPlayer.WaitForPowers( mSelectedUnit );
+					controlPlayer.WaitForPowers( unitOnTap );
 					this.ClearAllSelection( true );
 					return;
 				}
