@@ -386,12 +386,15 @@ public class FStarBar : FNode {
         base.HandleRemovedFromStage();
         if (this.mStarIcon1Action != null) {
             this.mStarIcon1Action.Stop();
+            this.mStarIcon1Action = null;
         }
         if (this.mStarIcon2Action != null) {
             this.mStarIcon2Action.Stop();
+            this.mStarIcon2Action = null;
         }
         if (this.mStarIcon3Action != null) {
             this.mStarIcon3Action.Stop();
+            this.mStarIcon3Action = null;
         }
     }
 
@@ -405,8 +408,15 @@ public class FStarBar : FNode {
             sequence.AddAction(new FNodeActionTweenPropertyToFloat(0.3f, "Scale", 1.2f, GoEaseType.Linear));
             sequence.AddAction(new FNodeActionTweenPropertyToFloat(0.3f, "Scale", 1f, GoEaseType.Linear));
             action = new FNodeActionRepeat(50, sequence);
+            if (icon == this.mStarIcon1) {
+                this.mStarIcon1Action = action;
+            } else if (icon == this.mStarIcon2) {
+                this.mStarIcon2Action = action;
+            } else if (icon == this.mStarIcon3) {
+                this.mStarIcon3Action = action;
+            }
+            icon.AddAction(action);
+            action.Start();
         }
-        icon.AddAction(action);
-        action.Start();
     }
 }
