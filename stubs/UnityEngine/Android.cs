@@ -48,6 +48,7 @@ namespace UnityEngine
 		public static IntPtr NewStringUTF(string bytes) { return IntPtr.Zero; }
 		public static bool CallBooleanMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return false; }
 		public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
+		public static void DeleteLocalRef(IntPtr obj) { }
 	}
 
 	public static class AndroidJNIHelper

@@ -12,6 +12,8 @@ public class FDebugFileEditor
         jvalue[] parameters = new jvalue[2];
         parameters[0].l = AndroidJNI.NewStringUTF(filename);
         parameters[1].l = AndroidJNI.NewStringUTF(saveMethod);
-        AndroidJNI.CallBooleanMethod(activity.GetRawObject(), methodID, parameters);
+        IntPtr result = AndroidJNI.CallObjectMethod(activity.GetRawObject(), methodID, parameters);
+        if (result != IntPtr.Zero)
+            AndroidJNI.DeleteLocalRef(result);
     }    
 }
