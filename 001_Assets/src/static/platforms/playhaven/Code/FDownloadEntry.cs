@@ -17,7 +17,7 @@ public class FDownloadEntry : MonoBehaviour
     protected string mOriginalURL;
     
     public string OriginalURL { get { return mOriginalURL; } }
-    public string URL { get { return mDownloader.url; } }
+    public string URL { get { return mDownloader != null ? mDownloader.url : mOriginalURL; } }
     public float CacheTTL { get; set; }
     public bool FromCache { get; set; }
     
