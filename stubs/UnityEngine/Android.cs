@@ -49,6 +49,7 @@ namespace UnityEngine
 		public static bool CallBooleanMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return false; }
 		public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
 		public static void DeleteLocalRef(IntPtr obj) { }
+		public static IntPtr FindClass(string name) { return IntPtr.Zero; }
 	}
 
 	public static class AndroidJNIHelper

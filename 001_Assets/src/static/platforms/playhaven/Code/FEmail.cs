@@ -19,6 +19,8 @@ public class FEmail
         parameters[5].l = parameterArray;
         parameters[6].l = AndroidJNI.NewStringUTF(sendMethod);
         parameters[7].l = AndroidJNI.NewStringUTF(cancelMethod);
-        return AndroidJNI.CallBooleanMethod(activity.GetRawObject(), methodID, parameters);
+        IntPtr result = AndroidJNI.CallObjectMethod(activity.GetRawObject(), methodID, parameters);
+        IntPtr booleanValueID = AndroidJNIHelper.GetMethodID(AndroidJNI.FindClass("java/lang/Boolean"), "booleanValue", "()Z");
+        return AndroidJNI.CallBooleanMethod(result, booleanValueID, new jvalue[0]);
     }
 }
