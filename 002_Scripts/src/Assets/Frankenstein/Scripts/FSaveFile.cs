@@ -274,6 +274,7 @@ public class FSaveFile {
         FKeychain.SetBytes(mName, fileBytes);
       }
 
+      try {
       if (mUseFile) {
         BinaryWriter writer;
         if (mCompress || mObfuscate) {
@@ -301,6 +302,12 @@ public class FSaveFile {
         StreamWriter streamwriter = File.CreateText(mSignatureFileName);
         streamwriter.Write(hash);
         streamwriter.Close();
+      }
+      } catch (Exception e) {
+        Debug.LogWarning("Writing save file failed: " + e.Message);
+        UpdateFilenames(mCyclePosition);
+        mSaveInProgress = false;
+        return;
       }
 
       SaveCyclePosition(newPosition);
