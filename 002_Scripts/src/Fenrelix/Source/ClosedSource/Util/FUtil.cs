@@ -492,6 +492,7 @@ public static class FUtil
         Texture2D loadedTexture = new Texture2D(decodedTexture.width, decodedTexture.height, TextureFormat.ARGB32, false);
         loadedTexture.SetPixels32(decodedTexture.GetPixels32());
         loadedTexture.Apply(false, true);
+        UnityEngine.Object.DestroyImmediate(decodedTexture);
         Resources.UnloadAsset(asset);
 
         return loadedTexture;
