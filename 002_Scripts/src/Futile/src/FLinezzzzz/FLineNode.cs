@@ -46,7 +46,7 @@ using UnityEngine;
 		}
 		
 		public override void RedrawInternal(bool shouldForceDirty, bool shouldUpdateDepth, bool wasMatrixDirty, bool wasAlphaDirty) {
-			if(wasMatrixDirty || shouldForceDirty || shouldUpdateDepth) {
+			if(wasMatrixDirty || shouldForceDirty || shouldUpdateDepth || wasAlphaDirty) {
 				mIsMeshDirty = true;
 			}
 
