@@ -183,6 +183,7 @@ public class FNodeActionSpawn : FNodeActionSequence
 				leftOver = Mathf.Min (leftOver, left);
 			}
 		}
+		if (allDone) mDone.Clear ();
 		return allDone ? leftOver : -1;
 	}
 
