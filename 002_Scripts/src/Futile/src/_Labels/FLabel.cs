@@ -200,7 +200,7 @@ public  class FLabel : FQuadNode
 			get { return mTextParams.Wrap; }
 			set {
 				mTextParams.Wrap = value;
-				mClipX = true;
+				if (value) mClipX = true;
 
 				Invalidate ();
 			}
