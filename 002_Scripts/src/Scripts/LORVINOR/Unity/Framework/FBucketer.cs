@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 // info for a bucket - threshold values
@@ -30,7 +31,7 @@ public class FBucketInfo
             if (child.Name == "Threshold")
             {
                 float val;
-                if (!float.TryParse(child.GetAttribute("Value"), out val))
+                if (!float.TryParse(child.GetAttribute("Value"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                 {
                     Debug.LogError("invalid bucket threshold value");
                     continue;
@@ -44,17 +45,17 @@ public class FBucketInfo
 
                 // start, end, inc
                 float start;
-                if (!float.TryParse(child.GetAttribute("Start"), out start))
+                if (!float.TryParse(child.GetAttribute("Start"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out start))
                 {
                     continue;
                 }
                 float end;
-                if (!float.TryParse(child.GetAttribute("End"), out end))
+                if (!float.TryParse(child.GetAttribute("End"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out end))
                 {
                     continue;
                 }
                 float inc;
-                if (!float.TryParse(child.GetAttribute("Increment"), out inc))
+                if (!float.TryParse(child.GetAttribute("Increment"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out inc))
                 {
                     continue;
                 }
