@@ -335,7 +335,7 @@ public static class FGameObjectExtensions
             renderer.materials = prefab.renderer.sharedMaterials;
         }
 
-        for (int i = 0; i < obj.transform.childCount; i++)
+        for (int i = 0; i < obj.transform.childCount && i < prefab.transform.childCount; i++)
         {
             GameObject child = obj.transform.GetChild(i).gameObject;
             GameObject prefabChild = prefab.transform.GetChild(i).gameObject;
@@ -575,7 +575,7 @@ public static class FGameObjectExtensions
 
         GameObject attachment = attachmentPrefab.Clone();
         obj.AddAttachment(attachment);
-        SkinnedMeshRenderer attachRendererCloned = attachment.GetComponentInChildren<SkinnedMeshRenderer>();
+        SkinnedMeshRenderer attachRendererCloned = attachment.GetComponentInChildrenWithInactive<SkinnedMeshRenderer>();
         FSkeletonRemapInfo remapInfo = FSkeletonRemap.CreateSkeletonRemap(attachRendererCloned, baseRenderer);
         attachRendererCloned.rootBone = remapInfo.RootBone;
         attachRendererCloned.bones = remapInfo.BoneList;
