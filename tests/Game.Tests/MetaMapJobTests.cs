@@ -49,7 +49,8 @@ public class MetaMapJobTests
 		// Too few stars: the totem before level three counts them; the page offers a purchase (unpaid here) and friends (signed out).
 		string dataDir = WonTwoLevels (1);
 		string shortOutput = HostRun.PlayIn (dataDir, "MetaMap", "screen", "tap MapLevelButtonEpisode2", "screen", "tap Unlock now", "screen",
-		                                     "tap OK", "tap Ask friends", "screen", "back", "screen");
+		                                     "tap OK", "tap Ask friends", "screen", "back", "screen",
+		                                     "tap MapLevelButtonEpisode2", "screen");
 		List<string> screens = HostRun.Screens (shortOutput);
 		Assert.Contains ("'2/4'", HostRun.Node (screens[0], "MapLevelButtonEpisode2"));
 		Assert.DoesNotContain ("'3'", HostRun.Node (screens[0], "MapLevelButtonMap003"));
@@ -60,6 +61,8 @@ public class MetaMapJobTests
 		Assert.Contains ("'Stars to earn: 2'", HostRun.Node (screens[3], "EpisodeUnlock"));
 		Assert.DoesNotContain ("FPageEpisodeUnlock", screens[4]);
 		Assert.DoesNotContain ("'3'", HostRun.Node (screens[4], "MapLevelButtonMap003"));
+		// opened again, its request button still has one label
+		Assert.Single (Regex.Matches (HostRun.Node (screens[5], "EpisodeUnlock"), "'Ask friends'"));
 
 		// Enough stars: unlocked with them, level three opens, and after a restart it is still open.
 		dataDir = WonTwoLevels (2);
