@@ -73,7 +73,12 @@ public class MetaMapJobTests
 		Assert.Contains ("'3'", HostRun.Node (screens[1], "MapLevelButtonMap003"));
 		Assert.Contains ("'3'", HostRun.Node (screens[2], "MapLevelButtonMap003"));
 		Assert.Contains ("'Level 3: Gold Creek'", screens[3]);
-		Assert.DoesNotContain ("Exception", shortOutput + enough + again);
+
+		// A saved score now worth more stars than were saved for it (the marks moved since): its stars count once.
+		dataDir = StoreJobTests.SavedPlayer ("<Stars>1</Stars><LevelInfo><Level Name=\"Map001\" Unlocked=\"true\" Score=\"9000\" Stars=\"1\"/></LevelInfo>");
+		string rescored = HostRun.PlayIn (dataDir, "MetaMap", "screen");
+		Assert.Contains ("'3/4'", HostRun.Node (HostRun.Screens (rescored)[0], "MapLevelButtonEpisode2"));
+		Assert.DoesNotContain ("Exception", shortOutput + enough + again + rescored);
 	}
 
 	[Fact]
