@@ -43,6 +43,16 @@ public class SessionJobTests
 		Assert.Contains ("ButtonOn.png", HostRun.Node (screens[1], "NotifyButton"));
 		Assert.DoesNotContain ("Exception", first + second);
 	}
+
+	[Fact]
+	public void AnOldSavesBoostersBecomePerksOnceAcrossRestarts ()
+	{
+		// Boosters were consumables before they became perks: a save from then turns them into perks when loaded.
+		string dataDir = StoreJobTests.SavedPlayer ("<Perks>1</Perks><Consumables><Entry Consumable=\"FoodBoost\" Amount=\"2\" /></Consumables>");
+		string output = HostRun.PlayIn (dataDir, "MainMenu") + HostRun.PlayIn (dataDir, "MainMenu");
+		Assert.Contains ("<Perks>3</Perks>", StoreJobTests.Saved (dataDir));
+		Assert.DoesNotContain ("Exception", output);
+	}
 }
 
 // The rule the offer rests on: the starter pack holds the three items its page shows, and buying it grants all three.
