@@ -99,21 +99,21 @@ public class FPageOkDialog : FUIPage
 		base.Initialize();
 		if (!hackForcedFlow)
 		{
-			FUICollider fUICollider = new FUICollider("OkDialog", false);
-			float num = Mathf.Max(Futile.Screen.Width, Futile.Screen.Height);
-			fUICollider.SetSize(Mathf.FloorToInt(num), Mathf.FloorToInt(num));
-			((FNode)fUICollider).AddSimpleConstraintX(num, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-			((FNode)fUICollider).AddSimpleConstraintY(num, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-			this.AddChild((FNode)fUICollider);
+			FUICollider screenCollider = new FUICollider("OkDialog", false);
+			float screenSize = Mathf.Max(Futile.Screen.Width, Futile.Screen.Height);
+			screenCollider.SetSize(Mathf.FloorToInt(screenSize), Mathf.FloorToInt(screenSize));
+			screenCollider.AddSimpleConstraintX(screenSize, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+			screenCollider.AddSimpleConstraintY(screenSize, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+			this.AddChild(screenCollider);
 		}
 		this.mDialog = new FNode("DialogOk");
 		this.mDialog.AddSimpleConstraintX(668f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
 		this.mDialog.AddSimpleConstraintY(468f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
 		this.AddChild(this.mDialog);
 		this.mBackground = new FSlicedSprite(this.mBackgroundTexture, -1f);
-		((FNode)this.mBackground).AddSimpleConstraintX(668f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mBackground).AddSimpleConstraintY(468f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mBackground);
+		this.mBackground.AddSimpleConstraintX(668f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+		this.mBackground.AddSimpleConstraintY(468f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mBackground);
 		if (this.mPattern == null)
 		{
 			this.mPattern = new FMapLevelGridTiledSprite();
@@ -123,22 +123,22 @@ public class FPageOkDialog : FUIPage
 		}
 		this.mPattern.AddSimpleConstraintX(500f, null, FNode.Sides.Left, FNode.Sides.CenterX, 119f, FNode.ScaleControls.Both);
 		this.mPattern.AddSimpleConstraintY(90f, null, FNode.Sides.Top, FNode.Sides.Top, -20f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mPattern);
+		this.mDialog.AddChild(this.mPattern);
 		this.mTitleLabel = new FLabel(FHUD.DefaultBodyFont, titleText);
 		this.mTitleLabel.PointSize = 64f;
 		this.mTitleLabel.ShrinkToFitContainer(true, 64f, 12f);
 		this.mTitleLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultTitle", FUtil.FromHex(this.Color, "4C260C"));
-		((FNode)this.mTitleLabel).AddSimpleConstraintX(608f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mTitleLabel).AddSimpleConstraintY(78f, null, FNode.Sides.Top, FNode.Sides.Top, -24f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mTitleLabel);
+		this.mTitleLabel.AddSimpleConstraintX(608f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+		this.mTitleLabel.AddSimpleConstraintY(78f, null, FNode.Sides.Top, FNode.Sides.Top, -24f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mTitleLabel);
 		this.mBodyLabel = new FLabel("OKDialogBody", FHUD.DefaultBodyFont, bodyText);
 		this.mBodyLabel.PointSize = 36f;
 		this.mBodyLabel.ClipAndWrap(true);
 		this.mBodyLabel.ShrinkToFitContainer(true, 36f, 12f);
 		this.mBodyLabel.Color = FLoc.GetFontColor("DialogBG01.DefaultBody", FUtil.FromHex(this.Color, "BD742A"));
-		((FNode)this.mBodyLabel).AddSimpleConstraintX(FPageOkDialog.mBodyDimensions.x, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mBodyLabel).AddSimpleConstraintY(FPageOkDialog.mBodyDimensions.y, (FNode)this.mTitleLabel, FNode.Sides.Bottom, FNode.Sides.Top, -16f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mBodyLabel);
+		this.mBodyLabel.AddSimpleConstraintX(FPageOkDialog.mBodyDimensions.x, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+		this.mBodyLabel.AddSimpleConstraintY(FPageOkDialog.mBodyDimensions.y, this.mTitleLabel, FNode.Sides.Bottom, FNode.Sides.Top, -16f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mBodyLabel);
 	}
 
 	public void SetupModel(FVisualDefinition vd, string animation = "Idle", bool includeBackground = false)
@@ -172,14 +172,14 @@ public class FPageOkDialog : FUIPage
 			}
 			else if (this.mCharacterBG != null)
 			{
-				this.mDialog.RemoveChild((FNode)this.mCharacterBG);
+				this.mDialog.RemoveChild(this.mCharacterBG);
 			}
 			this.mCharacterModel.AddSimpleConstraintX(205f, null, FNode.Sides.Left, FNode.Sides.Left, 10f, FNode.ScaleControls.Both);
 			this.mCharacterModel.AddSimpleConstraintY(205f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, -30f, FNode.ScaleControls.Both);
 			this.mDialog.AddChild(this.mCharacterModel);
 		}
-		((FNode)this.mBodyLabel).AddSimpleConstraintX(FPageOkDialog.mBodyWithCharacterDimensions.x, FNode.Sides.Right, FNode.Sides.Right, -30f, FNode.ScaleControls.Both);
-		((FNode)this.mBodyLabel).AddSimpleConstraintY(FPageOkDialog.mBodyWithCharacterDimensions.y, (FNode)this.mTitleLabel, FNode.Sides.Bottom, FNode.Sides.Top, -16f, FNode.ScaleControls.Both);
+		this.mBodyLabel.AddSimpleConstraintX(FPageOkDialog.mBodyWithCharacterDimensions.x, FNode.Sides.Right, FNode.Sides.Right, -30f, FNode.ScaleControls.Both);
+		this.mBodyLabel.AddSimpleConstraintY(FPageOkDialog.mBodyWithCharacterDimensions.y, this.mTitleLabel, FNode.Sides.Bottom, FNode.Sides.Top, -16f, FNode.ScaleControls.Both);
 		this.mDialog.ResizeChildren();
 	}
 
@@ -188,12 +188,12 @@ public class FPageOkDialog : FUIPage
 		if (this.mCharacterBG == null)
 		{
 			this.mCharacterBG = new FSlicedSprite("ButtonInternalOutline.png", -1f);
-			((FNode)this.mCharacterBG).Color = FUtil.FromHex(this.Color, "FFD16C");
+			this.mCharacterBG.Color = FUtil.FromHex(this.Color, "FFD16C");
 		}
-		float num = (!large) ? 160f : 190f;
-		((FNode)this.mCharacterBG).AddSimpleConstraintX(num, null, FNode.Sides.Left, FNode.Sides.Left, 20f, FNode.ScaleControls.Both);
-		((FNode)this.mCharacterBG).AddSimpleConstraintY(num, null, FNode.Sides.CenterY, FNode.Sides.CenterY, -30f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mCharacterBG);
+		float size = (!large) ? 160f : 190f;
+		this.mCharacterBG.AddSimpleConstraintX(size, null, FNode.Sides.Left, FNode.Sides.Left, 20f, FNode.ScaleControls.Both);
+		this.mCharacterBG.AddSimpleConstraintY(size, null, FNode.Sides.CenterY, FNode.Sides.CenterY, -30f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mCharacterBG);
 	}
 
 	public void SetupSingleButton(string buttonText, Action press)
@@ -204,24 +204,24 @@ public class FPageOkDialog : FUIPage
 		}
 		this.mLeafAccent1 = new FSprite("LeafAccent01.png");
 		this.mLeafAccent2 = new FSprite("LeafAccent01.png");
-		float num = 64f;
-		float num2 = 92f;
-		((FNode)this.mLeafAccent1).AddSimpleConstraintX(num, null, FNode.Sides.CenterX, FNode.Sides.CenterX, -num2, FNode.ScaleControls.Both);
-		((FNode)this.mLeafAccent1).AddSimpleConstraintY(num, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mLeafAccent1).Rotation = -100f;
-		this.mDialog.AddChild((FNode)this.mLeafAccent1);
-		((FNode)this.mLeafAccent2).AddSimpleConstraintX(num, null, FNode.Sides.CenterX, FNode.Sides.CenterX, num2, FNode.ScaleControls.Both);
-		((FNode)this.mLeafAccent2).AddSimpleConstraintY(num, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mLeafAccent2).ScaleX = -1f;
-		((FNode)this.mLeafAccent2).Rotation = 100f;
-		this.mDialog.AddChild((FNode)this.mLeafAccent2);
+		float leafSize = 64f;
+		float leafOffset = 92f;
+		this.mLeafAccent1.AddSimpleConstraintX(leafSize, null, FNode.Sides.CenterX, FNode.Sides.CenterX, -leafOffset, FNode.ScaleControls.Both);
+		this.mLeafAccent1.AddSimpleConstraintY(leafSize, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+		this.mLeafAccent1.Rotation = -100f;
+		this.mDialog.AddChild(this.mLeafAccent1);
+		this.mLeafAccent2.AddSimpleConstraintX(leafSize, null, FNode.Sides.CenterX, FNode.Sides.CenterX, leafOffset, FNode.ScaleControls.Both);
+		this.mLeafAccent2.AddSimpleConstraintY(leafSize, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+		this.mLeafAccent2.ScaleX = -1f;
+		this.mLeafAccent2.Rotation = 100f;
+		this.mDialog.AddChild(this.mLeafAccent2);
 		this.mButton0 = new FUIButton("Button0");
 		this.mButton0.SetBackground("ButtonConfirm.png");
-		this.mButton0.SetText(buttonText, "DimboBodyStroke", 48f, -3.40282347E+38f);
+		this.mButton0.SetText(buttonText, "DimboBodyStroke", 48f, float.MinValue);
 		this.mButton0.HandleRelease += new Action<FUIButton, FTouch>(this.HandleButton0Release);
-		((FNode)this.mButton0).AddSimpleConstraintX(164f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mButton0).AddSimpleConstraintY(82f, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mButton0);
+		this.mButton0.AddSimpleConstraintX(164f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+		this.mButton0.AddSimpleConstraintY(82f, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mButton0);
 		if (press != null)
 		{
 			this.mButton0Press += press;
@@ -236,22 +236,22 @@ public class FPageOkDialog : FUIPage
 		}
 		this.mButton0 = new FUIButton("Button0");
 		this.mButton0.SetBackground("ButtonPositive.png");
-		this.mButton0.SetText(buttonText0, "DimboBodyStroke", 48f, -3.40282347E+38f);
+		this.mButton0.SetText(buttonText0, "DimboBodyStroke", 48f, float.MinValue);
 		this.mButton0.HandleRelease += new Action<FUIButton, FTouch>(this.HandleButton0Release);
-		((FNode)this.mButton0).AddSimpleConstraintX(200f, null, FNode.Sides.CenterX, FNode.Sides.Left, 8f, FNode.ScaleControls.Both);
-		((FNode)this.mButton0).AddSimpleConstraintY(82f, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mButton0);
+		this.mButton0.AddSimpleConstraintX(200f, null, FNode.Sides.CenterX, FNode.Sides.Left, 8f, FNode.ScaleControls.Both);
+		this.mButton0.AddSimpleConstraintY(82f, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mButton0);
 		if (press0 != null)
 		{
 			this.mButton0Press += press0;
 		}
 		this.mButton1 = new FUIButton("Button0");
 		this.mButton1.SetBackground("ButtonNegative.png");
-		this.mButton1.SetText(buttonText1, "DimboBodyStroke", 48f, -3.40282347E+38f);
+		this.mButton1.SetText(buttonText1, "DimboBodyStroke", 48f, float.MinValue);
 		this.mButton1.HandleRelease += new Action<FUIButton, FTouch>(this.HandleButton1Release);
-		((FNode)this.mButton1).AddSimpleConstraintX(200f, null, FNode.Sides.CenterX, FNode.Sides.Right, -8f, FNode.ScaleControls.Both);
-		((FNode)this.mButton1).AddSimpleConstraintY(82f, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mButton1);
+		this.mButton1.AddSimpleConstraintX(200f, null, FNode.Sides.CenterX, FNode.Sides.Right, -8f, FNode.ScaleControls.Both);
+		this.mButton1.AddSimpleConstraintY(82f, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mButton1);
 		if (press1 != null)
 		{
 			this.mButton1Press += press1;
@@ -264,57 +264,57 @@ public class FPageOkDialog : FUIPage
 		{
 			return;
 		}
-		float num = (but0.size.x + but1.size.x + 40f) * 0.5f;
+		float buttonOffset = (but0.size.x + but1.size.x + 40f) * 0.5f;
 		this.mButton0 = new FUIButton("Button0");
 		this.mButton0.SetBackground("ButtonConfirm.png");
-		this.mButton0.SetText(but0.buttonText, "DimboBodyStroke", but0.pointSize, -3.40282347E+38f);
+		this.mButton0.SetText(but0.buttonText, "DimboBodyStroke", but0.pointSize, float.MinValue);
 		this.mButton0.HandleRelease += new Action<FUIButton, FTouch>(this.HandleButton0Release);
-		((FNode)this.mButton0).AddSimpleConstraintX(but0.size.x, null, FNode.Sides.CenterX, FNode.Sides.Right, num, FNode.ScaleControls.Both);
-		((FNode)this.mButton0).AddSimpleConstraintY(but0.size.y, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mButton0);
+		this.mButton0.AddSimpleConstraintX(but0.size.x, null, FNode.Sides.CenterX, FNode.Sides.Right, buttonOffset, FNode.ScaleControls.Both);
+		this.mButton0.AddSimpleConstraintY(but0.size.y, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mButton0);
 		if (but0.press != null)
 		{
 			this.mButton0Press += but0.press;
 		}
 		this.mButton1 = new FUIButton("Button0");
 		this.mButton1.SetBackground("ButtonConfirm.png");
-		this.mButton1.SetText(but1.buttonText, "DimboBodyStroke", but1.pointSize, -3.40282347E+38f);
+		this.mButton1.SetText(but1.buttonText, "DimboBodyStroke", but1.pointSize, float.MinValue);
 		this.mButton1.HandleRelease += new Action<FUIButton, FTouch>(this.HandleButton1Release);
-		((FNode)this.mButton1).AddSimpleConstraintX(but1.size.x, null, FNode.Sides.CenterX, FNode.Sides.Left, -num, FNode.ScaleControls.Both);
-		((FNode)this.mButton1).AddSimpleConstraintY(but1.size.y, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)this.mButton1);
+		this.mButton1.AddSimpleConstraintX(but1.size.x, null, FNode.Sides.CenterX, FNode.Sides.Left, -buttonOffset, FNode.ScaleControls.Both);
+		this.mButton1.AddSimpleConstraintY(but1.size.y, null, FNode.Sides.Bottom, FNode.Sides.CenterY, 16f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(this.mButton1);
 		if (but1.press != null)
 		{
 			this.mButton1Press += but1.press;
 		}
-		FNode fNode = null;
-		float num2 = 82f;
+		FNode accentButton = null;
+		float leafOffset = 82f;
 		if (accentButtonID == 0)
 		{
-			fNode = this.mButton0;
-			num2 = but0.size.x * 0.5f;
+			accentButton = this.mButton0;
+			leafOffset = but0.size.x * 0.5f;
 		}
 		else if (accentButtonID == 1)
 		{
-			fNode = this.mButton1;
-			num2 = but1.size.x * 0.5f;
+			accentButton = this.mButton1;
+			leafOffset = but1.size.x * 0.5f;
 		}
-		num2 += 10f;
-		if (fNode != null)
+		leafOffset += 10f;
+		if (accentButton != null)
 		{
 			this.mLeafAccent1 = new FSprite("LeafAccent01.png");
 			this.mLeafAccent2 = new FSprite("LeafAccent01.png");
-			float num3 = 64f;
-			((FNode)this.mLeafAccent1).AddSimpleConstraintX(num3, fNode, FNode.Sides.CenterX, FNode.Sides.CenterX, -num2, FNode.ScaleControls.Both);
-			((FNode)this.mLeafAccent1).AddSimpleConstraintY(num3, fNode, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-			((FNode)this.mLeafAccent1).Rotation = -100f;
-			this.mDialog.AddChild((FNode)this.mLeafAccent1);
-			((FNode)this.mLeafAccent2).AddSimpleConstraintX(num3, fNode, FNode.Sides.CenterX, FNode.Sides.CenterX, num2, FNode.ScaleControls.Both);
-			((FNode)this.mLeafAccent2).AddSimpleConstraintY(num3, fNode, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-			((FNode)this.mLeafAccent2).ScaleX = -1f;
-			((FNode)this.mLeafAccent2).Rotation = 100f;
-			this.mDialog.AddChild((FNode)this.mLeafAccent2);
-			this.mDialog.AddChild(fNode);
+			float leafSize = 64f;
+			this.mLeafAccent1.AddSimpleConstraintX(leafSize, accentButton, FNode.Sides.CenterX, FNode.Sides.CenterX, -leafOffset, FNode.ScaleControls.Both);
+			this.mLeafAccent1.AddSimpleConstraintY(leafSize, accentButton, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+			this.mLeafAccent1.Rotation = -100f;
+			this.mDialog.AddChild(this.mLeafAccent1);
+			this.mLeafAccent2.AddSimpleConstraintX(leafSize, accentButton, FNode.Sides.CenterX, FNode.Sides.CenterX, leafOffset, FNode.ScaleControls.Both);
+			this.mLeafAccent2.AddSimpleConstraintY(leafSize, accentButton, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+			this.mLeafAccent2.ScaleX = -1f;
+			this.mLeafAccent2.Rotation = 100f;
+			this.mDialog.AddChild(this.mLeafAccent2);
+			this.mDialog.AddChild(accentButton);
 		}
 	}
 
@@ -325,13 +325,13 @@ public class FPageOkDialog : FUIPage
 			return;
 		}
 		this.SetupDoubleButton(buttonText0, press0, buttonText1, press1);
-		FUICollider fUICollider = new FUICollider("DoubleButtonForcedFlow", false);
-		fUICollider.SignalPress += new Action<FUICollider, FTouch>(this.HandleScreenPress);
-		fUICollider.SetSize(Mathf.FloorToInt(Futile.Screen.Width * 2f), Mathf.FloorToInt(Futile.Screen.Height * 2f));
-		((FNode)fUICollider).AddSimpleConstraintX(Futile.Screen.Width * 2f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-		((FNode)fUICollider).AddSimpleConstraintY(Futile.Screen.Height * 2f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
-		this.mDialog.AddChild((FNode)fUICollider);
-		this.mDialog.AddChild((FNode)this.mButton0);
+		FUICollider screenCollider = new FUICollider("DoubleButtonForcedFlow", false);
+		screenCollider.SignalPress += new Action<FUICollider, FTouch>(this.HandleScreenPress);
+		screenCollider.SetSize(Mathf.FloorToInt(Futile.Screen.Width * 2f), Mathf.FloorToInt(Futile.Screen.Height * 2f));
+		screenCollider.AddSimpleConstraintX(Futile.Screen.Width * 2f, null, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+		screenCollider.AddSimpleConstraintY(Futile.Screen.Height * 2f, null, FNode.Sides.CenterY, FNode.Sides.CenterY, 0f, FNode.ScaleControls.Both);
+		this.mDialog.AddChild(screenCollider);
+		this.mDialog.AddChild(this.mButton0);
 		this.mButton1.Enable(false, false);
 	}
 
@@ -342,7 +342,7 @@ public class FPageOkDialog : FUIPage
 
 	protected void Flash()
 	{
-		if (this.mButton0 == null || !((FNode)this.mButton0).OnStage)
+		if (this.mButton0 == null || !this.mButton0.OnStage)
 		{
 			return;
 		}
@@ -444,10 +444,10 @@ public class FPageOkDialog : FUIPage
 			return;
 		}
 		this.mSpinner = new FSprite("UIGear.png");
-		((FNode)this.mSpinner).AddSimpleConstraintX(64f, this.mDialog, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
-		((FNode)this.mSpinner).AddSimpleConstraintY(64f, this.mDialog, FNode.Sides.CenterY, FNode.Sides.CenterY, -100f, FNode.ScaleControls.Both);
-		((FNode)this.mSpinner).AddAction(new FNodeActionRepeat(-1, new FNodeActionTweenPropertyByFloat(1.5f, "Rotation", 360f, GoEaseType.Linear)));
-		this.mDialog.AddChild((FNode)this.mSpinner);
+		this.mSpinner.AddSimpleConstraintX(64f, this.mDialog, FNode.Sides.CenterX, FNode.Sides.CenterX, 0f, FNode.ScaleControls.Both);
+		this.mSpinner.AddSimpleConstraintY(64f, this.mDialog, FNode.Sides.CenterY, FNode.Sides.CenterY, -100f, FNode.ScaleControls.Both);
+		this.mSpinner.AddAction(new FNodeActionRepeat(-1, new FNodeActionTweenPropertyByFloat(1.5f, "Rotation", 360f, GoEaseType.Linear)));
+		this.mDialog.AddChild(this.mSpinner);
 	}
 
 	public void TurnOffSpinner()
@@ -456,7 +456,7 @@ public class FPageOkDialog : FUIPage
 		{
 			return;
 		}
-		((FNode)this.mSpinner).RemoveFromContainer();
+		this.mSpinner.RemoveFromContainer();
 		this.mSpinner = null;
 	}
 
@@ -466,15 +466,15 @@ public class FPageOkDialog : FUIPage
 		{
 			return;
 		}
-		((FNode)this.mButton0).Visible = visible;
+		this.mButton0.Visible = visible;
 		this.mButton0.Enable(visible, false);
 		if (this.mLeafAccent1 != null)
 		{
-			((FNode)this.mLeafAccent1).Visible = visible;
+			this.mLeafAccent1.Visible = visible;
 		}
 		if (this.mLeafAccent2 != null)
 		{
-			((FNode)this.mLeafAccent2).Visible = visible;
+			this.mLeafAccent2.Visible = visible;
 		}
 	}
 }
