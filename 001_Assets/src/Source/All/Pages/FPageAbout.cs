@@ -50,13 +50,13 @@ public class FPageAbout : FUIPage
 			mTopPattern.Angle = 90f;
 			mTopPattern.Alpha = 0.6f;
 		}
-		float num = 216f;
-		float num2 = 680f;
-		int num3 = (int)(num2 / num);
-		num = num2 / num3;
+		float tileWidth = 216f;
+		float patternWidth = 680f;
+		int tileCount = (int)(patternWidth / tileWidth);
+		tileWidth = patternWidth / tileCount;
 		mTopPattern.ClearBackground();
-		mTopPattern.SetBackground("DialogPattern.png", 75f, num, new UnityEngine.Vector2(1f, num3));
-		mTopPattern.AddSimpleConstraintX(num2, null, FNode.Sides.Center, FNode.Sides.Center, num2 * -0.5f + num * 0.5f, FNode.ScaleControls.Both);
+		mTopPattern.SetBackground("DialogPattern.png", 75f, tileWidth, new UnityEngine.Vector2(1f, tileCount));
+		mTopPattern.AddSimpleConstraintX(patternWidth, null, FNode.Sides.Center, FNode.Sides.Center, patternWidth * -0.5f + tileWidth * 0.5f, FNode.ScaleControls.Both);
 		mTopPattern.AddSimpleConstraintY(75f, null, FNode.Sides.Top, FNode.Sides.Top, -30f, FNode.ScaleControls.Both);
 		mDialog.AddChild(mTopPattern);
 
