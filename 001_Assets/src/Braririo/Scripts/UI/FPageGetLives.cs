@@ -208,7 +208,7 @@ public class FPageGetLives : FUIPage {
 		mTitleLabel.AddSimpleConstraintY(65.0f, null, Sides.Top, Sides.Top, -15.0f, FNode.ScaleControls.ScaleFromParent);
 		mDialog.AddChild(mTitleLabel);
 		
-		FNode titleLabel = (FNode)mTitleLabel;
+		FNode titleLabel = mTitleLabel;
 		
 		if (mDialogType == DialogType.OutofLives) {
 			FLabel descriptionLabel = new FLabel(FHUD.DefaultBodyFont, FLoc.GetString("GetLives.OutOfLivesDesc"));
@@ -441,7 +441,7 @@ public class FPageGetLives : FUIPage {
 	public override void HandleAddedToStage()
 	{
 		base.HandleAddedToStage();
-		TransitionIn(mDialog, (FNode)mFade);
+		TransitionIn(mDialog, mFade);
 	}
 	
 	protected override void HandleUpdate()
@@ -472,12 +472,12 @@ public class FPageGetLives : FUIPage {
 	protected void HandleCancelButton(FUIButton button, FTouch touch)
 	{
 		FApp.SoundManager.PlaySoundSet("UIButton");
-		TransitionOut(mDialog, (FNode)mFade);
+		TransitionOut(mDialog, mFade);
 	}
 	
 	public override bool HandleAndroidBackButton()
 	{
-		TransitionOut(mDialog, (FNode)mFade);
+		TransitionOut(mDialog, mFade);
 		return true;
 	}
 	
@@ -518,7 +518,7 @@ public class FPageGetLives : FUIPage {
 	protected void PurchaseComplete()
 	{
 		// HandleIAPItemFinished doesn't pop our page, avoid having a lingering + bounce animation from the "get coins" dialog
-		TransitionOut(mDialog, (FNode)mFade);
+		TransitionOut(mDialog, mFade);
 	}
 	
 	protected void HandleBuyButton(FUIButton button, FTouch touch)
@@ -547,7 +547,7 @@ public class FPageGetLives : FUIPage {
 
     protected void UpdateAfterMaxLivesPurchase()
     {
-        TransitionOut(mDialog, (FNode)mFade);
+        TransitionOut(mDialog, mFade);
     }
 	
 	protected void HandleNotifyButton(FUIButton button, FTouch touch)
