@@ -787,9 +787,8 @@ public class FPlayerHuman : FPlayer
           }
           else if(mStateBeforeAgeUp != HumanStates.None)
           {
-            HumanStates prior = mStateBeforeAgeUp;
+            SetState(mStateBeforeAgeUp);
             mStateBeforeAgeUp = HumanStates.None;
-            SetState(prior);
           }
           else
           {
