@@ -201,10 +201,10 @@ public class FPageLeaderboards : FUIPage
 		mCurrentRankMode = 0;
 		if (Yodo1Manager.IsLanguageChinese())
 		{
-			int num = 22;
-			mTabHeight += num;
-			mPanelSizePortrait.y -= num;
-			mScrollSizePortrait.y -= num;
+			int chineseTabExtraHeight = 22;
+			mTabHeight += chineseTabExtraHeight;
+			mPanelSizePortrait.y -= chineseTabExtraHeight;
+			mScrollSizePortrait.y -= chineseTabExtraHeight;
 			mPanelSizeLandscape = mPanelSizePortrait;
 			mScrollSizeLandscape = mScrollSizePortrait;
 		}
@@ -263,12 +263,12 @@ public class FPageLeaderboards : FUIPage
 		{
 			mPanelDarkenNode = new FNode("PanelDarkenNode");
 		}
-		Vector2 vector = ((style == FNode.LayoutStyles.Portrait) ? mPanelSizePortrait : mPanelSizeLandscape);
-		Vector2 vector2 = ((style == FNode.LayoutStyles.Portrait) ? mScrollSizePortrait : mScrollSizeLandscape);
-		mPanel.AddSimpleConstraintX(vector.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
-		mPanel.AddSimpleConstraintY(vector.y, mTitle, FNode.Sides.Top, FNode.Sides.Bottom, 0f - mTabHeight, FNode.ScaleControls.Pixels);
-		mPanelDarkenNode.AddSimpleConstraintX(vector.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
-		mPanelDarkenNode.AddSimpleConstraintY(vector.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f, FNode.ScaleControls.Pixels);
+		Vector2 panelSize = ((style == FNode.LayoutStyles.Portrait) ? mPanelSizePortrait : mPanelSizeLandscape);
+		Vector2 scrollSize = ((style == FNode.LayoutStyles.Portrait) ? mScrollSizePortrait : mScrollSizeLandscape);
+		mPanel.AddSimpleConstraintX(panelSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
+		mPanel.AddSimpleConstraintY(panelSize.y, mTitle, FNode.Sides.Top, FNode.Sides.Bottom, 0f - mTabHeight, FNode.ScaleControls.Pixels);
+		mPanelDarkenNode.AddSimpleConstraintX(panelSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
+		mPanelDarkenNode.AddSimpleConstraintY(panelSize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f, FNode.ScaleControls.Pixels);
 		mDialog.AddChild(mPanel);
 		mPanel.AddChild(mPanelDarkenNode);
 		if (mListBackground == null)
@@ -276,8 +276,8 @@ public class FPageLeaderboards : FUIPage
 			mListBackground = new FSlicedSprite("ButtonInternal.png");
 			mListBackground.Color = FUtil.FromHex(base.Color, "D2F9F5");
 		}
-		mListBackground.AddSimpleConstraintX(vector.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
-		mListBackground.AddSimpleConstraintY(vector.y, null, FNode.Sides.Top, FNode.Sides.Top, 0f, FNode.ScaleControls.Pixels);
+		mListBackground.AddSimpleConstraintX(panelSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
+		mListBackground.AddSimpleConstraintY(panelSize.y, null, FNode.Sides.Top, FNode.Sides.Top, 0f, FNode.ScaleControls.Pixels);
 		mPanelDarkenNode.AddChild(mListBackground);
 		if (mListNothingToSee == null)
 		{
@@ -286,34 +286,34 @@ public class FPageLeaderboards : FUIPage
 			mListNothingToSee.Color = FLoc.GetFontColor("PageUpgrades.ItemDesc", FUtil.FromHex(base.Color, "BD742A"));
 			mListNothingToSee.ClipAndWrap(true);
 		}
-		mListNothingToSee.AddSimpleConstraintX(vector.x - 32f, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
-		mListNothingToSee.AddSimpleConstraintY(vector.y, null, FNode.Sides.Top, FNode.Sides.Top, 0f, FNode.ScaleControls.Pixels);
+		mListNothingToSee.AddSimpleConstraintX(panelSize.x - 32f, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
+		mListNothingToSee.AddSimpleConstraintY(panelSize.y, null, FNode.Sides.Top, FNode.Sides.Top, 0f, FNode.ScaleControls.Pixels);
 		mPanelDarkenNode.AddChild(mListNothingToSee);
-		float num = vector.x / (float)mRankModes.Count;
+		float tabWidth = panelSize.x / (float)mRankModes.Count;
 		if (mTabs == null)
 		{
 			mTabs = new List<FUIButton>();
 			for (int i = 0; i < mRankModes.Count; i++)
 			{
-				mTabs.Add(mRankModes[i].GetTabButton(i, num, HandleTab));
+				mTabs.Add(mRankModes[i].GetTabButton(i, tabWidth, HandleTab));
 			}
 		}
 		Vector2 entrySize = EntrySize;
 		for (int j = 0; j < mRankModes.Count; j++)
 		{
-			mTabs[j].AddSimpleConstraintX(num, null, FNode.Sides.Left, FNode.Sides.Left, (float)j * num, FNode.ScaleControls.Pixels);
+			mTabs[j].AddSimpleConstraintX(tabWidth, null, FNode.Sides.Left, FNode.Sides.Left, (float)j * tabWidth, FNode.ScaleControls.Pixels);
 			mTabs[j].AddSimpleConstraintY(mTabHeight, mListBackground, FNode.Sides.Bottom, FNode.Sides.Top, -5f, FNode.ScaleControls.Pixels);
 			mPanelDarkenNode.AddChild(mTabs[j]);
 		}
 		if (mEntryList == null)
 		{
 			mEntryList = new FUIScrollList("RequestList");
-			mEntryList.Initialize(vector2, entrySize);
+			mEntryList.Initialize(scrollSize, entrySize);
 		}
-		mEntryList.AddSimpleConstraintX(vector2.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
-		mEntryList.AddSimpleConstraintY(vector2.y, null, FNode.Sides.Top, FNode.Sides.Top, 10f, FNode.ScaleControls.Pixels);
+		mEntryList.AddSimpleConstraintX(scrollSize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
+		mEntryList.AddSimpleConstraintY(scrollSize.y, null, FNode.Sides.Top, FNode.Sides.Top, 10f, FNode.ScaleControls.Pixels);
 		mPanel.AddChild(mEntryList);
-		mEntryList.LayoutVertical(vector2, entrySize);
+		mEntryList.LayoutVertical(scrollSize, entrySize);
 		mEntryList.HandleResize();
 		mEntryList.ClipToExtents = true;
 		if (mCancelButton == null)
@@ -333,7 +333,7 @@ public class FPageLeaderboards : FUIPage
 	{
 		if (!mLoopingThroughEntries)
 		{
-			int num = 1;
+			int rank = 1;
 			mEntries.Clear();
 			mEntryList.RemoveItems();
 			mCurrentUserIndex = -1;
@@ -350,12 +350,12 @@ public class FPageLeaderboards : FUIPage
 				{
 					mCurrentUserIndex = mEntries.Count;
 				}
-				FUILeaderboardEntry fUILeaderboardEntry = new FUILeaderboardEntry(this);
-				fUILeaderboardEntry.Initialize(item, num++);
-				fUILeaderboardEntry.AddSimpleConstraintX(entrySize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
-				fUILeaderboardEntry.AddSimpleConstraintY(entrySize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f, FNode.ScaleControls.Pixels);
-				mEntryList.AddItem(fUILeaderboardEntry);
-				mEntries.Add(fUILeaderboardEntry);
+				FUILeaderboardEntry entry = new FUILeaderboardEntry(this);
+				entry.Initialize(item, rank++);
+				entry.AddSimpleConstraintX(entrySize.x, null, FNode.Sides.Center, FNode.Sides.Center, 0f, FNode.ScaleControls.Pixels);
+				entry.AddSimpleConstraintY(entrySize.y, null, FNode.Sides.Middle, FNode.Sides.Middle, 0f, FNode.ScaleControls.Pixels);
+				mEntryList.AddItem(entry);
+				mEntries.Add(entry);
 			}
 			Vector2 containerSize = ((base.LayoutStyle != FNode.LayoutStyles.Portrait) ? mScrollSizeLandscape : mScrollSizePortrait);
 			mEntryList.LayoutVertical(containerSize, entrySize);
