@@ -61,12 +61,12 @@ public class FAboutListItem : FUIScrollListItem
 		{
 			if (!string.IsNullOrEmpty(mDescriptionLabel.Text))
 			{
-				float num = mSuggestedSize.x - cTextBorder * 2f;
+				float clipWidth = mSuggestedSize.x - cTextBorder * 2f;
 				if (mDescriptionLabel.LocalScale.x > FUtil.Epsilon)
 				{
-					num /= mDescriptionLabel.LocalScale.x;
+					clipWidth /= mDescriptionLabel.LocalScale.x;
 				}
-				mDescriptionLabel.TextParams.ClipWidth = num;
+				mDescriptionLabel.TextParams.ClipWidth = clipWidth;
 				mDescriptionLabel.CreateTextQuads(0);
 				value = mDescriptionLabel.TextHeight;
 			}

@@ -116,39 +116,39 @@ public class FPageAbout : FUIPage
 	protected void AddAboutItemsToList()
 	{
 		mScrollList.RemoveItems();
-		System.Xml.XmlElement xmlElement = FUtil.LoadXmlAsset("Data/TextNuggets");
-		if (xmlElement != null)
+		System.Xml.XmlElement root = FUtil.LoadXmlAsset("Data/TextNuggets");
+		if (root != null)
 		{
-			foreach (System.Xml.XmlNode xmlNode in xmlElement.ChildNodes)
+			foreach (System.Xml.XmlNode node in root.ChildNodes)
 			{
-				if (xmlNode.NodeType == System.Xml.XmlNodeType.Element)
+				if (node.NodeType == System.Xml.XmlNodeType.Element)
 				{
-					System.Xml.XmlElement xmlElement2 = xmlNode as System.Xml.XmlElement;
-					string attrib = xmlElement2.GetAttrib("Category");
-					if (!string.IsNullOrEmpty(attrib))
+					System.Xml.XmlElement element = node as System.Xml.XmlElement;
+					string category = element.GetAttrib("Category");
+					if (!string.IsNullOrEmpty(category))
 					{
-						if (string.Compare(attrib, "About", System.StringComparison.OrdinalIgnoreCase) == 0)
+						if (string.Compare(category, "About", System.StringComparison.OrdinalIgnoreCase) == 0)
 						{
-							string text = xmlElement2.GetAttrib("Title");
-							string attrib2 = xmlElement2.GetAttrib("LocTitle");
-							if (!FUtil.Valid(text) && FUtil.Valid(attrib2))
+							string title = element.GetAttrib("Title");
+							string titleKey = element.GetAttrib("LocTitle");
+							if (!FUtil.Valid(title) && FUtil.Valid(titleKey))
 							{
-								text = FLoc.GetString(attrib2);
+								title = FLoc.GetString(titleKey);
 							}
-							string text2 = xmlElement2.GetAttrib("Text");
-							string attrib3 = xmlElement2.GetAttrib("LocText");
-							if (!FUtil.Valid(text2) && FUtil.Valid(attrib3))
+							string description = element.GetAttrib("Text");
+							string descriptionKey = element.GetAttrib("LocText");
+							if (!FUtil.Valid(description) && FUtil.Valid(descriptionKey))
 							{
-								text2 = FLoc.GetString(attrib3);
+								description = FLoc.GetString(descriptionKey);
 							}
-							if (!string.IsNullOrEmpty(text2))
+							if (!string.IsNullOrEmpty(description))
 							{
-								text2 = System.Text.RegularExpressions.Regex.Unescape(text2);
+								description = System.Text.RegularExpressions.Regex.Unescape(description);
 							}
-							FAboutListItem fAboutListItem = new FAboutListItem();
-							fAboutListItem.Initialize();
-							fAboutListItem.SetData(mScrollListItemSize, text, text2, mBetweenItemSpacing);
-							mScrollList.AddItem(fAboutListItem);
+							FAboutListItem item = new FAboutListItem();
+							item.Initialize();
+							item.SetData(mScrollListItemSize, title, description, mBetweenItemSpacing);
+							mScrollList.AddItem(item);
 						}
 					}
 				}
