@@ -247,17 +247,17 @@ public partial class FWorld : MonoBehaviour {
 				bool ft_loaded = ft.LoadXml(element);
 
 				if (ft_loaded) {
-					bool flag = false;
+					bool namedForMap = false;
 					if (!FUtil.Valid(ft.Name)) {
 						ft.Name = mName + "Loot";
-						flag = true;
+						namedForMap = true;
 					}
 
 					if (FApp.LootTableManager.GetLootTable(ft.Name) != null) {
-						if (flag)
+						if (namedForMap)
 							LootTable = ft.Name;
 					}
-					else if (FApp.LootTableManager.AddLootTable(ft) && flag)
+					else if (FApp.LootTableManager.AddLootTable(ft) && namedForMap)
 						LootTable = ft.Name;
 				}
 			}
@@ -266,17 +266,17 @@ public partial class FWorld : MonoBehaviour {
 				bool ft_loaded = ft.LoadXml(element);
 
 				if (ft_loaded) {
-					bool flag = false;
+					bool namedForMap = false;
 					if (!FUtil.Valid(ft.Name)) {
 						ft.Name = mName + "StartLoot";
-						flag = true;
+						namedForMap = true;
 					}
 
 					if (FApp.LootTableManager.GetLootTable(ft.Name) != null) {
-						if (flag)
+						if (namedForMap)
 							StartLootTable = ft.Name;
 					}
-					else if (FApp.LootTableManager.AddLootTable(ft) && flag)
+					else if (FApp.LootTableManager.AddLootTable(ft) && namedForMap)
 						StartLootTable = ft.Name;
 				}
 			}
