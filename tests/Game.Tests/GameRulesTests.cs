@@ -133,6 +133,16 @@ public class GameRulesTests
 		Assert.Equal(before + 2, FApp.ItemTypeManager.GetDefaultType("Chieftain").MaximumHitpoints);
 	}
 
+	[Fact]
+	public void AChildItemTypeKeepsItsParentsMaximumRangeUnlessItSetsItsOwn()
+	{
+		FApp.Init();
+		FItemTypeManager types = new FItemTypeManager();
+		Assert.True(types.LoadXml(Xml("<ItemTypes><ItemType Name='TestSling' Visible='false' MinimumRange='1' MaximumRange='3'/>" +
+			"<ItemType Name='TestLongSling' Parent='TestSling' MinimumRange='2'/></ItemTypes>")));
+		Assert.Equal(3f, types.GetDefaultType("TestLongSling").MaximumRange);
+	}
+
 	// Whether the item at (x, y) of a row-by-row board lies in a line of three or more of its type.
 	static bool InLineOfThree(List<string> board, int w, int h, int x, int y)
 	{

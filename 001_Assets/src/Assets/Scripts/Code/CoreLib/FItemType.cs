@@ -497,7 +497,7 @@ public class FItemType
 		DecrementHitpointsOnTileMatch = root.GetAttrib("DecrementHitpointsOnTileMatch", DecrementHitpointsOnTileMatch);
 		AnnounceDamage = root.GetAttrib("AnnounceDamage", AnnounceDamage);
 		MinimumRange = root.GetAttrib("MinimumRange", MinimumRange);
-		MaximumRange = root.GetAttrib("MaximumRange", MinimumRange);
+		MaximumRange = root.GetAttrib("MaximumRange", MaximumRange);
 		Heal = root.GetAttrib("Heal", Heal);
 		Damage = root.GetAttrib("Damage", Damage);
 		DamageLockCount = root.GetAttrib("DamageLockCount", DamageLockCount);
