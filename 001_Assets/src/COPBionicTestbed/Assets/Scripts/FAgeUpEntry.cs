@@ -118,9 +118,9 @@ public class FAgeUpEntry : FUIScrollListItem {
 
         if (mLockIcon == null) {
             mLockIcon = new FSprite("WhiteSquare.png");
-            mLockIcon.AddSimpleConstraintX(FPageAgeUp2.cEntryResourceIconSize.x, mVisual, FNode.Sides.Right, FNode.Sides.Right, 0, FNode.ScaleControls.AbsMax);
-            mLockIcon.AddSimpleConstraintY(FPageAgeUp2.cEntryResourceIconSize.y, mVisual, FNode.Sides.Bottom, FNode.Sides.Bottom, 0, FNode.ScaleControls.AbsMax);
         }
+        mLockIcon.AddSimpleConstraintX(FPageAgeUp2.cEntryResourceIconSize.x, mVisual, FNode.Sides.Right, FNode.Sides.Right, 0, FNode.ScaleControls.AbsMax);
+        mLockIcon.AddSimpleConstraintY(FPageAgeUp2.cEntryResourceIconSize.y, mVisual, FNode.Sides.Bottom, FNode.Sides.Bottom, 0, FNode.ScaleControls.AbsMax);
 
         switch (Mode) {
             case Modes.Available:
