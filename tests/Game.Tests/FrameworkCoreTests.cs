@@ -196,7 +196,7 @@ public class FrameworkCoreTests
 			"<Constraint Side='Left' RelativeSide='Left' Offset='0' Size='400'/>" +
 			"<Item Name='First' Width='40' Height='40'><Constraint Side='Left' Offset='10' Size='40'/><Constraint Side='Top' Offset='-10' Size='40'/></Item>" +
 			"<Unknown/>" +
-			"<Item Name='Second'/>" +
+			"<Item Name='Second'><Constraint Side='Left' Offset='10' Size='40'/><Constraint Side='CenterY' Offset='5' Size='20'/></Item>" +
 			"</Panel>");
 		FDimNode root = new FDimNode ();
 		Assert.True (root.LoadXml (stage, doc.DocumentElement));
@@ -209,6 +209,7 @@ public class FrameworkCoreTests
 		Assert.Equal (-184f, root.x); // left edge on the screen's left edge
 		FNode first = root.GetChildAt (0);
 		Assert.Equal (new Rect (-190, 100, 40, 40), first.Extents);
+		Assert.Equal (new Rect (-190, -5, 40, 20), root.GetChildAt (1).Extents); // vertically centred, 5 up
 	}
 
 	[Fact]

@@ -28,11 +28,10 @@ public class FNode
 		Right = 1, RIGHT = Right,
 		Top = 2, TOP = Top,
 		Bottom = 3, BOTTOM = Bottom,
-		Center = 4, CenterX = Center, CenterY = Center, CENTER = Center, CENTER_X = Center, CENTER_Y = Center,
-		CENTER_H = Center, CENTER_V = Center, Centre = Center, VCentre = Center, Middle = Center, MIDDLE = Center,
-		MiddleX = Center, MiddleY = Center,
+		Center = 4, CenterX = Center, CENTER = Center, CENTER_X = Center, CENTER_H = Center, Centre = Center, MiddleX = Center,
 		WIDTH = 5,
 		HEIGHT = 6,
+		CenterY = 7, CENTER_Y = CenterY, CENTER_V = CenterY, VCentre = CenterY, Middle = CenterY, MIDDLE = CenterY, MiddleY = CenterY,
 	}
 
 	public enum ScaleControls
@@ -609,8 +608,8 @@ public class FNode
 	protected static bool IsXSide (Sides side, Sides otherSide)
 	{
 		if (side == Sides.Left || side == Sides.Right || side == Sides.WIDTH) return true;
-		if (side == Sides.Top || side == Sides.Bottom || side == Sides.HEIGHT) return false;
-		return otherSide != Sides.Top && otherSide != Sides.Bottom && otherSide != Sides.HEIGHT;
+		if (side == Sides.Top || side == Sides.Bottom || side == Sides.HEIGHT || side == Sides.CenterY) return false;
+		return otherSide != Sides.Top && otherSide != Sides.Bottom && otherSide != Sides.HEIGHT && otherSide != Sides.CenterY;
 	}
 
 	public bool HasConstraints ()

@@ -512,6 +512,7 @@ public  class FLabel : FQuadNode
 				mAnchorX = 1;
 				break;
 			case Sides.CenterX:
+			case Sides.CenterY:
 				mPosition.x = mExtents.center.x;
 				mAnchorX = 0.5f;
 				break;			
@@ -527,6 +528,7 @@ public  class FLabel : FQuadNode
 				mAnchorY = 1;
 				break;
 			case Sides.CenterY:
+			case Sides.CenterX:
 				mPosition.y = mExtents.center.y;
 				mAnchorY = 0.5f;
 				break;
